@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Game.Components
+{
+    public class ProxyCollider : MonoBehaviour
+    {
+        public GameObject parent;
+    }
+}

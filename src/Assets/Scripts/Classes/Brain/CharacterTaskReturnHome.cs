@@ -1,0 +1,34 @@
+namespace Game.Classes.CharacterActions
+{
+    public class CharacterTaskReturnHome : BrainTask
+    {
+        public CharacterTaskReturnHome()
+        {
+        }
+
+        public override bool Update()
+        {
+            bool isHaveTarget = !character.mover.IsHaveTarget();
+            if (isHaveTarget)
+            {
+                (character as WorkerEntity).EnterHome();
+            }
+            return isHaveTarget;
+        }
+
+        public override void Start()
+        {
+            base.Start();
+            if(character as EpicHeroEntity)
+            {
+                character.mover.MoveTo((character as EpicHeroEntity).StandPoint, false);
+            } else
+            character.mover.MoveTo((character as WorkerEntity).home.gameObject, (character as WorkerEntity).homeSlot);
+        }
+
+        public override void Stop()
+        {
+            base.Stop();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Game.Classes
+{
+    public class ResourceStepEntity : ResourceRepairable
+    {
+        public override void Awake()
+        {
+            base.Awake();
+            deactivateOnFinished = true;
+        }
+
+        protected override bool IsHaveNextState()
+        {
+            return level < stateTransforms.Length;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Game
+{
+    public class EventResourcesChanged
+    {
+        public Resource.eType? Type;
+        public int Count;
+    }
+}

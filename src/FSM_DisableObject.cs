@@ -1,0 +1,25 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+using Game;
+using Game.Classes;
+using Game.Services;
+namespace HutongGames.PlayMaker.Actions
+{
+    [UIHint(UIHint.Variable)]
+    [Tooltip("Custom actions")]
+    public class FSM_DisableObject : FsmStateAction
+    {
+        public FsmGameObject gameObject = new FsmGameObject();
+        public override void OnEnter()
+        {
+
+            ResourceMapEntity rme = gameObject == null || gameObject.Value == null ? null : gameObject.Value.GetComponent<ResourceMapEntity>();
+            if (rme != null)
+            {
+                rme.ToggleEnabled(false);
+                rme.eventOnDisabled = false;
+            }
+            Finish();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+using Game;
+using Game.Classes;
+using Game.Services;
+namespace HutongGames.PlayMaker.Actions
+{
+    [UIHint(UIHint.Variable)]
+    [Tooltip("Custom actions")]
+    public class FSM_EnableObject : FsmStateAction
+    {
+        public FsmGameObject gameObject = new FsmGameObject();
+        public override void OnEnter()
+        {
+            ResourceMapEntity rme = gameObject != null && gameObject.Value != null ? gameObject.Value.GetComponent<ResourceMapEntity>() : null;
+
+
+
+            if (rme != null)
+            {
+                rme.ToggleEnabled(true);
+                rme.eventOnDisabled = false;
+            }
+
+
+            Finish();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Game;
+using Game.Services;
+using UniRx;
+using uFrame.Attributes;
+using uFrame.IOC;
+using uFrame.Kernel;
+using uFrame.MVVM;
+using UnityEngine;
+
+
+namespace Game.Classes
+{
+    public class SetEnableEvent
+    {
+        public bool enabled;
+        public string guid;
+    }
+
+    public class SetArrorEvent
+    {
+        public bool enabled;
+        public string guid;
+    }
+}

@@ -1,0 +1,49 @@
+using UnityEngine;
+using UniRx;
+using UnityEngine.SocialPlatforms;
+using uFrame.Kernel;
+using Game.Components;
+using Game.Controllers;
+using uFrame.IOC;
+using DG.Tweening;
+
+namespace Game.Services
+{
+    public class LevelGameStart
+    {
+        public LevelGameStart()
+        {
+        }
+    }
+
+    public class LevelGamePreStart
+    {
+        public LevelGamePreStart()
+        {
+        }
+    }
+
+    public class FinalLevelGame
+    {
+        public FinalLevelGame()
+        {
+        }
+    }
+
+    public class LevelGameWin
+    {
+        public LevelGameWin()
+        {
+        }
+
+        public bool lose { get; set; }
+    }
+
+    public class LevelGameLose
+    {
+        public LevelGameLose()
+        {
+            
+        }
+    }
+}
