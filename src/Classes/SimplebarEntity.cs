@@ -1,4 +1,3 @@
-using Game.Interfaces;
 using UnityEngine;
 using UnityEngine.UI;
 

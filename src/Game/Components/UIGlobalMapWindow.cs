@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
 using uFrame.Kernel;
-using uFrame.MVVM;
 using Assets;
 using Assets.Game.Components;
 using System.Linq;
-using Assets.UI.Components;
 using Game.Services;
 using UnityEngine.UI;
 using Game.Classes;

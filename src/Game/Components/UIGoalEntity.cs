@@ -4,8 +4,6 @@ using UnityEngine.EventSystems;
 using Game.Classes.Goals;
 using Game.Services;
 using uFrame.Kernel;
-using uFrame.MVVM;
-using Assets.Game.Scripts;
 
 namespace Game.Components
 {

@@ -2,12 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using uFrame.Kernel;
 using uFrame.IOC;
-using uFrame.MVVM.Services;
-using uFrame.Attributes;
-using uFrame.MVVM.ViewModels;
-using uFrame.MVVM;
 using Game.Services;
-using Media.Classes;
 
 namespace Game.Components
 {

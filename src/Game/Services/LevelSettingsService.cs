@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using uFrame.Kernel;
-using uFrame.MVVM.Services;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

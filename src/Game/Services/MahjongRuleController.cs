@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Linq;
 using Game.Classes;
-using Game.Classes.ControlComponents;
 using Game.Components;
-using Game.Enums;
 using uFrame.IOC;
 using uFrame.Kernel;
 using UniRx;

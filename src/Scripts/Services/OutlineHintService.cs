@@ -65,7 +65,7 @@ namespace Game.Services
 
         void Show(IOutlineHintable target)
         {
-            if (target.GetHintType() == OutlineHintTypes.None)
+            if (target.GetHintType() == eHintType.None)
                 return;
             for (int i = 0; i < entities.Count; i++)
             {

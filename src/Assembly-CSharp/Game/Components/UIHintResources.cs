@@ -1,7 +1,6 @@
 namespace Game.Components
 {
     using Game.Classes;
-    using Game.Interfaces;
     using Game.Services;
     using System;
     using uFrame.Kernel;

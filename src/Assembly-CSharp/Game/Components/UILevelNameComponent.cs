@@ -2,7 +2,6 @@ namespace Game.Components
 {
     using System;
     using uFrame.Kernel;
-    using uFrame.Unity;
     using UniRx;
     using UnityEngine;
     using UnityEngine.UI;

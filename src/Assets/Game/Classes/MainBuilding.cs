@@ -88,13 +88,13 @@ namespace Game.Classes
 
         public override void EnterWorker(WorkerEntity worker)
         {
-            if (worker.workerType == WorkerEntity.eWorkerType.NORMAL)
+            if (worker.workerType == WorkerEntity.eWorkerType.WORKER)
                 base.EnterWorker(worker);
         }
 
         public override void ExitWorker(WorkerEntity worker)
         {
-            if (worker.workerType == WorkerEntity.eWorkerType.NORMAL)
+            if (worker.workerType == WorkerEntity.eWorkerType.WORKER)
                 base.ExitWorker(worker);
         }
 

@@ -1,5 +1,4 @@
 using Game.Classes;
-using Game.Interfaces;
 using uFrame.IOC;
 using uFrame.Kernel;
 using UniRx;

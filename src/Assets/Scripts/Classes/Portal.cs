@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Game;
 using Game.Classes;
-using Game.Model;
 using Game.Classes.Path;
 
 namespace Game.Classes

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using UniRx;
 using Game.Components;
-using Game.Interfaces;
 using Game.Services;
 
 namespace Game.Classes
@@ -582,7 +581,7 @@ namespace Game.Classes
         {
             eventOnDisabled = true;
             float delay = GetInteractCount();
-            if (taskStatus == Task.eTaskStatus.NO_TASK)
+            if (taskStatus == Task.eTaskStatus.PENDING)
             {
                 ShowTaskMarkerCmd showCmd = new ShowTaskMarkerCmd();
                 showCmd.target = this;
@@ -692,7 +691,7 @@ namespace Game.Classes
         {
             eventOnDisabled = false;
             float delay = GetInteractCount();
-            if (taskStatus == Task.eTaskStatus.NO_TASK)
+            if (taskStatus == Task.eTaskStatus.PENDING)
             {
                 ShowTaskMarkerCmd showCmd = new ShowTaskMarkerCmd();
                 showCmd.target = this;

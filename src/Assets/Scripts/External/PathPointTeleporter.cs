@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using Game;
 using Game.Classes;
-using Game.Model;
 using Game.Classes.Path;
 
 namespace Game.Classes

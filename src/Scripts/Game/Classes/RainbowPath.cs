@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Game.Services;
-using Game.UI;
-using iTween = Game.Helpers.iTween;
 
 namespace Game.Classes
 {

@@ -1,7 +1,6 @@
 using Game.Services;
 using uFrame.IOC;
 using UnityEngine;
-using iTween = Game.Helpers.iTween;
 
 namespace Game.Classes
 {

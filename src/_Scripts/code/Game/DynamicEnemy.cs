@@ -1,9 +1,7 @@
-using Invert;
 using UnityEngine;
 using System;
 using Game.Classes;
 using Game.Classes.CharacterActions;
-using Game.Interfaces;
 using Game.Services;
 using uFrame.Kernel;
 
@@ -253,7 +251,7 @@ namespace Game
         {
             switch(taskStatus)
             {
-                case Task.eTaskStatus.READY:
+                case Task.eTaskStatus.PENDING:
                 {
                     this.Publish(new ShowTaskMarkerCmd()
                     {

@@ -3,7 +3,6 @@ using Game.Classes.Pool;
 using Game.Services;
 using uFrame.Kernel;
 using UniRx;
-using uFrame.MVVM;
 
 namespace Game
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Game.Services;
+using UniRx;
 
 namespace Game.Classes
 {

@@ -1,9 +1,7 @@
 using System;
 using Game.Services;
-using uFrame.ProjectConfigurations.Attributes;
-using uFrame.Unity;
 using UnityEngine;
-using Invert;
+using UniRx;
 using System.Collections;
 using uFrame.Kernel;
 

@@ -2,10 +2,8 @@ using uFrame.Kernel;
 using uFrame.IOC;
 using UniRx;
 using UnityEngine;
-using uFrame.Attributes;
 using Game.Classes;
 using Game.Components;
-using Game.Signals;
 
 namespace Game.Services
 {

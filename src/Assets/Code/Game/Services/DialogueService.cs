@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Game.Classes;
 using System.Linq;
-using Game.Signals;
 using Game.Components;
 using Game.Services;
 

@@ -1,7 +1,6 @@
 using Game.Classes;
 using Game.Components;
 using Game.Services;
-using Game.Signals;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,12 +5,10 @@ using Game.Classes.Goals;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Game.Signals;
 using System.Collections;
 using Game.Components;
 using System.Linq;
 using Game.Classes;
-using Game.Commands;
 using Game.Services;
 using System;
 

@@ -4,7 +4,6 @@ using Game;
 using Game.Classes.Path;
 using UnityEngine;
 using System.Collections;
-using Invert.Common;
 
 namespace Game
 {

@@ -1,5 +1,4 @@
  using Game.Classes;
- using Game.Interfaces;
 using Game.Services;
 using UnityEngine;
 using uFrame.Kernel;

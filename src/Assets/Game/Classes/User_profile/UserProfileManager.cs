@@ -78,7 +78,7 @@ namespace Game.Classes
             string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             string prefix = "DalvetraEntertainment/DalvetraStargaze/{0}/{1}/";
             prefix = string.Format(prefix, "VikingBrothers3", "CE");
-            dir = Path.Combine(dir, prefix);
+            dir = System.IO.Path.Combine(dir, prefix);
 
             if (!Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
@@ -93,7 +93,7 @@ namespace Game.Classes
             if (!Directory.Exists(ProfilesPath))
                 Directory.CreateDirectory(ProfilesPath);
 
-            return Path.Combine(ProfilesPath, profileFile);
+            return System.IO.Path.Combine(ProfilesPath, profileFile);
         }
 		
 		#region ErrorSystem

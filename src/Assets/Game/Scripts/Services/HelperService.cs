@@ -5,15 +5,8 @@ using System.Collections.Generic;
 using uFrame.Kernel;
 using Game.Classes.Path;
 using Game.Components;
-using Game.Interfaces;
 using Game.Classes;
-using Game.Controllers;
 using uFrame.IOC;
-using Game.Services.DialogueServiceTree;
-using DG.Tweening;
-using uFrame.Logic.Bindings;
-using uFrame.MVVM;
-using uFrame.Serialization.MultiThreading;
 
 namespace Game.Services
 {
@@ -183,7 +176,7 @@ namespace Game.Services
             List<FootstepEntity> markers = new List<FootstepEntity>();
             if (path != null)
             {
-                Vector3[] points = path.GetPathToBlocker();
+                Vector3[] points = path.GetPathToBlocker(0.3f);
                 for (int i = 0; i < points.Length - 1; i++)
                 {
                     float rotation = 0f;

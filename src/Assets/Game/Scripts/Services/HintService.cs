@@ -1,8 +1,6 @@
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using ModestTree;
 using uFrame.Kernel;
 using Game.Components;
 using Game.Classes;

@@ -7,7 +7,6 @@ using Game;
 using Game.Classes;
 using Game.Components;
 using Game.Services;
-using Strategy;
 using uFrame.Kernel;
 using UnityEngine;
 using UniRx;

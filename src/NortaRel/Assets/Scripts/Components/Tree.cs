@@ -1,6 +1,5 @@
 using UnityEngine;
 using Game.Classes;
-using Invert.Common;
 
 namespace Game.Components
 {

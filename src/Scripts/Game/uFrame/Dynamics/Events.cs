@@ -1,10 +1,8 @@
 using Game;
 using Game.Services;
 using UniRx;
-using uFrame.Attributes;
 using uFrame.IOC;
 using uFrame.Kernel;
-using uFrame.MVVM;
 using UnityEngine;
 
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Game.Classes.Path;
 using Game.Services;
+using UniRx;
 using UnityEngine;
 
 namespace Game.Classes

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Game.Classes.CharacterActions;
-using Game.Interfaces;
 using Game.Classes;
 using Game.Services;
 using uFrame.Kernel;

@@ -1,4 +1,3 @@
-using Game.Interfaces;
 using Game.Services;
 using UnityEngine;
 

@@ -2,9 +2,7 @@ using Game.Services;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
-using uFrame.Attributes;
 using uFrame.Kernel;
-using uFrame.Serialization;
 using UniRx;
 
 namespace Game.Components

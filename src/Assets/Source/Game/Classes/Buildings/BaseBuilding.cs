@@ -5,7 +5,7 @@ using Game.Utils;
 using UnityEngine;
 using System;
 using uFrame.Kernel;
-using uFrame.Serialization;
+using UniRx;
 
 namespace Game.Classes {
     public class BaseBuilding : ResourceMapEntity {

@@ -4,10 +4,8 @@ namespace Game.Services {
     using System.Collections.Generic;
     using UniRx;
     using UnityEngine;
-    using uFrame;
     using uFrame.IOC;
     using uFrame.Kernel;
-    using uFrame.MVVM.Services;
 
     public class BackgroundPlayerService : SystemServiceMonoBehavior {
         private BackgroundAudio[] clips;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UniRx;
 using UnityEngine;
-using uFrame;
 using uFrame.Kernel;
-using uFrame.Configuration;
 using Game.Services;
 using Game.Classes;
 using uFrame.IOC;
-using uFrame.Attributes;
 
 namespace Game.Services
 {

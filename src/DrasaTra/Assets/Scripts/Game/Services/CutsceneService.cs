@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using UniRx;
 using UnityEngine;
-using uFrame;
 using uFrame.Kernel;
-using uFrame.Configuration;
 using Game.Services;
 using Game.Classes;
 using uFrame.IOC;
-using uFrame.Attributes;
 
 namespace Game.Services
 {

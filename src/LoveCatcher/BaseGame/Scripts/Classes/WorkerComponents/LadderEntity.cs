@@ -2,7 +2,6 @@ using Game.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using uFrame.ECS;
 using UnityEngine;
 
 namespace Game.Classes

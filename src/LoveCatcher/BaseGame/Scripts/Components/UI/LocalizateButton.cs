@@ -1,4 +1,3 @@
-using Game.Managers;
 using System;
 using System.Linq;
 using UnityEngine;

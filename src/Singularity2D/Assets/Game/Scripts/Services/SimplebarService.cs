@@ -1,7 +1,6 @@
 using UnityEngine;
 using uFrame.Kernel;
 using Game.Classes;
-using Game.Interfaces;
 
 namespace Game.Services
 {

@@ -1,7 +1,4 @@
-using Game.Interfaces;
-using Game.Services.BillingService;
 using UniRx;
-using uFrame.Attributes;
 using uFrame.Kernel;
 using UnityEngine;
 

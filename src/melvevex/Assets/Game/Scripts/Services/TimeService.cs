@@ -1,11 +1,8 @@
 using UnityEngine;
 using UniRx;
-using UnityEngine.SocialPlatforms;
 using uFrame.Kernel;
 using Game.Components;
-using Game.Controllers;
 using uFrame.IOC;
-using DG.Tweening;
 
 namespace Game.Services
 {

@@ -1,0 +1,10 @@
+namespace Game.Classes
+{
+    public enum eGameMode
+    {
+        NONE,
+        CHALLENGE,
+        RELAX,
+        SUPERHARD
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game.Classes.Pool
+{
+    public interface IPoolable
+    {
+        string GetPoolName();
+        void OnPoolFetch();
+        void OnPoolRelease();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Game.Components
+{
+    public enum UIExtrasType
+    {
+        ConceptArt,
+        Wallpapers,
+        Music,
+        Other
+    }
+}
