@@ -97,6 +97,10 @@ public static class Program
         {
             Console.WriteLine("error: " + e.Message);
         }
+        catch (Exception e)
+        {
+            Console.WriteLine("Error: " + e.GetType().Name + ": " + e.Message);
+        }
         return true;
     }
 

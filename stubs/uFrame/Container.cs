@@ -14,7 +14,6 @@ namespace uFrame.IOC
     public interface IUFrameContainer
     {
         T Resolve<T>(string name = null, bool requireInstance = false, object[] args = null) where T : class;
-        void RegisterInstance(Type type, object instance, string name = null);
         void Inject(object obj);
     }
 
@@ -34,14 +33,9 @@ namespace uFrame.IOC
             return instances.TryGetValue(new KeyValuePair<Type, string>(type, name), out instance) ? instance : null;
         }
 
-        public void RegisterInstance(Type type, object instance, string name = null)
+        internal void RegisterInstance(Type type, object instance, string name = null)
         {
             instances[new KeyValuePair<Type, string>(type, name)] = instance;
-        }
-
-        internal bool IsRegistered(Type type)
-        {
-            return instances.ContainsKey(new KeyValuePair<Type, string>(type, null));
         }
 
         public void Inject(object obj)

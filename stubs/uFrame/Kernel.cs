@@ -17,19 +17,17 @@ namespace uFrame.Kernel
     {
         public static void RegisterService(this IUFrameContainer container, ISystemService service)
         {
-            var t = service.GetType();
-            container.RegisterInstance(t, service);
-            var known = container as UFrameContainer;
-            for (t = t.BaseType; t != typeof(SystemService) && t != typeof(SystemServiceMonoBehavior) && t != null; t = t.BaseType)
+            var c = (UFrameContainer)container;
+            for (var t = service.GetType(); t != null && t != typeof(SystemService) && t != typeof(SystemServiceMonoBehavior); t = t.BaseType)
             {
-                if (known == null || !known.IsRegistered(t))
+                if (t == service.GetType() || c.Resolve(t) == null)
                 {
-                    container.RegisterInstance(t, service);
+                    c.RegisterInstance(t, service);
                 }
             }
-            if (known != null && !known.Services.Contains(service))
+            if (!c.Services.Contains(service))
             {
-                known.Services.Add(service);
+                c.Services.Add(service);
             }
         }
     }

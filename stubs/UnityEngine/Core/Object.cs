@@ -56,7 +56,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             var o = other as Object;
-            if (other != null && o == null)
+            if (other != null && ReferenceEquals(o, null))
             {
                 return false;
             }

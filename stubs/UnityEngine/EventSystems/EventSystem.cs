@@ -157,7 +157,6 @@ namespace UnityEngine.EventSystems
         public static void Click(GameObject target, int button)
         {
             Hover(target);
-            Player.Press(button);
             target = pointerOver;
             if (target == null)
             {

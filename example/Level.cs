@@ -1,0 +1,58 @@
+// The first level scene, set up in code: a GameScene root, its kernel with the level's services, the level UI
+// under Kernel/UICanvas and the map objects under World. Each area of the game adds its own part.
+using System.Collections.Generic;
+using Game;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    public class Level
+    {
+        public GameObject root, kernel, canvas, world;
+        public Camera camera;
+    }
+
+    static void RegisterLevels()
+    {
+        Player.AddScene("level_1", () => BuildLevel("level_1", 1));
+    }
+
+    static void BuildLevel(string name, int number)
+    {
+        var l = new Level();
+        l.camera = Camera();
+        EventSystemObject();
+        l.root = Obj(name);
+        Add<GameScene>(l.root, s =>
+        {
+            s.Name = name;
+            s.Settings.levelNumber = number;
+        });
+        l.kernel = Kernel();
+        l.canvas = UI("UICanvas", l.kernel.transform);
+        l.world = Obj("World");
+        LevelFlow(l);
+        LevelInput(l);
+        LevelEconomy(l);
+        LevelGoals(l);
+        LevelBuildings(l);
+        LevelObstacles(l);
+        LevelCreatures(l);
+        LevelSpells(l);
+        LevelTutorial(l);
+        LevelSound(l);
+        LevelHelpers(l);
+    }
+
+    static partial void LevelFlow(Level l);
+    static partial void LevelInput(Level l);
+    static partial void LevelEconomy(Level l);
+    static partial void LevelGoals(Level l);
+    static partial void LevelBuildings(Level l);
+    static partial void LevelObstacles(Level l);
+    static partial void LevelCreatures(Level l);
+    static partial void LevelSpells(Level l);
+    static partial void LevelTutorial(Level l);
+    static partial void LevelSound(Level l);
+    static partial void LevelHelpers(Level l);
+}

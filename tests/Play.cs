@@ -1,0 +1,66 @@
+// Starts the game for the tests through the example player's scene setups, and captures what it prints.
+using System;
+using System.IO;
+using Game.Services;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Play
+{
+    static readonly StringWriter output = new StringWriter();
+
+    static Play()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+        while (!File.Exists("Game.slnx"))
+        {
+            Directory.SetCurrentDirectory("..");
+        }
+        Console.SetOut(output);
+        Scenes.Register();
+    }
+
+    public static Sprite SplashSprite;
+
+    // Boots through splash and init to the main menu, once per test run.
+    public static void Boot()
+    {
+        if (PreloaderService.instance == null)
+        {
+            SceneManager.LoadScene("splash");
+            Player.Frame();
+            Player.Frame();
+            SplashSprite = GameObject.Find("splash").GetComponent<UnityEngine.UI.Image>().sprite;
+            Player.Run(10);
+        }
+    }
+
+    public static void Load(string scene)
+    {
+        Boot();
+        SceneManager.LoadScene(scene);
+        Player.Frame();
+    }
+
+    // Runs the player's commands and returns what the game printed meanwhile.
+    public static string Run(params string[] commands)
+    {
+        Boot();
+        var start = output.GetStringBuilder().Length;
+        foreach (var c in commands)
+        {
+            Program.Run(c);
+        }
+        return output.ToString().Substring(start);
+    }
+
+    public static T Find<T>(string path) where T : Component
+    {
+        var go = Player.Find(path);
+        Assert.True(go != null, "no object at " + path);
+        return go.GetComponent<T>();
+    }
+}
