@@ -1,7 +1,9 @@
 // The first level scene, set up in code: a GameScene root, its kernel with the level's services, the level UI
 // under Kernel/UICanvas and the map objects under World. Each area of the game adds its own part.
-using System.Collections.Generic;
+using System;
 using Game;
+using Game.Services;
+using Assets.Game.Services;
 using UnityEngine;
 
 public static partial class Scenes
@@ -10,6 +12,24 @@ public static partial class Scenes
     {
         public GameObject root, kernel, canvas, world;
         public Camera camera;
+    }
+
+    // The level's services, children of its kernel; each area's part sets up the objects and fields they use.
+    public static readonly Type[] Services =
+    {
+        typeof(LevelSettingsService), typeof(LevelRuleController), typeof(LevelTimeService), typeof(ScoreService), typeof(PauseService),
+        typeof(InputService), typeof(HintService), typeof(HelperService), typeof(PoolService),
+        typeof(ResourceManager), typeof(TaskService), typeof(WorkerManager), typeof(TaskMarkerService), typeof(FXService),
+        typeof(FloatResourceVisualizer), typeof(FloatTextVisualizer), typeof(SimplebarService), typeof(RoundbarService),
+        typeof(ResourceUnderHeadService), typeof(ResourceCounterService), typeof(NpcMarkService), typeof(OutlineHintService),
+        typeof(GoalService), typeof(BuildingSleepService), typeof(SpellService), typeof(StormService),
+        typeof(DialogueService), typeof(TutorialService), typeof(CutsceneService), typeof(BackgroundPlayerService),
+        typeof(DebugService), typeof(BotService)
+    };
+
+    public static T Service<T>(Level l) where T : Component
+    {
+        return l.kernel.GetComponentInChildren<T>();
     }
 
     static void RegisterLevels()
@@ -28,7 +48,7 @@ public static partial class Scenes
             s.Name = name;
             s.Settings.levelNumber = number;
         });
-        l.kernel = Kernel();
+        l.kernel = Kernel(Services);
         l.canvas = UI("UICanvas", l.kernel.transform);
         l.world = Obj("World");
         LevelFlow(l);

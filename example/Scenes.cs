@@ -29,11 +29,17 @@ public static partial class Scenes
         Player.AddScene("init", Init);
         Player.AddScene("mainmenu", MainMenu);
         RegisterLevels();
-        RegisterAreas();
+        RegisterMap();
+        RegisterMahjong();
+        RegisterExtras();
+        RegisterPrefabs();
     }
 
-    // Further scenes (map, mahjong, titles, comics) and prefabs, each area in its own file.
-    static partial void RegisterAreas();
+    // Further scenes and prefabs, each area in its own file: the map scene, the mahjong level, titles and comics, shared prefabs.
+    static partial void RegisterMap();
+    static partial void RegisterMahjong();
+    static partial void RegisterExtras();
+    static partial void RegisterPrefabs();
 
     // Helpers: a world object, a UI object (with a RectTransform), a component with its fields set.
     public static GameObject Obj(string name, Transform parent = null)
