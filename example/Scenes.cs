@@ -166,9 +166,12 @@ public static partial class Scenes
         profile.AddComponent<CanvasGroup>();
         Add<UIProfileDisplay>(profile, d => d.profileName = Label("name", profile.transform));
         MenuWindows(canvas.transform);
+        MenuExtras(canvas.transform);
     }
 
+    // The main menu's windows: profiles, options, modes, chapters, prompts; and the extras and achievements windows.
     static partial void MenuWindows(Transform canvas);
+    static partial void MenuExtras(Transform canvas);
 
     public static Camera Camera()
     {
