@@ -14,15 +14,16 @@ public static partial class Scenes
         public Camera camera;
     }
 
-    // The level's services, children of its kernel; each area's part sets up the objects and fields they use.
+    // The level's services, children of its kernel, in the order they get the level's events (the pool before the
+    // services that register with it, the goals before the rules, whose briefing lists them); each area's part sets up the objects and fields they use.
     public static readonly Type[] Services =
     {
-        typeof(LevelSettingsService), typeof(LevelRuleController), typeof(LevelTimeService), typeof(ScoreService), typeof(PauseService),
-        typeof(InputService), typeof(HintService), typeof(HelperService), typeof(PoolService),
+        typeof(LevelSettingsService), typeof(LevelTimeService), typeof(ScoreService), typeof(PauseService),
+        typeof(InputService), typeof(HintService), typeof(PoolService), typeof(HelperService),
         typeof(ResourceManager), typeof(TaskService), typeof(WorkerManager), typeof(TaskMarkerService), typeof(FXService),
         typeof(FloatResourceVisualizer), typeof(FloatTextVisualizer), typeof(SimplebarService), typeof(RoundbarService),
         typeof(ResourceUnderHeadService), typeof(ResourceCounterService), typeof(NpcMarkService), typeof(OutlineHintService),
-        typeof(GoalService), typeof(BuildingSleepService), typeof(SpellService), typeof(StormService),
+        typeof(GoalService), typeof(LevelRuleController), typeof(BuildingSleepService), typeof(SpellService), typeof(StormService),
         typeof(DialogueService), typeof(TutorialService), typeof(CutsceneService), typeof(BackgroundPlayerService),
         typeof(DebugService), typeof(BotService)
     };

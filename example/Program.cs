@@ -136,18 +136,16 @@ public static class Program
         Player.MousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
     }
 
+    // The button goes down for a frame; a UI object gets its click as it comes up, as in Unity.
     static void Click(GameObject go, int button)
     {
+        Hover(go);
+        Player.Press(button);
+        Player.Frame();
         if (IsUI(go))
         {
             EventSystem.Click(go, button);
         }
-        else
-        {
-            Hover(go);
-            Player.Press(button);
-        }
-        Player.Frame();
     }
 
     static void Dump(GameObject go)
@@ -160,16 +158,17 @@ public static class Program
         }
     }
 
+    static readonly Type[] Engine = { typeof(UnityEngine.Object), typeof(Component), typeof(MonoBehaviour) };
+
     // A component or event with its public fields and properties, as the inspector would show them.
     static string Describe(object o)
     {
         var type = o.GetType();
         var members = type.GetFields(BindingFlags.Public | BindingFlags.Instance)
-            .Where(f => f.DeclaringType != typeof(Component) && f.DeclaringType != typeof(UnityEngine.Object))
+            .Where(f => Array.IndexOf(Engine, f.DeclaringType) < 0)
             .Select(f => f.Name + "=" + Show(() => f.GetValue(o)))
             .Concat(type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly != typeof(Component).Assembly || p.DeclaringType == type)
-                .Where(p => p.GetIndexParameters().Length == 0 && p.Name != "gameObject" && p.Name != "transform")
+                .Where(p => p.GetIndexParameters().Length == 0 && Array.IndexOf(Engine, p.DeclaringType) < 0)
                 .Select(p => p.Name + "=" + Show(() => p.GetValue(o, null))));
         return type.Name + " { " + string.Join(", ", members.ToArray()) + " }";
     }

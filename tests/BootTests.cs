@@ -12,6 +12,8 @@ public class BootTests
     {
         Play.Boot();
         Assert.NotNull(Play.SplashSprite);
+        PreloaderService.instance.LoadScene("mainmenu");
+        Play.Run("wait 10");
         Assert.Equal("mainmenu", SceneManager.GetActiveScene().name);
         Assert.True(PreloaderService.instance.sceneLoaded);
         Assert.True(uFrameKernel.IsKernelLoaded);

@@ -38,9 +38,12 @@ public static class Play
         }
     }
 
+    // Loads a scene as the player's `scene` command does, with no scene change of an earlier test still under way.
     public static void Load(string scene)
     {
         Boot();
+        PreloaderService.instance.StopAllCoroutines();
+        Time.timeScale = 1;
         SceneManager.LoadScene(scene);
         Player.Frame();
     }

@@ -115,6 +115,7 @@ public class iTween : MonoBehaviour
         if (!started)
         {
             Begin();
+            Apply(reverse ? 1f : 0f); // iTween's first update reports the start value
         }
         if (elapsed < time)
         {

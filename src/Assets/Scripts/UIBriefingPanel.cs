@@ -52,6 +52,7 @@ namespace Game.Components
         public void ShowWithCallback(Action callback,string header, string description, string[] goals)
         {
             closeCallback = callback;
+            Show();
 
             SetTextToChildTransforms("window/header_image/header_container/header_text",header);
             SetTextToChildTransforms("window/main_container/container/discription",description);
@@ -70,7 +71,6 @@ namespace Game.Components
             }
             
 
-            Show();
         }
 
         public override void Hide()

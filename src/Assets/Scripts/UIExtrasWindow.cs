@@ -49,7 +49,6 @@ namespace Game.Components
         {
             instance = this;
             base.Awake();
-            base.gameObject.SetActive(false);
             soundManager = SoundManager.GetInstance();
 
 
@@ -70,6 +69,7 @@ namespace Game.Components
             WindowToggle(this.defaultPanel);
 
             this.defaultHighlightedSprite = this.navigationButtons != null && this.navigationButtons.Length > 0 ? this.navigationButtons[0].spriteState.highlightedSprite : null;
+            base.gameObject.SetActive(false);
         }
         
         private T[] GetFiles<T>() where T : UnityEngine.Object
@@ -460,7 +460,7 @@ namespace Game.Components
             Toggle[] buttons = music != null ? music.GetComponentsInChildren<Toggle>() : null;
             if (buttons != null)
             {
-                Toggle button = buttons[GetCurrentPosition(type)];
+                Toggle button = buttons[GetCurrentPosition(UIExtrasType.Music)];
                 if(OptionsManager.MusicVolume <= 0)
                 {
                     UiSavePanelWindow window = UiSavePanelWindow.instance != null ? UiSavePanelWindow.instance : new UiSavePanelWindow();
@@ -501,7 +501,7 @@ namespace Game.Components
         public void GetAudio(Toggle[] buttons, bool playing, bool toggle = false)
         {
             bool isPlay = false;
-            int position = GetCurrentPosition(type);
+            int position = GetCurrentPosition(UIExtrasType.Music);
 
             for (int i = 0; i < buttons.Length; i++)
             {
@@ -522,7 +522,7 @@ namespace Game.Components
 
                     if (buttons[i].isOn && !audio.isPlaying)
                     {
-                        SetCurrentPosition(type, i);
+                        SetCurrentPosition(UIExtrasType.Music, i);
 
                         if (toggle)
                         {
@@ -543,7 +543,7 @@ namespace Game.Components
                 StartCoroutine(UnPausing());
             }
 
-            position = GetCurrentPosition(type);
+            position = GetCurrentPosition(UIExtrasType.Music);
             for (int i = 0; i < buttons.Length; i++)
             {
                 this.Select(buttons[i].GetComponentInChildren<UiExtrasToggleSelect>(), position == i);

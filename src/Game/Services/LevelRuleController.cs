@@ -71,6 +71,7 @@ namespace Game.Services
 
             OnEvent<LevelGameLose>().Subscribe((LevelGameLose e) =>
             {
+                uiLosePanel.Show();
             });
 
             OnEvent<LevelGameWin>().Subscribe(e =>

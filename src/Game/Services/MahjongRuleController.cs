@@ -48,6 +48,12 @@ namespace Game.Services
                     }
                 });
 
+            this.OnEvent<LevelGameLose>()
+                .Subscribe(e =>
+                {
+                    uiLosePanel.Show();
+                });
+
             this.OnEvent<LevelGameWin>()
                 .Subscribe(e =>
                 {

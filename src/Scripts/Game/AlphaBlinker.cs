@@ -30,7 +30,7 @@ public class AlphaBlinker : MonoBehaviour
 			startAlpha = Mathf.Max(startAlpha, MinAlpha);
 			UpdateStartColor(startAlpha);
 			float itweenTime = ((MaxAlpha - startAlpha) / (MaxAlpha - MinAlpha)) * CycleTime;
-			iTween.ValueTo(gameObject, iTween.Hash("from", 0, "to", 1, "onupdate", "OnAlphaUpdate", "time", itweenTime, "ignoretimescale", true, "oncomplete", "StartAlphaCycle"));
+			iTween.ValueTo(gameObject, iTween.Hash("from", startAlpha, "to", MaxAlpha, "onupdate", "OnAlphaUpdate", "time", itweenTime, "ignoretimescale", true, "oncomplete", "StartAlphaCycle"));
 		}
 		else
 		{

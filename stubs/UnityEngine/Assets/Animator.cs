@@ -42,6 +42,8 @@ namespace UnityEngine
         private static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         private readonly List<Layer> layers = new List<Layer> { new Layer { weight = 1f } };
+        private readonly Dictionary<int, float> lengths = new Dictionary<int, float>();
+        private readonly Dictionary<string, KeyValuePair<float, string>> events = new Dictionary<string, KeyValuePair<float, string>>();
         private float total;
         private float clock = -1f;
 
@@ -61,10 +63,11 @@ namespace UnityEngine
         }
 
         // Stand-in only: declares a state of the controller (the first one of a layer is its default state).
-        public void AddState(string name, int layer = 0)
+        public void AddState(string name, int layer = 0, float length = 1f)
         {
             Layer l = GetLayer(layer);
             int hash = StringToHash(name);
+            lengths[hash] = length;
             if (l.states.Count == 0)
             {
                 l.state = hash;
@@ -128,7 +131,7 @@ namespace UnityEngine
             Layer l = GetLayer(layerIndex);
             string name;
             names.TryGetValue(l.state, out name);
-            return new AnimatorStateInfo { name = name, fullPathHash = l.state, length = 1f, normalizedTime = l.time };
+            return new AnimatorStateInfo { name = name, fullPathHash = l.state, length = lengths.ContainsKey(l.state) ? lengths[l.state] : 1f, normalizedTime = l.time };
         }
 
         public bool HasState(int layerIndex, int stateID)
@@ -176,6 +179,31 @@ namespace UnityEngine
         public void SetBool(string name, bool value)
         {
             parameters[name] = value;
+            if (value)
+            {
+                Fire(name);
+            }
+        }
+
+        // Stand-in only: an animation event of the clip that the bool or trigger `parameter` starts: `function` is called on the object's scripts `time` s after it is set.
+        public void AddEvent(string parameter, float time, string function)
+        {
+            events[parameter] = new KeyValuePair<float, string>(time, function);
+        }
+
+        private void Fire(string parameter)
+        {
+            KeyValuePair<float, string> e;
+            if (events.TryGetValue(parameter, out e))
+            {
+                foreach (var b in gameObject.GetComponents<MonoBehaviour>())
+                {
+                    if (b.GetType().GetMethod(e.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)
+                    {
+                        Player.invokes.Add(new Player.Invocation { owner = b, method = e.Value, due = Time.now + e.Key, rate = -1f });
+                    }
+                }
+            }
         }
 
         public void SetFloat(string name, float value)
@@ -186,6 +214,7 @@ namespace UnityEngine
         public void SetTrigger(string name)
         {
             parameters[name] = true;
+            Fire(name);
         }
     }
 }

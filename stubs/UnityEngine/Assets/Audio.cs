@@ -15,9 +15,24 @@ namespace UnityEngine
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
         }
 
+        private float[] pcm;
+
         public bool GetData(float[] data, int offsetSamples)
         {
             System.Array.Clear(data, 0, data.Length);
+            int from = offsetSamples * channels;
+            if (pcm != null && from < pcm.Length)
+            {
+                System.Array.Copy(pcm, from, data, 0, System.Math.Min(data.Length, pcm.Length - from));
+            }
+            return true;
+        }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            pcm = pcm ?? new float[samples * channels];
+            int from = offsetSamples * channels;
+            System.Array.Copy(data, 0, pcm, from, System.Math.Max(0, System.Math.Min(data.Length, pcm.Length - from)));
             return true;
         }
     }
@@ -71,10 +86,13 @@ namespace UnityEngine
             playing = clip != null;
             paused = false;
             played = 0f;
+            Log("play", playing);
         }
 
         public void Stop()
         {
+            Advance();
+            Log("stop", playing);
             playing = false;
             paused = false;
         }
@@ -82,13 +100,24 @@ namespace UnityEngine
         public void Pause()
         {
             Advance();
+            Log("pause", playing && !paused);
             paused = true;
         }
 
         public void UnPause()
         {
             Advance();
+            Log("unpause", playing && paused);
             paused = false;
+        }
+
+        // Stand-in only: what would be heard, one line per change.
+        private void Log(string what, bool changed)
+        {
+            if (changed)
+            {
+                Debug.Log("audio " + what + " " + (clip != null ? clip.name : "null") + (what == "play" ? " volume=" + volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + (loop ? " loop" : "") + (outputAudioMixerGroup != null ? " " + outputAudioMixerGroup.name : "") : ""));
+            }
         }
     }
 }

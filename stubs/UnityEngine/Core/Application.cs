@@ -153,7 +153,17 @@ namespace UnityEngine
                 if (b.Length >= 44)
                 {
                     int channels = Math.Max(1, (int)BitConverter.ToInt16(b, 22)), bits = Math.Max(8, (int)BitConverter.ToInt16(b, 34));
-                    asset = AudioClip.Create(name, (b.Length - 44) / (channels * bits / 8), channels, BitConverter.ToInt32(b, 24), false);
+                    var clip = AudioClip.Create(name, (b.Length - 44) / (channels * bits / 8), channels, BitConverter.ToInt32(b, 24), false);
+                    if (bits == 16)
+                    {
+                        var pcm = new float[(b.Length - 44) / 2];
+                        for (int i = 0; i < pcm.Length; i++)
+                        {
+                            pcm[i] = BitConverter.ToInt16(b, 44 + 2 * i) / 32768f;
+                        }
+                        clip.SetData(pcm, 0);
+                    }
+                    asset = clip;
                 }
             }
             if (asset != null)
@@ -200,7 +210,11 @@ namespace UnityEngine
         Space = 32,
         Alpha1 = 49,
         Alpha2 = 50,
-        Alpha3 = 51
+        Alpha3 = 51,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Mouse0 = 323,
+        Mouse1 = 324
     }
 
     public static class Input
@@ -222,7 +236,7 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return Player.buttonsDown.Contains(button);
+            return Player.buttonsDown.Contains(button) || Player.keysDown.Contains(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButtonUp(int button)

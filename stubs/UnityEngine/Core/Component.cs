@@ -165,6 +165,7 @@ namespace UnityEngine
         internal object wait;
         internal int frame;
         internal double until;
+        internal long seq;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

@@ -204,9 +204,9 @@ namespace UnityEngine
             return m_Components.OfType<T>().ToArray();
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            return GetComponentsInChildren<T>(false).FirstOrDefault();
+            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>()

@@ -36,9 +36,10 @@ namespace UnityEngine
         internal static bool inFrame;
         static string pendingScene;
         static AsyncOperation pendingOp;
+        static long waitSeq;
 
         public static Vector3 MousePosition { get; set; }
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
 
         public static GameObject[] Roots
         {
@@ -237,7 +238,8 @@ namespace UnityEngine
 
         static void RunCoroutines(bool endOfFrame)
         {
-            foreach (var c in coroutines.ToArray())
+            // As Unity's delayed calls: what is due goes on in the order its wait was set.
+            foreach (var c in coroutines.OrderBy(x => x.seq).ToArray())
             {
                 if (!c.done && !c.owner)
                 {
@@ -334,6 +336,7 @@ namespace UnityEngine
                     continue;
                 }
                 c.wait = y;
+                c.seq = ++waitSeq;
                 c.frame = Time.frameCount;
                 if (y is WaitForEndOfFrame && !inFrame)
                 {
@@ -485,7 +488,7 @@ namespace UnityEngine
                 return;
             }
             obj.m_Destroyed = true;
-            if (comp != null)
+            if ((object)comp != null)
             {
                 comp.m_GameObject.m_Components.Remove(comp);
             }

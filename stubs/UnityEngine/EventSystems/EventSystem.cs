@@ -96,6 +96,12 @@ namespace UnityEngine.EventSystems
             {
                 selected = null;
             }
+            var slider = this == current && selected != null ? selected.GetComponent<Slider>() : null;
+            int move = Input.GetKeyDown(KeyCode.RightArrow) ? 1 : Input.GetKeyDown(KeyCode.LeftArrow) ? -1 : 0;
+            if (slider != null && move != 0 && slider.IsInteractable())
+            {
+                slider.Move(move);
+            }
         }
 
         public bool IsPointerOverGameObject()

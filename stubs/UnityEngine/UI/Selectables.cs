@@ -126,7 +126,14 @@ namespace UnityEngine.UI
 
         public float minValue = 0f;
         public float maxValue = 1f;
+        public bool wholeNumbers;
         public SliderEvent onValueChanged = new SliderEvent();
+
+        // The input module's move event (arrow keys) on the selected slider.
+        internal void Move(int direction)
+        {
+            value += direction * (wholeNumbers ? 1f : (maxValue - minValue) * 0.1f);
+        }
 
         public float value
         {

@@ -156,7 +156,6 @@ namespace Game.Components
             instance = this;
             this.inputService = uFrame.Kernel.uFrameKernel.Container.Resolve<InputService>(null, false, new object[0]);
             base.Awake();
-            base.gameObject.SetActive(false);
             this.sprites = this.GetFiles<Sprite>("StrategyGuide/");
             this.buttons = new UIGuideButton[this.sprites.Length];
             if (this.content.defaultLevel != null)
@@ -178,6 +177,7 @@ namespace Game.Components
             {
                 this.ButtonToggle(this.buttons[0]);
             }
+            base.gameObject.SetActive(false);
         }
 
         public void Start()

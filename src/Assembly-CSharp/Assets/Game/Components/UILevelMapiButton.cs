@@ -107,7 +107,7 @@ namespace Assets.Game.Components
                     localPosition.z = this.levelHint.transform.localPosition.z;
                 }
                 this.levelHint.transform.localPosition = localPosition;
-                UnityEngine.UI.Text componentInChildren = this.levelHint.GetComponentInChildren<UnityEngine.UI.Text>();
+                UnityEngine.UI.Text componentInChildren = this.levelHint.GetComponentInChildren<UnityEngine.UI.Text>(true);
                 if (componentInChildren != null)
                 {
                     componentInChildren.text = TR._(string.Format("{0}{1}.hint", this.sceneName, this.levelNum));

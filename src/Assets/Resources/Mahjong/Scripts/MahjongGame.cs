@@ -103,7 +103,7 @@ public class MahjongGame : MonoBehaviour{
             SoundManager.GetInstance().PlaySound(transform.position, "mahjong_win");
 		    uFrameKernel.Instance.Publish(new LevelGameWin());
 		}
-		if(!CheckResolvability()){
+		if(ChipsNumber != 0 && !CheckResolvability()){
             SoundManager.GetInstance().PlaySound(transform.position, "chips_shuffle");
 			ShuffleLayers();
 		}

@@ -108,7 +108,7 @@ public class UISpellPanel : uFrameComponent
                         slots[mEvent.index].active.fillAmount = mEvent.isActive ? 0 : 1;
                         if (slots[mEvent.index].state != UISpellSlot.eState.RUNNING)
                         {
-                            slots[mEvent.index].SetState(mEvent.isActive ? UISpellSlot.eState.AVAILABLE : UISpellSlot.eState.UNAVAILABLE);
+                            slots[mEvent.index].SetState(mEvent.isActive ? UISpellSlot.eState.UNAVAILABLE : UISpellSlot.eState.AVAILABLE);
                             if (!mEvent.isActive)
                             {
                                 Game.Services.SoundManager.GetInstance().PlaySound("bonus_ready");

@@ -1,4 +1,6 @@
+using Game.Classes;
 using uFrame.Kernel;
+using UniRx;
 
 namespace Game.Services
 {
@@ -21,6 +23,21 @@ namespace Game.Services
             public string icon;
             public int maxCount;
             public int currentCount;
+        }
+
+        public override void Setup()
+        {
+            base.Setup();
+            this.OnEvent<AchievementCounterEvent>().Subscribe(x =>
+            {
+                var profileManager = UserProfileManager.GetInstance();
+                var profile = profileManager != null ? profileManager.GetCurrentProfile(true) : null;
+                if (profile != null && !string.IsNullOrEmpty(x.ev))
+                {
+                    profile.IncreaseCounter(x.ev, x.count);
+                    profileManager.Save();
+                }
+            });
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Game.Services {
             for (int i = 0; i < this.waitingClips.Count; i++) {
                 var clip = this.waitingClips[i];
                 var baseClip = this.clips[clip.index];
-                var audioSource = clip.currentPlaying != null ? clip.currentPlaying.GetSource() : null;
+                var audioSource = clip.currentPlaying != null && SoundManager.GetInstance().playingSounds.Contains(clip.currentPlaying) ? clip.currentPlaying.GetSource() : null;
                 var soundVolume = Mathf.Clamp01(baseClip.volume);
                 if (!inPause && soundPaused) {
                     if (audioSource != null) {

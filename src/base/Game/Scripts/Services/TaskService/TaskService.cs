@@ -286,7 +286,7 @@ namespace Game
                 for (int i = 0; i < taskTarget.GetWorkerCount(); i++)
                 {
                     SoundManager.GetInstance().PlaySound("assign");
-                    taskList.Add(new Task(taskTarget, i, taskTarget.GetRequire()));
+                    taskList.Add(new Task(taskTarget, i, i == 0 ? taskTarget.GetRequire() : new Resource[0]));
                 }
 
                 if (taskList.Count == 5)
