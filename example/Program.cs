@@ -129,6 +129,8 @@ public static class Program
     {
         if (IsUI(go))
         {
+            // An overlay canvas's objects stand at their screen position.
+            Player.MousePosition = go.transform.position;
             EventSystem.Hover(go);
             return;
         }

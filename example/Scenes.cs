@@ -152,6 +152,11 @@ public static partial class Scenes
         EventSystemObject();
         Kernel();
         var canvas = UI("Canvas");
+        Add<MusicPlaylist>(Obj("music"), m =>
+        {
+            m.tracks = new[] { "menu_theme" };
+            m.volume = new[] { 1f };
+        });
         var menu = Add<MainMenuController>(Obj("MainMenu"), m =>
         {
             m.levelName = "map";

@@ -20,6 +20,7 @@ public static class Play
             Directory.SetCurrentDirectory("..");
         }
         Console.SetOut(output);
+        UnityEngine.Random.InitState(1);
         Scenes.Register();
     }
 
