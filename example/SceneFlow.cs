@@ -86,15 +86,7 @@ public static partial class Scenes
         pause.btnMap = button("map");
         pause.btnMenu = button("menu");
 
-        w = FlowWindow("ui-prompt-window", ui);
-        var prompt = w.parent.gameObject.AddComponent<UIPromptWindow>();
-        Label("Text", UI("list", w).transform);
-        ButtonTo("ok", w, prompt, "Ok");
-        ButtonTo("cancel", w, prompt, "Cancel");
-
-        w = FlowWindow("ui-options-window", ui);
-        var options = w.parent.gameObject.AddComponent<UIOptionsWindow>();
-        ButtonTo("apply", w, options, "Apply");
-        ButtonTo("discard", w, options, "Discard");
+        PromptWindow("ui-prompt-window", ui);
+        OptionsWindow("ui-options-window", ui);
     }
 }

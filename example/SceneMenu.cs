@@ -44,15 +44,7 @@ public static partial class Scenes
         ButtonTo("ok", w, mode, "Select");
         ButtonTo("close", w, mode, "Hide");
 
-        var options = MenuWindow<UIOptionsWindow>("Options", canvas);
-        w = options.transform.Find("window");
-        options.musicSlider = MenuSlider("music", w);
-        options.sfxSlider = MenuSlider("sfx", w);
-        options.fullscreenToggle = MenuControl<Toggle>("fullscreen", w);
-        options.tutorialToggle = MenuControl<Toggle>("tutorial", w);
-        options.systemCursorToggle = MenuControl<Toggle>("cursor", w);
-        ButtonTo("apply", w, options, "Apply");
-        ButtonTo("discard", w, options, "Discard");
+        OptionsWindow("Options", canvas);
 
         var chapter = MenuWindow<UiSelectChapter>("SelectChapter", canvas);
         w = chapter.transform.Find("window");
@@ -65,14 +57,36 @@ public static partial class Scenes
         Label("Text", UI("list", message.transform.Find("window")).transform);
         ButtonTo("ok", message.transform.Find("window"), message, "Ok");
 
-        var prompt = MenuWindow<UIPromptWindow>("Prompt", canvas);
-        Label("Text", UI("list", prompt.transform.Find("window")).transform);
-        ButtonTo("ok", prompt.transform.Find("window"), prompt, "Ok");
-        ButtonTo("cancel", prompt.transform.Find("window"), prompt, "Cancel");
+        PromptWindow("Prompt", canvas);
 
         var save = MenuWindow<UiSavePanelWindow>("SavePanel", canvas);
         save.text = Label("Text", UI("list", save.transform.Find("window")).transform, "{0}");
         ButtonTo("ok", save.transform.Find("window"), save, "Ok");
+    }
+
+    // The options and prompt windows, in the main menu and in a level's pause menu.
+    static UIOptionsWindow OptionsWindow(string name, Transform canvas)
+    {
+        var options = MenuWindow<UIOptionsWindow>(name, canvas);
+        var w = options.transform.Find("window");
+        options.musicSlider = MenuSlider("music", w);
+        options.sfxSlider = MenuSlider("sfx", w);
+        options.fullscreenToggle = MenuControl<Toggle>("fullscreen", w);
+        options.tutorialToggle = MenuControl<Toggle>("tutorial", w);
+        options.systemCursorToggle = MenuControl<Toggle>("cursor", w);
+        ButtonTo("apply", w, options, "Apply");
+        ButtonTo("discard", w, options, "Discard");
+        return options;
+    }
+
+    static UIPromptWindow PromptWindow(string name, Transform canvas)
+    {
+        var prompt = MenuWindow<UIPromptWindow>(name, canvas);
+        var w = prompt.transform.Find("window");
+        Label("Text", UI("list", w).transform);
+        ButtonTo("ok", w, prompt, "Ok");
+        ButtonTo("cancel", w, prompt, "Cancel");
+        return prompt;
     }
 
     static T MenuWindow<T>(string name, Transform canvas) where T : Component

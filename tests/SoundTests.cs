@@ -89,8 +89,9 @@ public class SoundTests
     public void SoundsWaitWhileTheGameIsPausedAndTimedLoopsStopOnTime()
     {
         Play.Load("level_1");
-        Play.Run("frames 2");
         var sm = SoundManager.GetInstance();
+        sm.StopMusic();
+        Play.Run("frames 2");
         var loop = sm.PlaySound("assign", true, 1f);
         Assert.Contains("audio pause assign", Play.Run("key Escape", "wait 3"));
         Assert.Contains(loop, sm.playingSounds);
