@@ -55,7 +55,7 @@ namespace Game.Classes
             var weight = float.MinValue;
             for (int i = 0; i < worker.mover.animator.layerCount; i++)
             {
-                if (weight > worker.mover.animator.GetLayerWeight(i))
+                if (weight <= worker.mover.animator.GetLayerWeight(i))
                 {
                     weight = worker.mover.animator.GetLayerWeight(i);
                     currentLayer = i;
@@ -129,7 +129,7 @@ namespace Game.Classes
                 worker.transform.position = point.transform.position;
                 worker.mover.TogglePause(false);
             }
-            worker.miscShadow.enabled = false;
+            worker.miscShadow.enabled = true;
 
             worker.isOnLadder = false;
 
