@@ -21,6 +21,12 @@ public class TraderEntity : NPCCharacterEntity
         }
     }
 
+    public override void OnTaskFinished()
+    {
+        base.OnTaskFinished();
+        LoadConfig();
+    }
+
     public override void OnTaskStatus(Game.Task.eTaskStatus taskStatus)
     {
         if (taskStatus == Game.Task.eTaskStatus.RUNNING && !string.IsNullOrEmpty(interactAnimationName))

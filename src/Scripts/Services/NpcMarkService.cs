@@ -59,8 +59,8 @@ namespace Game.Services
 
         void OnHideMarker(HideNPCMarker cmd)
         {
-            var target = marks[cmd.target.guid];
-            if (target != null)
+            NpcMarkEntity target;
+            if (marks.TryGetValue(cmd.target.guid, out target) && target != null)
             {
                 poolService.Release(target);
                 currentNPC.Remove(cmd.target);

@@ -44,6 +44,8 @@ namespace UnityEngine
         private readonly List<Layer> layers = new List<Layer> { new Layer { weight = 1f } };
         private readonly Dictionary<int, float> lengths = new Dictionary<int, float>();
         private readonly Dictionary<string, KeyValuePair<float, string>> events = new Dictionary<string, KeyValuePair<float, string>>();
+        private readonly Dictionary<string, object> eventArguments = new Dictionary<string, object>();
+        private bool live;
         private float total;
         private float clock = -1f;
 
@@ -185,10 +187,28 @@ namespace UnityEngine
             }
         }
 
-        // Stand-in only: an animation event of the clip that the bool or trigger `parameter` starts: `function` is called on the object's scripts `time` s after it is set.
-        public void AddEvent(string parameter, float time, string function)
+        // Stand-in only: an animation event of the clip that the bool or trigger `parameter` starts, or of the state named
+        // `parameter` (its clip starts as the object becomes active): `function` is called on the object's scripts, with
+        // `argument` if given, `time` s after it is set; an object made inactive meanwhile drops it.
+        public void AddEvent(string parameter, float time, string function, object argument = null)
         {
             events[parameter] = new KeyValuePair<float, string>(time, function);
+            eventArguments[parameter] = argument;
+        }
+
+        internal void Refresh()
+        {
+            bool now = enabled && gameObject.activeInHierarchy;
+            string state;
+            if (now && !live && names.TryGetValue(layers[0].state, out state))
+            {
+                Fire(state);
+            }
+            else if (!now)
+            {
+                Player.invokes.RemoveAll(i => i.source == this);
+            }
+            live = now;
         }
 
         private void Fire(string parameter)
@@ -200,7 +220,7 @@ namespace UnityEngine
                 {
                     if (b.GetType().GetMethod(e.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)
                     {
-                        Player.invokes.Add(new Player.Invocation { owner = b, method = e.Value, due = Time.now + e.Key, rate = -1f });
+                        Player.invokes.Add(new Player.Invocation { owner = b, method = e.Value, due = Time.now + e.Key, rate = -1f, argument = eventArguments[parameter], source = this });
                     }
                 }
             }

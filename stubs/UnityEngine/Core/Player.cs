@@ -18,6 +18,8 @@ namespace UnityEngine
             public string method;
             public double due;
             public float rate;
+            public object argument;
+            public Animator source;
         }
 
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -229,7 +231,7 @@ namespace UnityEngine
                 {
                     inv.due += Math.Max(inv.rate, Step);
                 }
-                if (!CallMessage(inv.owner, inv.method, null))
+                if (!CallMessage(inv.owner, inv.method, inv.argument))
                 {
                     Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
                 }
@@ -372,6 +374,10 @@ namespace UnityEngine
                 if (c is MonoBehaviour)
                 {
                     Refresh((MonoBehaviour)c);
+                }
+                else if (c is Animator)
+                {
+                    ((Animator)c).Refresh();
                 }
             }
             foreach (var child in go.transform.m_Children.ToArray())

@@ -77,6 +77,12 @@ namespace Game
             fsm = GetComponent<PlayMakerFSM>();
         }
 
+        public override void KernelLoaded()
+        {
+            base.KernelLoaded();
+            spellService = uFrameKernel.Container.Resolve<SpellService>();
+        }
+
         public override void LoadConfig()
         {
             base.LoadConfig();

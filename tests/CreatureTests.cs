@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using Game;
+using Game.Classes;
+using Game.Classes.AnimalActions;
+using Game.Classes.Animals;
+using Game.Services;
+using uFrame.Kernel;
+using UnityEngine;
+using Xunit;
+using static InputTests;
+
+public class CreatureTests
+{
+    static void RunUntil(Func<bool> done, float seconds = 30)
+    {
+        for (int i = 0; i < seconds * 30 && !done(); i++)
+        {
+            Player.Frame();
+        }
+        Assert.True(done());
+    }
+
+    static int Count(Resource.eType type)
+    {
+        return Get<ResourceManager>().GetCount(type);
+    }
+
+    [Fact]
+    public void TheRavenStealsFromAFreedSourceThenIsDrivenOffByClicks()
+    {
+        Begin();
+        UnityEngine.Random.InitState(3);
+        var raven = Play.Find<RavenBird>("World/raven");
+        var berry = Play.Find<ResourceRestoreable>("World/berry_1");
+        Play.Run("wait 8");
+        Assert.Null(raven.currentTarget);
+        Play.Run("click World/troll_1");
+        RunUntil(() => raven.currentTarget == berry);
+        Assert.False(berry.IsWorkAvailable());
+        RunUntil(() => berry.state == ResourceRestoreable.eState.RESTORE);
+        Assert.Null(raven.currentTarget);
+        RunUntil(() => raven.stealAnimator.gameObject.activeSelf);
+        var events = Events(() => Play.Run("click World/raven", "frames 15", "click World/raven", "frames 15", "click World/raven"));
+        Assert.Equal(3, events.OfType<PlayFXCmd>().Count(e => e.fxName == "fx-feathers"));
+        RunUntil(() => raven.currentTarget == null, 3);
+        Assert.Equal(ResourceRestoreable.eState.READY, berry.state);
+        Assert.True(berry.IsWorkAvailable());
+    }
+
+    [Fact]
+    public void AnAnimalWalksInItsAreaAndAtOnceWhenClickedABirdCrossesTheScreen()
+    {
+        Begin();
+        UnityEngine.Random.InitState(5);
+        var goat = Play.Find<BaseAnimal>("World/goat");
+        var bird = Play.Find<BaseBird>("World/bird");
+        var area = new Rect(5.3f, -0.6f, 1f, 0.4f);
+        RunUntil(() => bird.transform.position.x == -10000f);
+        RunUntil(() => goat.mover.IsHaveTarget());
+        RunUntil(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);
+        Play.Run("frames 2", "click World/goat", "frames 1");
+        Assert.True(goat.mover.IsHaveTarget());
+        for (int i = 0; i < 150; i++)
+        {
+            Player.Frame();
+            Assert.True(area.Contains(goat.transform.position));
+        }
+        RunUntil(() => Mathf.Abs(bird.transform.position.x) < 5f);
+        RunUntil(() => bird.transform.position.x == -10000f);
+    }
+
+    [Fact]
+    public void RaidersComeUpToTheirNumberScareWorkersAreDefeatedAndEndWithTheirCamp()
+    {
+        Begin();
+        Func<DynamicEnemy[]> raiders = () => UnityEngine.Object.FindObjectsOfType<DynamicEnemy>();
+        RunUntil(() => raiders().Length == 1);
+        Play.Run("wait 9");
+        Assert.Single(raiders());
+        var events = Events(() =>
+        {
+            Play.Run("click World/camp_1");
+            RunUntil(() => Get<TaskService>().taskList.Count == 0);
+        });
+        Assert.Contains(events, e => e is AchievementCounterEvent && ((AchievementCounterEvent)e).ev == "ENEMY_SCARE_WORKER");
+        Get<SpellService>().StartSpell(eSpellType.WORK_FAST, 5f, false);
+        Play.Run("click enemy(Clone)");
+        RunUntil(() => raiders().Length == 0);
+        events = Events(() =>
+        {
+            Play.Run("click World/camp_1");
+            RunUntil(() => Play.Find<EnemySpawner>("World/camp_1").level == 1);
+        });
+        Assert.Contains(events, e => e is AchievementCounterEvent && ((AchievementCounterEvent)e).ev == "TOWER_DESTROYED");
+        Play.Run("wait 10");
+        Assert.Empty(raiders());
+    }
+
+    [Fact]
+    public void ATraderTradesAgainAndAgainUnderItsFlag()
+    {
+        Begin();
+        Assert.Equal("gold", Play.Find<SpriteRenderer>("World/trader_1/flag/small/produce_0").sprite.name);
+        Assert.False(Play.Find<Transform>("World/trader_1/flag/big").gameObject.activeSelf);
+        for (int trade = 1; trade <= 2; trade++)
+        {
+            Play.Run("click World/trader_1");
+            RunUntil(() => Count(Resource.eType.GOLD) == trade);
+            Assert.Equal(4 - 2 * trade, Count(Resource.eType.FOOD));
+        }
+    }
+
+    [Fact]
+    public void AnNpcIsDoneAfterItsTaskAndTheEpicHeroFightsTheDraugrThenGoesBackToHisPost()
+    {
+        Begin();
+        var npc = Play.Find<NPCCharacterEntity>("World/npc_1");
+        Play.Run("click World/npc_1");
+        RunUntil(() => !npc.isEnabled);
+        var hero = Play.Find<EpicHeroEntity>("World/hero");
+        Play.Run("hover World/draugr_1", "click World/draugr_1");
+        Assert.Equal("The small brother needs his sword", Text("Kernel/UICanvas/ui-hint/header"));
+        uFrameKernel.Instance.Publish(new RegisterWorkerCmd { worker = hero });
+        Play.Run("click World/draugr_1");
+        RunUntil(() => hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
+        RunUntil(() => !Play.Find<BaseEnemy>("World/draugr_1").gameObject.activeSelf);
+        Assert.False(hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
+        RunUntil(() => hero.InHome);
+        Assert.InRange(Vector2.Distance(hero.StandPoint, hero.transform.position), 0, 0.1f);
+    }
+}
