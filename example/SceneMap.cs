@@ -9,6 +9,8 @@ public static partial class Scenes
     static partial void RegisterMap()
     {
         Player.AddScene("map", Map);
+        // The bonus chapter's map (the main menu's bonusLevelName), set up as the first one.
+        Player.AddScene("bonusmap", Map);
         // The map loads sceneName + levelNum ("level1"): the first level under the name its buttons use.
         Player.AddScene("level1", () => BuildLevel("level1", 1));
     }

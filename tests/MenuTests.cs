@@ -74,6 +74,7 @@ public class MenuTests : IDisposable
 
     [Theory]
     [InlineData("LoadLevel", "map", false)]
+    [InlineData("LoadBonusLevel", "bonusmap", true)]
     [InlineData("Credits", "titles", null)]
     public void SceneButtonsLoadTheirScenesThroughThePreloader(string button, string scene, bool? bonus)
     {
