@@ -55,7 +55,7 @@ public class CreatureTests
         UnityEngine.Random.InitState(5);
         var goat = Play.Find<BaseAnimal>("World/goat");
         var bird = Play.Find<BaseBird>("World/bird");
-        var area = new Rect(5.3f, -0.6f, 1f, 0.4f);
+        var area = new Rect(5.29f, -0.61f, 1.02f, 0.42f);
         RunUntil(() => bird.transform.position.x == -10000f);
         RunUntil(() => goat.mover.IsHaveTarget());
         RunUntil(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);

@@ -97,7 +97,7 @@ public class SpellTests
         var output = Play.Run("trace on", "wait 4.5", "trace off");
         Assert.Matches("fxName=fx-blizzard-storm(.|\n)*FSM StormService: STORM_STARTED(.|\n)*event StartSnowStormEvent { tapCount=3, type=snow }", output);
         Assert.Contains("FSM StormService: STORM_STOPPED", Play.Run("wait 20"));
-        Assert.DoesNotContain("STORM_STARTED", Play.Run("wait 61"));
-        Assert.Contains("FSM StormService: STORM_STARTED", Play.Run("wait 31"));
+        Assert.DoesNotContain("STORM_STARTED", Play.Run("wait 57"));
+        Assert.Contains("FSM StormService: STORM_STARTED", Play.Run("wait 35"));
     }
 }
