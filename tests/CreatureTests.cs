@@ -59,7 +59,12 @@ public class CreatureTests
         RunUntil(() => bird.transform.position.x == -10000f);
         RunUntil(() => goat.mover.IsHaveTarget());
         RunUntil(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);
-        Play.Run("frames 2", "click World/goat", "frames 1");
+        Play.Run("frames 2");
+        // A click makes the goat walk at once; a new point within 0.1 of the old one counts as reached at once: click again.
+        for (int i = 0; i < 3 && !goat.mover.IsHaveTarget(); i++)
+        {
+            Play.Run("click World/goat", "frames 1");
+        }
         Assert.True(goat.mover.IsHaveTarget());
         for (int i = 0; i < 150; i++)
         {
