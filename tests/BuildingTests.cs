@@ -12,15 +12,6 @@ using static InputTests;
 
 public class BuildingTests
 {
-    static void Until(Func<bool> done, float seconds = 25)
-    {
-        for (int i = 0; i < seconds * 30 && !done(); i++)
-        {
-            Player.Frame();
-        }
-        Assert.True(done());
-    }
-
     static bool Active(string path)
     {
         return Player.Find(path).activeSelf;
@@ -67,9 +58,9 @@ public class BuildingTests
         Assert.Same(house, worker.home);
         Assert.True(worker.InHome && Active("World/house/slot_0/enabled") && !Active("World/house/slot_1"));
         var first = Play.Find<WorkerEntity>("World/worker_1");
-        Until(() => first.InHome);
+        Play.Until(() => first.InHome);
         Play.Run("click World/appletree");
-        Until(() => !worker.InHome, 3);
+        Play.Until(() => !worker.InHome, 3);
         Assert.True(Active("World/house/slot_0/disabled") && !Active("World/house/slot_0/enabled"));
     }
 
@@ -114,11 +105,11 @@ public class BuildingTests
         Begin();
         var mill = Play.Find<ProducingBuilding>("World/mill");
         mill.LevelUp();
-        Until(() => Player.Find("World/root/foodpile(Clone)") != null);
+        Play.Until(() => Player.Find("World/root/foodpile(Clone)") != null);
         var pile = Play.Find<ResourceMapEntity>("World/root/foodpile(Clone)");
         Assert.Same(mill, pile.ProducedBy);
         Assert.Equal(3, pile.produce[0].Count);
-        var events = Events(() => Until(() => pile.produce[0].Count == 6));
+        var events = Events(() => Play.Until(() => pile.produce[0].Count == 6));
         Assert.Same(mill, events.OfType<SleepBuildingEvent>().Single().target);
         var sign = Play.Find<Transform>("Kernel/BuildingSleepService").GetChild(1).gameObject;
         Assert.True(sign.activeSelf);
@@ -126,7 +117,7 @@ public class BuildingTests
         events = Events(() =>
         {
             Play.Run("click World/root/foodpile(Clone)");
-            Until(() => Food == food + 5);
+            Play.Until(() => Food == food + 5);
         });
         Assert.Same(sign, events.OfType<WakeUpBuildingEvent>().Single().target);
         Assert.Equal(1, pile.produce[0].Count);
@@ -139,7 +130,7 @@ public class BuildingTests
         Begin();
         var tree = Play.Find<ResourceRestoreable>("World/appletree");
         Play.Run("click World/appletree");
-        Until(() => tree.state == ResourceRestoreable.eState.RESTORE);
+        Play.Until(() => tree.state == ResourceRestoreable.eState.RESTORE);
         Assert.True(Active("World/appletree/bare") && !Active("World/appletree/ripe"));
         Play.Run("wait 3.5");
         Assert.True(Active("World/appletree/growing"));
@@ -155,7 +146,7 @@ public class BuildingTests
         {
             Assert.True(Active("World/mine/full"));
             Play.Run("click World/mine");
-            Until(() => gold.GetCount(Resource.eType.GOLD) == 2 * trip);
+            Play.Until(() => gold.GetCount(Resource.eType.GOLD) == 2 * trip);
         }
         Assert.True(Active("World/mine/empty") && !Active("World/mine/full"));
         Assert.Empty(Events(() => Play.Run("click World/mine", "frames 3")).OfType<PushTaskCmd>());

@@ -12,15 +12,6 @@ using static InputTests;
 
 public class CreatureTests
 {
-    static void RunUntil(Func<bool> done, float seconds = 30)
-    {
-        for (int i = 0; i < seconds * 30 && !done(); i++)
-        {
-            Player.Frame();
-        }
-        Assert.True(done());
-    }
-
     static int Count(Resource.eType type)
     {
         return Get<ResourceManager>().GetCount(type);
@@ -36,14 +27,14 @@ public class CreatureTests
         Play.Run("wait 8");
         Assert.Null(raven.currentTarget);
         Play.Run("click World/troll_1");
-        RunUntil(() => raven.currentTarget == berry);
+        Play.Until(() => raven.currentTarget == berry);
         Assert.False(berry.IsWorkAvailable());
-        RunUntil(() => berry.state == ResourceRestoreable.eState.RESTORE);
+        Play.Until(() => berry.state == ResourceRestoreable.eState.RESTORE);
         Assert.Null(raven.currentTarget);
-        RunUntil(() => raven.stealAnimator.gameObject.activeSelf);
+        Play.Until(() => raven.stealAnimator.gameObject.activeSelf);
         var events = Events(() => Play.Run("click World/raven", "frames 15", "click World/raven", "frames 15", "click World/raven"));
         Assert.Equal(3, events.OfType<PlayFXCmd>().Count(e => e.fxName == "fx-feathers"));
-        RunUntil(() => raven.currentTarget == null, 3);
+        Play.Until(() => raven.currentTarget == null, 3);
         Assert.Equal(ResourceRestoreable.eState.READY, berry.state);
         Assert.True(berry.IsWorkAvailable());
     }
@@ -56,9 +47,9 @@ public class CreatureTests
         var goat = Play.Find<BaseAnimal>("World/goat");
         var bird = Play.Find<BaseBird>("World/bird");
         var area = new Rect(5.29f, -0.61f, 1.02f, 0.42f);
-        RunUntil(() => bird.transform.position.x == -10000f);
-        RunUntil(() => goat.mover.IsHaveTarget());
-        RunUntil(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);
+        Play.Until(() => bird.transform.position.x == -10000f);
+        Play.Until(() => goat.mover.IsHaveTarget());
+        Play.Until(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);
         Play.Run("frames 2");
         // A click makes the goat walk at once; a new point within 0.1 of the old one counts as reached at once: click again.
         for (int i = 0; i < 3 && !goat.mover.IsHaveTarget(); i++)
@@ -71,8 +62,8 @@ public class CreatureTests
             Player.Frame();
             Assert.True(area.Contains(goat.transform.position));
         }
-        RunUntil(() => Mathf.Abs(bird.transform.position.x) < 5f);
-        RunUntil(() => bird.transform.position.x == -10000f);
+        Play.Until(() => Mathf.Abs(bird.transform.position.x) < 5f);
+        Play.Until(() => bird.transform.position.x == -10000f);
     }
 
     [Fact]
@@ -80,22 +71,22 @@ public class CreatureTests
     {
         Begin();
         Func<DynamicEnemy[]> raiders = () => UnityEngine.Object.FindObjectsOfType<DynamicEnemy>();
-        RunUntil(() => raiders().Length == 1);
+        Play.Until(() => raiders().Length == 1);
         Play.Run("wait 9");
         Assert.Single(raiders());
         var events = Events(() =>
         {
             Play.Run("click World/camp_1");
-            RunUntil(() => Get<TaskService>().taskList.Count == 0);
+            Play.Until(() => Get<TaskService>().taskList.Count == 0);
         });
         Assert.Contains(events, e => e is AchievementCounterEvent && ((AchievementCounterEvent)e).ev == "ENEMY_SCARE_WORKER");
         Get<SpellService>().StartSpell(eSpellType.WORK_FAST, 5f, false);
         Play.Run("click enemy(Clone)");
-        RunUntil(() => raiders().Length == 0);
+        Play.Until(() => raiders().Length == 0);
         events = Events(() =>
         {
             Play.Run("click World/camp_1");
-            RunUntil(() => Play.Find<EnemySpawner>("World/camp_1").level == 1);
+            Play.Until(() => Play.Find<EnemySpawner>("World/camp_1").level == 1);
         });
         Assert.Contains(events, e => e is AchievementCounterEvent && ((AchievementCounterEvent)e).ev == "TOWER_DESTROYED");
         Play.Run("wait 10");
@@ -111,7 +102,7 @@ public class CreatureTests
         for (int trade = 1; trade <= 2; trade++)
         {
             Play.Run("click World/trader_1");
-            RunUntil(() => Count(Resource.eType.GOLD) == trade);
+            Play.Until(() => Count(Resource.eType.GOLD) == trade);
             Assert.Equal(4 - 2 * trade, Count(Resource.eType.FOOD));
         }
     }
@@ -122,16 +113,16 @@ public class CreatureTests
         Begin();
         var npc = Play.Find<NPCCharacterEntity>("World/npc_1");
         Play.Run("click World/npc_1");
-        RunUntil(() => !npc.isEnabled);
+        Play.Until(() => !npc.isEnabled);
         var hero = Play.Find<EpicHeroEntity>("World/hero");
         Play.Run("hover World/draugr_1", "click World/draugr_1");
         Assert.Equal("The small brother needs his sword", Text("Kernel/UICanvas/ui-hint/header"));
         uFrameKernel.Instance.Publish(new RegisterWorkerCmd { worker = hero });
         Play.Run("click World/draugr_1");
-        RunUntil(() => hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
-        RunUntil(() => !Play.Find<BaseEnemy>("World/draugr_1").gameObject.activeSelf);
+        Play.Until(() => hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
+        Play.Until(() => !Play.Find<BaseEnemy>("World/draugr_1").gameObject.activeSelf);
         Assert.False(hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
-        RunUntil(() => hero.InHome);
+        Play.Until(() => hero.InHome);
         Assert.InRange(Vector2.Distance(hero.StandPoint, hero.transform.position), 0, 0.1f);
     }
 }

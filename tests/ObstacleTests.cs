@@ -10,15 +10,6 @@ using static InputTests;
 
 public class ObstacleTests
 {
-    static void Until(Func<bool> done, float seconds = 30)
-    {
-        for (int i = 0; i < seconds * 30 && !done(); i++)
-        {
-            Player.Frame();
-        }
-        Assert.True(done(), "timed out");
-    }
-
     static bool AllFree()
     {
         return Get<WorkerManager>().GetAllWorkers().All(w => w.IsFree());
@@ -46,7 +37,7 @@ public class ObstacleTests
         Assert.Equal("patched", State(barricade));
         Assert.Equal(2f, barricade.GetInteractCount());
         Assert.Same(barricade.gameObject, Point(2).GetObject());
-        Until(AllFree);
+        Play.Until(AllFree);
         log = Play.Run("click World/barricade_1", "wait 10");
         Assert.Equal("open", State(barricade));
         Assert.Null(Point(2).GetObject());
@@ -62,7 +53,7 @@ public class ObstacleTests
         var log = Play.Run("click World/portal_a", "wait 9");
         Assert.Equal(1, Play.Find<Portal>("World/portal_b").level);
         Assert.Contains("audio play portal_open", log);
-        Until(AllFree);
+        Play.Until(AllFree);
         var worker = Sent("World/rune_1");
         Assert.Equal("Idle/Idle jump(4,-4.8) jump(1.6,-6)", Track(worker, () => worker.InHome && AllFree()));
         Assert.Equal("raised", State(Play.Find<RunePillar>("World/pillar_1")));
@@ -131,11 +122,11 @@ public class ObstacleTests
         var timer = Play.Find<TimerEntity>("World/timer_1");
         var ferry = Play.Find<TransportEntity>("World/ferry");
         var worker = Sent("World/timer_1");
-        Until(() => worker.transform.parent == ferry.transform);
+        Play.Until(() => worker.transform.parent == ferry.transform);
         var x = ferry.transform.position.x;
         Play.Run("frames 15");
         Assert.Equal(x + 1f, ferry.transform.position.x, 2);
-        Until(() => timer.level == 1);
+        Play.Until(() => timer.level == 1);
         Assert.Equal("half", State(timer));
         Assert.True(timer.GetComponent<Animator>().GetBool("throw"));
         Assert.Single(Active("simplebar"));
@@ -145,9 +136,9 @@ public class ObstacleTests
         Assert.Equal("stone", State(timer));
         Assert.Empty(Active("simplebar"));
 
-        Until(() => AllFree() && worker.InHome);
+        Play.Until(() => AllFree() && worker.InHome);
         Sent("World/timer_1");
-        Until(() => timer.level == 1);
+        Play.Until(() => timer.level == 1);
         Play.Run("frames 2", "click World/timer_1", "wait 8");
         Assert.Equal("gone", State(timer));
         Assert.Null(Point(18).GetObject());
@@ -161,7 +152,7 @@ public class ObstacleTests
         Play.Find<ResourceRepairable>("World/barricade_1").SendMessageSetState(2);
         var logs = Play.Find<ResourceStepEntity>("World/logs_1");
         Sent("World/logs_1");
-        Until(() => Get<ResourceManager>().GetCount(Resource.eType.WOOD) == 4);
+        Play.Until(() => Get<ResourceManager>().GetCount(Resource.eType.WOOD) == 4);
         Assert.Equal(1, logs.level);
         Assert.False(logs.gameObject.activeSelf);
         Assert.Null(Point(3).GetObject());
@@ -171,9 +162,9 @@ public class ObstacleTests
         Assert.Equal("Repair the well first", Text("Kernel/UICanvas/ui-hint/header"));
         Assert.Null(Get<TaskService>().GetTaskForTarget(fire));
         Sent("World/well_1");
-        Until(() => Play.Find<ResourceRepairable>("World/well_1").level == 1 && AllFree());
+        Play.Until(() => Play.Find<ResourceRepairable>("World/well_1").level == 1 && AllFree());
         Sent("World/fire_1");
-        Until(() => fire.level == 1);
+        Play.Until(() => fire.level == 1);
         Assert.Equal("out", State(fire));
     }
 
@@ -183,7 +174,7 @@ public class ObstacleTests
         Begin();
         var snow = Play.Find<ResourceDelayed>("World/snowdrift_1");
         var worker = Sent("World/snowdrift_1");
-        var events = Events(() => Until(() => !snow.isEnabled));
+        var events = Events(() => Play.Until(() => !snow.isEnabled));
         Assert.Equal(new[] { "It is melting..." }, events.OfType<ShowFloatText>().Select(e => e.text));
         Assert.Equal(0, snow.level);
         Assert.Null(worker.transform.parent.GetComponent<TransportEntity>());
@@ -199,7 +190,7 @@ public class ObstacleTests
         Assert.Equal(0.6f, bridge.color.a, 2);
         Play.Run("hover World/mud", "wait 1");
         Assert.Equal(0f, bridge.color.a);
-        Until(AllFree);
+        Play.Until(AllFree);
         worker = Sent("World/rainbow_1");
         Assert.Equal("Idle/Idle jump(-4.4,-4.6)", Track(worker, () => rainbow.level == 1));
         Assert.False(crystal.isEnabled);

@@ -61,6 +61,16 @@ public static class Play
         return output.ToString().Substring(start);
     }
 
+    // Runs frames until done() holds, for at most the given seconds of game time.
+    public static void Until(Func<bool> done, float seconds = 30)
+    {
+        for (int i = 0; i < seconds * 30 && !done(); i++)
+        {
+            Player.Frame();
+        }
+        Assert.True(done(), "timed out");
+    }
+
     public static T Find<T>(string path) where T : Component
     {
         var go = Player.Find(path);
