@@ -14,11 +14,6 @@ public static partial class Scenes
         var w = l.world.transform;
         Obj("root", w);
         MoreFx(l, "fx-build-up", "fx-restore");
-        var sound = SoundManager.GetInstance();
-        if (sound._clips.All(c => c.name != "harvest_ready"))
-        {
-            sound._clips = sound._clips.Concat(new[] { AudioClip.Create("harvest_ready", 22050, 1, 44100, false) }).ToArray();
-        }
         var path = w.Find("path");
         System.Func<string, float, float, PathPoint, PathPoint> point = (n, x, y, from) =>
         {

@@ -3,7 +3,6 @@
 // patrol across the way to it; the epic hero's stand point (c8) by the portal and, north (c9, c10), a draugr only
 // he may fight; a goat, a bird and the raven.
 using System;
-using System.Globalization;
 using System.Linq;
 using Game;
 using Game.Classes;
@@ -21,12 +20,7 @@ public static partial class Scenes
     {
         var w = l.world.transform;
         var path = w.Find("path");
-        foreach (var p in CreaturePoints.Select(s => s.Split(' ')))
-        {
-            var point = At(p[0], path, float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture)).AddComponent<PathPoint>();
-            point.CreateLink(path.Find(p[3]).GetComponent<PathPoint>());
-            path.Find(p[3]).GetComponent<PathPoint>().CreateLink(point);
-        }
+        AddPoints(path, CreaturePoints);
         MoreFx(l, "fx-feathers");
 
         var trader = Creature<TraderEntity>(l, "trader_1", "c2", 0.8f);

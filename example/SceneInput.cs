@@ -1,5 +1,7 @@
 // Level scene, map input and paths (area E): the main path under World, a sticky mud patch, the hover hint panel
 // `ui-hint` and the helper service's arrow and footstep templates.
+using System.Globalization;
+using System.Linq;
 using Game;
 using Game.Classes;
 using Game.Components;
@@ -30,6 +32,16 @@ public static partial class Scenes
         var go = Obj(name, parent);
         go.transform.position = new Vector3(x, y, 0f);
         return go;
+    }
+
+    // Further path points, "name x y link" each, linked to a point already on the path (PathData makes links two-way).
+    public static void AddPoints(Transform path, string[] points)
+    {
+        foreach (var p in points.Select(s => s.Split(' ')))
+        {
+            var point = At(p[0], path, float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture)).AddComponent<PathPoint>();
+            point.CreateLink(path.Find(p[3]).GetComponent<PathPoint>());
+        }
     }
 
     static partial void LevelInput(Level l)

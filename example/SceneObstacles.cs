@@ -2,8 +2,6 @@
 // object) under a roof; a well and the fire behind it; a ladder down to the sword; a portal pair to the rune button and
 // its pillar; a ferry to the timer stone; a snowdrift that melts after its delay; a teleporter to the rainbow and the
 // crystal beyond it; a pine. A worker stands on the point before the object's own point (no entry points).
-using System.Globalization;
-using System.Linq;
 using Game.Classes;
 using Game.Components;
 using Game.Services;
@@ -25,16 +23,7 @@ public static partial class Scenes
     {
         var w = l.world.transform;
         var path = w.Find("path");
-        foreach (var p in ObstaclePoints.Select(s => s.Split(' ')))
-        {
-            var point = At(p[0], path, float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture)).AddComponent<PathPoint>();
-            point.CreateLink(path.Find(p[3]).GetComponent<PathPoint>());
-        }
-        var sound = SoundManager.GetInstance();
-        if (sound._clips.All(c => c.name != "portal_open"))
-        {
-            sound._clips = sound._clips.Concat(new[] { "portal_open", "portal_in", "portal_out" }.Select(n => AudioClip.Create(n, 22050, 1, 44100, false))).ToArray();
-        }
+        AddPoints(path, ObstaclePoints);
         foreach (var name in new[] { "worker_1", "worker_2" })
         {
             var worker = w.Find(name);

@@ -13,7 +13,8 @@ using uFrame.Kernel;
 
 public static partial class Scenes
 {
-    public static readonly string[] Clips = { "assign", "bonus_ready", "bonus_activate", "chip_click", "take_sheet", "mahjong_win", "chips_shuffle", "test", "impossible_task", "job _done", "game_complete", "build_complete", "build_up" };
+    public static readonly string[] Clips = { "assign", "bonus_ready", "bonus_activate", "chip_click", "take_sheet", "mahjong_win", "chips_shuffle", "test", "impossible_task", "job _done", "game_complete", "build_complete", "build_up",
+        "harvest_ready", "portal_open", "portal_in", "portal_out" };
 
     static bool registered;
 
