@@ -1,6 +1,6 @@
 // Level part of area H: a road north from p1 (points h0-h3) with one building on each leaf: a watchtower (BaseBuilding),
 // a house (LivingBuilding), a storage, a mill (ProducingBuilding) with its food pile, an apple tree (ResourceRestoreable),
-// a mana altar and a gold mine; the brothers and Heimdall for the main building and the altar; the mill's sleep sign.
+// a mana altar and a gold mine; the big brother and Heimdall for the main building and the altar; the mill's sleep sign.
 using System.Linq;
 using Game.Classes;
 using Game.Components;
@@ -66,12 +66,12 @@ public static partial class Scenes
         altar.readyClip = "harvest_ready";
         Building<MineBuilding>("mine", point("hG", -1f, 3.4f, h3), 0, "empty", "full").count = 3;
 
-        // The heroes are kept out of this level (the tutorial's portal cutscene would take them): their main building and
-        // altar still register them when their things arrive.
+        // The big brother and Heimdall are kept out of this level (the tutorial's portal cutscene would take them): their
+        // main building and altar still register them when their things arrive. The small brother is the epic hero, on the
+        // map at his stand point (SceneCreatures.cs).
         var main = w.Find("mainbuilding").GetComponent<MainBuilding>();
-        main.BigAvailable = main.SmallAvailable = altar.HeimdallAvailable = false;
+        main.BigAvailable = altar.HeimdallAvailable = false;
         main.BigBrother = Hero("bigbrother", w, -6f, -2.4f, WorkerEntity.eWorkerType.BIGBROTHER, main);
-        main.SmallBrother = Hero("smallbrother", w, -6f, -3.2f, WorkerEntity.eWorkerType.SMALLBROTHER, main);
         altar.Heimdall = Hero("heimdall", w, -6.4f, 1.6f, WorkerEntity.eWorkerType.HEIMDALL, main);
     }
 

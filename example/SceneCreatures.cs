@@ -125,7 +125,9 @@ public static partial class Scenes
             r.hit_count = 3;
         });
 
-        var hero = At("hero", w, 5.6f, -3.2f);
+        // The epic hero is the main building's small brother: on the map from the start (walked to the portal by the
+        // tutorial's cutscene like any hero), he works once his sword arrives, has no home and goes back to his stand point.
+        var hero = At("smallbrother", w, 5.6f, -3.2f);
         Add<SpriteRenderer>(hero, r => r.sprite = Blank("hero"));
         Add<Animator>(hero, a => a.SetLayerWeight(1, 1));
         Obj("battle_emot_effect", hero.transform);
@@ -136,6 +138,9 @@ public static partial class Scenes
             e.canWorkerWork = true;
             e.InHome = true;
         });
+        var main = w.Find("mainbuilding").GetComponent<MainBuilding>();
+        main.SmallBrother = hero;
+        main.SmallAvailable = true;
     }
 
     // A map creature or target standing `up` above its path point, hard-linked to it, with workers' entry points either side.

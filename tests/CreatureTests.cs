@@ -114,10 +114,12 @@ public class CreatureTests
         var npc = Play.Find<NPCCharacterEntity>("World/npc_1");
         Play.Run("click World/npc_1");
         Play.Until(() => !npc.isEnabled);
-        var hero = Play.Find<EpicHeroEntity>("World/hero");
+        var hero = Play.Find<EpicHeroEntity>("World/smallbrother");
         Play.Run("hover World/draugr_1", "click World/draugr_1");
         Assert.Equal("The small brother needs his sword", Text("Kernel/UICanvas/ui-hint/header"));
-        uFrameKernel.Instance.Publish(new RegisterWorkerCmd { worker = hero });
+        // The main building takes on its small brother, the epic hero, when his sword arrives.
+        uFrameKernel.Instance.Publish(new SpecialResourceDelivered { id = "sword" });
+        Assert.Contains(hero, uFrameKernel.Container.Resolve<WorkerManager>().GetAllWorkers());
         Play.Run("click World/draugr_1");
         Play.Until(() => hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
         Play.Until(() => !Play.Find<BaseEnemy>("World/draugr_1").gameObject.activeSelf);
