@@ -1,7 +1,7 @@
 // Level scene, creatures (area J), on path points of their own, north-east of p7 (c0, c1): a trader (c2), a troll (c3)
 // guarding the berry bush (c4) the raven steals from, an NPC (c5); east (c6) the raiders' camp (c7), whose raiders
 // patrol across the way to it; the epic hero's stand point (c8) by the portal and, north (c9, c10), a draugr only
-// he may fight; a goat, a bird and the raven.
+// he may fight; south-east (c11) the chest with his sword; a goat, a bird and the raven.
 using System;
 using System.Linq;
 using Game;
@@ -14,7 +14,8 @@ using UnityEngine;
 public static partial class Scenes
 {
     static readonly string[] CreaturePoints = { "c0 2.4 0.4 p7", "c1 2.4 2 c0", "c2 0.9 2 c1", "c3 3.6 2 c1", "c4 3.6 3.6 c3",
-        "c5 2.4 3.5 c1", "c6 4.4 0.6 c0", "c7 6 1.2 c6", "c8 5.6 -3.2 p6", "c9 1.2 3.2 c1", "c10 0 3.8 c9" };
+        "c5 2.4 3.5 c1", "c6 4.4 0.6 c0", "c7 6 1.2 c6", "c8 5.6 -3.2 p6", "c9 1.2 3.2 c1", "c10 0 3.8 c9",
+        "c11 3.4 -0.2 c0" };
 
     static partial void LevelCreatures(Level l)
     {
@@ -45,6 +46,7 @@ public static partial class Scenes
         Creature<NPCCharacterEntity>(l, "npc_1", "c5", 0.7f);
         var troll = Creature<BaseEnemy>(l, "troll_1", "c3", 0.8f);
         Creature<BaseEnemy>(l, "draugr_1", "c10", 0.7f).isNeedSword = true;
+        Creature<SpecialResourceEntity>(l, "swordchest_1", "c11", 0.7f);
         var berry = Creature<ResourceRestoreable>(l, "berry_1", "c4", 0.7f, false);
         Add<SpriteRenderer>(Obj("growing", berry.transform), r => r.sprite = Blank("berry-growing"));
         Add<SpriteRenderer>(Obj("ready", berry.transform), r => r.sprite = Blank("berry"));

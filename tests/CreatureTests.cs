@@ -117,9 +117,9 @@ public class CreatureTests
         var hero = Play.Find<EpicHeroEntity>("World/smallbrother");
         Play.Run("hover World/draugr_1", "click World/draugr_1");
         Assert.Equal("The small brother needs his sword", Text("Kernel/UICanvas/ui-hint/header"));
-        // The main building takes on its small brother, the epic hero, when his sword arrives.
-        uFrameKernel.Instance.Publish(new SpecialResourceDelivered { id = "sword" });
-        Assert.Contains(hero, uFrameKernel.Container.Resolve<WorkerManager>().GetAllWorkers());
+        // The main building takes on its small brother, the epic hero, when a worker brings his sword from its chest.
+        Play.Run("click World/swordchest_1");
+        Play.Until(() => uFrameKernel.Container.Resolve<WorkerManager>().GetAllWorkers().Contains(hero));
         Play.Run("click World/draugr_1");
         Play.Until(() => hero.transform.Find("battle_emot_effect").gameObject.activeSelf);
         Play.Until(() => !Play.Find<BaseEnemy>("World/draugr_1").gameObject.activeSelf);
