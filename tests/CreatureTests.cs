@@ -51,10 +51,11 @@ public class CreatureTests
         Play.Until(() => goat.mover.IsHaveTarget());
         Play.Until(() => !goat.mover.IsHaveTarget() && Get<InputService>().enabled && Get<InputService>().GetCurrentFrame() == null);
         Play.Run("frames 2");
-        // A click makes the goat walk at once; a new point within 0.1 of the old one counts as reached at once: click again.
-        for (int i = 0; i < 3 && !goat.mover.IsHaveTarget(); i++)
+        // A click makes the goat walk at once (it idles a second at least otherwise); a new point within 0.1 of the old
+        // one counts as reached at once, and a click in the frame it arrives is lost: click again a few frames later.
+        for (int i = 0; i < 5 && !goat.mover.IsHaveTarget(); i++)
         {
-            Play.Run("click World/goat", "frames 1");
+            Play.Run("frames 3", "click World/goat", "frames 1");
         }
         Assert.True(goat.mover.IsHaveTarget());
         for (int i = 0; i < 150; i++)
