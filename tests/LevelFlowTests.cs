@@ -163,11 +163,11 @@ public class LevelFlowTests : IDisposable
         Assert.Equal(1f, Time.timeScale);
         Play.Run("click " + UI + "ui-menu-button", "click " + UI + "ui-pause-panel/options");
         Assert.True(Active("ui-options-window"));
-        Play.Run("click " + UI + "ui-options-window/window/discard", "click " + UI + "ui-pause-panel/map");
+        Play.Run("click " + UI + "ui-options-window/window/discard", "click " + UI + "ui-pause-panel/map", "click " + UI + "ui-prompt-window/window/cancel");
         Assert.Equal("Leave the level for the map?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
         Play.Run("click " + UI + "ui-prompt-window/window/cancel", "wait 1");
         Assert.Equal("level_1", SceneManager.GetActiveScene().name);
-        Play.Run("click " + UI + "ui-pause-panel/menu", "click " + UI + "ui-prompt-window/window/ok", "wait 6");
+        Play.Run("click " + UI + "ui-pause-panel/menu", "click " + UI + "ui-prompt-window/window/cancel", "click " + UI + "ui-prompt-window/window/ok", "wait 6");
         Assert.Equal("mainmenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);
     }

@@ -117,4 +117,25 @@ public class TutorialTests
         Play.Run("click " + UI + "ui-win-panel/window/exit-map", "wait 6");
         Assert.Equal("comics_final", SceneManager.GetActiveScene().name);
     }
+
+    [Fact]
+    public void PauseRestartFirstAsksToSkipTheTutorialAndBothCancelledKeepThePause()
+    {
+        Start(false);
+        var input = uFrameKernel.Container.Resolve<InputService>();
+        var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
+        Play.Run("key Escape", "click " + UI + "ui-pause-panel/restart");
+        Assert.Equal("Skip the tutorial? It will not be shown again.", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
+        Play.Run("click " + UI + "ui-prompt-window/window/cancel");
+        Assert.Equal("Restart the level?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
+        Play.Run("click " + UI + "ui-prompt-window/window/cancel", "wait 1");
+        Assert.Equal("pause", input.GetCurrentFrame());
+        Assert.False(p.GetStorageBool(p.MODE_PREFIX("TUTORIAL_SKIPPED")));
+        Play.Run("key Escape", "key Escape", "click " + UI + "ui-pause-panel/restart", "click " + UI + "ui-prompt-window/window/ok");
+        Assert.True(p.GetStorageBool(p.MODE_PREFIX("TUTORIAL_SKIPPED")));
+        Assert.Equal("Restart the level?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
+        Play.Run("click " + UI + "ui-prompt-window/window/ok", "wait 6");
+        var o = Play.Run("trace on", "click " + UI + "ui-briefing-panel/window/close", "wait 0.5", "click World", "click World", "frames 2", "trace off");
+        Assert.Contains("event LockScreenFake", o);
+    }
 }

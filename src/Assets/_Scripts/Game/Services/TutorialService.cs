@@ -285,11 +285,7 @@ namespace Game.Services
                 profile.storage[profile.MODE_PREFIX("TUTORIAL_SKIPPED")] = true;
                 UserProfileManager.GetInstance().Save();
              },
-             () =>
-             {
-                 var input = uFrameKernel.Container.Resolve<InputService>();
-                 if (input != null) input.Pop();
-             }
+             () => { }
              );
         }
 

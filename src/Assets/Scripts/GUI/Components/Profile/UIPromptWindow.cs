@@ -11,6 +11,7 @@ namespace Game.Components
         public static UIPromptWindow instance;
         private Action okCallback;
         private Action cancelCallback;
+        private Action nextPrompt;
 
         public override void Awake()
         {
@@ -21,6 +22,11 @@ namespace Game.Components
 
         public void ShowPrompt(string text, Action okCallback, Action cancelCallback)
         {
+            if (nextPrompt == null && group != null && group.interactable)
+            {
+                nextPrompt = () => ShowPrompt(text, okCallback, cancelCallback);
+                return;
+            }
             Show();
             transform.FindChild("window/list/Text").GetComponent<Text>().text = text;
             this.okCallback = okCallback;
@@ -35,6 +41,12 @@ namespace Game.Components
 
         public override void Hide()
         {
+            if (nextPrompt != null)
+            {
+                nextPrompt();
+                nextPrompt = null;
+                return;
+            }
             base.Hide();
             var inputService = uFrameKernel.Container == null ? null : uFrameKernel.Container.Resolve<InputService>();
             if(inputService != null)
