@@ -36,6 +36,7 @@ public static partial class Scenes
     static void RegisterLevels()
     {
         Player.AddScene("level_1", () => BuildLevel("level_1", 1));
+        Player.AddScene("level_20", () => BuildLevel("level_20", 20));
     }
 
     static void BuildLevel(string name, int number)

@@ -167,6 +167,7 @@ public class LevelFlowTests : IDisposable
         Assert.Equal("Leave the level for the map?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
         Play.Run("click " + UI + "ui-prompt-window/window/cancel", "wait 1");
         Assert.Equal("level_1", SceneManager.GetActiveScene().name);
+        Assert.Equal("pause", uFrameKernel.Container.Resolve<InputService>().GetCurrentFrame());
         Play.Run("click " + UI + "ui-pause-panel/menu", "click " + UI + "ui-prompt-window/window/cancel", "click " + UI + "ui-prompt-window/window/ok", "wait 6");
         Assert.Equal("mainmenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);

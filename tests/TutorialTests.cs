@@ -12,12 +12,12 @@ public class TutorialTests
 {
     const string UI = "Kernel/UICanvas/";
 
-    static string Start(bool skipped)
+    static string Start(bool skipped, string level = "level_1")
     {
         Play.Boot();
         var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
         p.storage[p.MODE_PREFIX("TUTORIAL_SKIPPED")] = skipped;
-        Play.Load("level_1");
+        Play.Load(level);
         return Play.Run("wait 1", "trace on", "click " + UI + "ui-briefing-panel/window/close", "wait 0.5", "click World", "click World", "frames 2", "trace off");
     }
 
@@ -98,7 +98,7 @@ public class TutorialTests
     [Fact]
     public void StartLetsHeroesWorkAfterTheTeleportAndTheFinalHoldsInputThenExitLoadsTheCutsceneScene()
     {
-        var o = Start(true);
+        var o = Start(true, "level_20");
         Assert.Contains("FSM FSMEntity: ON_GAME_STARTED", o);
         Assert.DoesNotContain("OnHeroesTeleported", o);
         Assert.Contains("event OnHeroesTeleported", Play.Run("trace on", "wait 1", "trace off"));
@@ -113,28 +113,28 @@ public class TutorialTests
         Assert.NotEqual("finalanima", input.GetCurrentFrame());
         Play.Run("wait 10");
         Assert.True(Player.Find(UI + "ui-win-panel").activeSelf);
-        Player.Find("World/tutorial/cutscene-after-win").SetActive(true);
         Play.Run("click " + UI + "ui-win-panel/window/exit-map", "wait 6");
         Assert.Equal("comics_final", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
-    public void PauseRestartFirstAsksToSkipTheTutorialAndBothCancelledKeepThePause()
+    public void PauseRestartFirstAsksToSkipTheTutorialWhoseYesMarksTheProfileAndLetsTimeRunAfterTheCancelledRestart()
     {
         Start(false);
         var input = uFrameKernel.Container.Resolve<InputService>();
         var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
         Play.Run("key Escape", "click " + UI + "ui-pause-panel/restart");
         Assert.Equal("Skip the tutorial? It will not be shown again.", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
-        Play.Run("click " + UI + "ui-prompt-window/window/cancel");
+        Play.Run("click " + UI + "ui-prompt-window/window/ok");
+        Assert.True(p.GetStorageBool(p.MODE_PREFIX("TUTORIAL_SKIPPED")));
         Assert.Equal("Restart the level?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
         Play.Run("click " + UI + "ui-prompt-window/window/cancel", "wait 1");
         Assert.Equal("pause", input.GetCurrentFrame());
-        Assert.False(p.GetStorageBool(p.MODE_PREFIX("TUTORIAL_SKIPPED")));
-        Play.Run("key Escape", "key Escape", "click " + UI + "ui-pause-panel/restart", "click " + UI + "ui-prompt-window/window/ok");
-        Assert.True(p.GetStorageBool(p.MODE_PREFIX("TUTORIAL_SKIPPED")));
-        Assert.Equal("Restart the level?", Play.Find<Text>(UI + "ui-prompt-window/window/list/Text").text);
-        Play.Run("click " + UI + "ui-prompt-window/window/ok", "wait 6");
+        Assert.Equal(0f, Time.timeScale);
+        Play.Run("key Escape");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(uFrameKernel.Container.Resolve<TutorialService>().TutorialActive());
+        Play.Run("key Escape", "click " + UI + "ui-pause-panel/restart", "click " + UI + "ui-prompt-window/window/cancel", "click " + UI + "ui-prompt-window/window/ok", "wait 6");
         var o = Play.Run("trace on", "click " + UI + "ui-briefing-panel/window/close", "wait 0.5", "click World", "click World", "frames 2", "trace off");
         Assert.Contains("event LockScreenFake", o);
     }

@@ -131,6 +131,8 @@ namespace Game.Services
         private void CanLoockGame()
         {
             CanShow = true;
+            SavedTimeScale = Mathf.Max(SavedTimeScale, Time.timeScale);
+            Time.timeScale = 0.0f;
             if (inputService != null)
             {
                 inputService.Pop();
