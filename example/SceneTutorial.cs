@@ -80,12 +80,22 @@ public static partial class Scenes
         locked.StartState = "locked";
         var portal = At("portal", world, 5f, -2.2f);
         Add<SpriteRenderer>(portal, r => r.sprite = Blank("portal"));
-        Add<Cutscene01>(portal, c =>
+        Action<ResourceMapEntity> heroesLeave = c =>
         {
             c.id = c.guid = "portal";
             c.fxFinished = "fx-vanish";
             c.enterPoints = new[] { new Vector3(-0.5f, -0.8f, 0), new Vector3(0.5f, -0.8f, 0), Vector3.zero };
-        });
+        };
+        if (l.root.name == "level_20")
+        {
+            // The chapter's last level: its portal scene also tells the portal's own FSM that the task is done.
+            portal.AddComponent<PlayMakerFSM>();
+            Add<Cutscene02>(portal, heroesLeave);
+        }
+        else
+        {
+            Add<Cutscene01>(portal, heroesLeave);
+        }
 
         var odin = At("odin", world, -3f, -4f);
         Add<SpriteRenderer>(odin, r => r.sprite = Blank("odin"));

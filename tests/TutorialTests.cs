@@ -96,6 +96,16 @@ public class TutorialTests
     }
 
     [Fact]
+    public void LastLevelsPortalSceneHidesTheHeroesAndTellsItsOwnFsm()
+    {
+        Start(true, "level_20");
+        var o = Play.Run("trace on", "wait 12", "trace off");
+        Assert.Matches("ShowCutsceneCmd(.|\n)*fx-vanish, owner=portal(.|\n)*FSM portal: ON_RESOURCE_TASK_FINISHED(.|\n)*HideCutsceneCmd(.|\n)*GoalEventCmd { ev=TASK_FINISHED, data=\\[portal\\] }", o);
+        Assert.False(Play.Find<SpriteRenderer>("World/smallbrother").enabled);
+        Assert.True(uFrameKernel.Container.Resolve<InputService>().enabled);
+    }
+
+    [Fact]
     public void StartLetsHeroesWorkAfterTheTeleportAndTheFinalHoldsInputThenExitLoadsTheCutsceneScene()
     {
         var o = Start(true, "level_20");
