@@ -119,7 +119,7 @@ public class TutorialTests
             Player.Frame();
         }
         Assert.True(Player.Find("World/FinalEntity/FxAnimate").activeSelf);
-        Play.Run("wait 2");
+        Assert.Contains("PathRequestEvent { from=mainbuilding, to=exitmarker", Play.Run("trace on", "wait 2", "trace off"));
         Assert.NotEqual("finalanima", input.GetCurrentFrame());
         Play.Run("wait 10");
         Assert.True(Player.Find(UI + "ui-win-panel").activeSelf);
