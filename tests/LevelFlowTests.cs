@@ -15,7 +15,7 @@ public class LevelFlowTests : IDisposable
     const string UI = "Kernel/UICanvas/";
 
     // The tests play without the tutorial, in the given mode; Dispose puts the profile back.
-    static UserProfile Profile(eGameMode mode = eGameMode.CHALLENGE)
+    internal static UserProfile Profile(eGameMode mode = eGameMode.CHALLENGE)
     {
         Play.Boot();
         var p = UserProfileManager.GetInstance().GetCurrentProfile(true);

@@ -13,10 +13,7 @@ public class SpellTests
     // Loads level_1 in the given mode, closes the briefing and starts the level.
     static SpellService Start(eGameMode mode = eGameMode.CHALLENGE)
     {
-        Play.Boot();
-        var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
-        p.SetGameMode(mode);
-        p.storage[p.MODE_PREFIX("TUTORIAL_SKIPPED")] = true;
+        LevelFlowTests.Profile(mode);
         Play.Load("level_1");
         Play.Run("wait 1", "click Kernel/UICanvas/ui-briefing-panel/window/close", "wait 0.5", "click World");
         return uFrameKernel.Container.Resolve<SpellService>();
