@@ -147,16 +147,17 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void ModeTogglesSetTheProfilesGameMode()
+    public void ModeTogglesSetTheProfilesGameModeAndSaveIt()
     {
         Play.Run("click Canvas/buttons/Difficulty");
         Assert.True(Play.Find<Toggle>(C + "ModeSelect/window/challenge").isOn);
         Play.Run("click Canvas/ModeSelect/window/relaxed", "click Canvas/ModeSelect/window/ok");
         Assert.False(Play.Find<Toggle>(C + "ModeSelect/window/challenge").isOn);
-        Assert.Equal(eGameMode.RELAX, Current.GetGameMode());
-        Assert.Equal("GAMEMODE_2latest_level", Current.MODE_PREFIX("latest_level"));
         Assert.Equal("The new difficulty applies from the next level.", Text("Message"));
         Assert.False(UserProfileManager.instance.CreatedDefaultProfile);
+        Restart();
+        Assert.Equal(eGameMode.RELAX, Current.GetGameMode());
+        Assert.Equal("GAMEMODE_2latest_level", Current.MODE_PREFIX("latest_level"));
     }
 
     [Fact]

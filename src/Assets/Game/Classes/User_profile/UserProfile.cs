@@ -38,6 +38,7 @@ namespace Game.Classes
         public void SetGameMode(eGameMode mode)
         {
             storage["gamemode"] = (int)mode;
+            UserProfileManager.GetInstance().Save();
         }
 
         public bool IsWorldUnlocked(int i)
