@@ -27,7 +27,7 @@ public static partial class Scenes
         var road = Add<Animator>(UI("road", content.transform));
         Add<Image>(UI("fx-icon-loop", content.transform));
         Sprite on = Blank("level-on"), off = Blank("level-off");
-        var levels = new[] { "level_1", "mahjong_1", "level_2", "level_3" };
+        var levels = new[] { "level_1", "mahjong_1", "level_2", "level_3", "level_20" };
         for (int i = 0; i < levels.Length; i++)
         {
             var b = UI(levels[i], content.transform);
@@ -42,7 +42,7 @@ public static partial class Scenes
             Add<UILevelMapButton>(b, m =>
             {
                 m.sceneName = levels[i].StartsWith("mahjong") ? "mahjong_" : "level";
-                m.levelNum = levels[i][levels[i].Length - 1] - '0';
+                m.levelNum = int.Parse(levels[i].Substring(levels[i].LastIndexOf('_') + 1));
                 m.isLastLevelInGroup = m.sceneName != "level";
                 m.levelGroup = i < 2 ? "1" : "2";
                 m.overideIsAvalible = i == 0;

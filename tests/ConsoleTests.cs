@@ -68,6 +68,9 @@ public class ConsoleTests
     {
         Play.Load("mainmenu");
         var profile = UserProfileManager.GetInstance().GetCurrentProfile(true);
+        // A chapter not won (no level_21 key, which the map reads) and the bonus off, whatever earlier tests played.
+        profile.storage.Remove(profile.MODE_PREFIX("level_21_avalible"));
+        profile.storage.Remove(profile.MODE_PREFIX("bonuslevelactive"));
         try
         {
             Play.Run("console bonuslevelactive", "console openmap");

@@ -67,6 +67,23 @@ public class MapTests
     }
 
     [Fact]
+    public void WinningTheChaptersLastLevelUnlocksTheBonusChapterOnTheMap()
+    {
+        var p = LevelFlowTests.Profile();
+        p.storage.Remove(p.MODE_PREFIX("level_21_avalible"));
+        p.storage.Remove(p.MODE_PREFIX("bonuslevelactive"));
+        Play.Load("map");
+        Play.Run("frames 2");
+        Assert.False(p.GetStorageBool(p.MODE_PREFIX("bonuslevelactive")));
+        Play.Load("level_20");
+        Play.Run("wait 1", "click Kernel/UICanvas/ui-briefing-panel/window/close", "console win");
+        Play.Until(() => Player.Find("Kernel/UICanvas/ui-win-panel").activeSelf);
+        Play.Load("map");
+        Play.Run("frames 2");
+        Assert.True(p.GetStorageBool(p.MODE_PREFIX("bonuslevelactive")));
+    }
+
+    [Fact]
     public void MainMenuGoesBack()
     {
         Map(0, false);

@@ -282,6 +282,11 @@ namespace Game.Components
                     buttonData.maxLevelIdx = b.levelNum;
                 }
             }
+            var profile = Game.Classes.UserProfileManager.GetInstance().GetCurrentProfile(true);
+            if (profile != null && profile.GetStorageObject<bool>(profile.MODE_PREFIX(UILevelMapButton.GetLevelKey(buttonData.maxLevelIdx + 1))))
+            {
+                SetBonusActive(buttonData.maxLevelIdx + 1);
+            }
 
             var group = buttons.GroupBy(b => b.levelGroup).ToList();
             foreach (var gr in group)
