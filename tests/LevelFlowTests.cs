@@ -126,7 +126,7 @@ public class LevelFlowTests : IDisposable
         Assert.Equal("Time: 00:10", Play.Find<Text>(UI + "ui-win-panel/window/current-time").text);
         Assert.Equal(3, p.GetStorageInt(p.MODE_PREFIX("level_1_best_stars")));
         Assert.True(p.GetStorageBool(p.MODE_PREFIX("level_2_avalible")));
-        Play.Run("click " + UI + "ui-win-panel/window/exit-map", "wait 6");
+        Assert.DoesNotContain("Error:", Play.Run("click " + UI + "ui-win-panel/window/exit-map", "wait 6"));
         Assert.Equal("map", SceneManager.GetActiveScene().name);
     }
 
@@ -142,7 +142,7 @@ public class LevelFlowTests : IDisposable
         input.Pop();
         Play.Run("wait 15");
         Assert.True(Active("ui-win-panel"));
-        Play.Run("click " + UI + "ui-win-panel/window/restart", "wait 6");
+        Assert.DoesNotContain("Error:", Play.Run("click " + UI + "ui-win-panel/window/restart", "wait 6"));
         CloseBriefing();
         Play.Run("click World", "console lose", "wait 15");
         Assert.False(Active("ui-win-panel/window/star1"));
@@ -168,7 +168,7 @@ public class LevelFlowTests : IDisposable
         Play.Run("click " + UI + "ui-prompt-window/window/cancel", "wait 1");
         Assert.Equal("level_1", SceneManager.GetActiveScene().name);
         Assert.Equal("pause", uFrameKernel.Container.Resolve<InputService>().GetCurrentFrame());
-        Play.Run("click " + UI + "ui-pause-panel/menu", "click " + UI + "ui-prompt-window/window/cancel", "click " + UI + "ui-prompt-window/window/ok", "wait 6");
+        Assert.DoesNotContain("Error:", Play.Run("click " + UI + "ui-pause-panel/menu", "click " + UI + "ui-prompt-window/window/cancel", "click " + UI + "ui-prompt-window/window/ok", "wait 6"));
         Assert.Equal("mainmenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);
     }

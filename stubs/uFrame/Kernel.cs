@@ -36,6 +36,7 @@ namespace uFrame.Kernel
     // SystemServiceMonoBehaviors as children. Start: loaders Load(), services registered, injected and Setup(),
     // IsKernelLoaded, waiting uFrameComponents get KernelLoaded(); a frame later every Scene root gets
     // SceneLoaderEvent Instantiated then Loaded. Unloaded goes out when the kernel is destroyed.
+    // Its container stays until the next kernel's Awake: the old scene's objects resolve from it until they go.
     public class uFrameKernel : MonoBehaviour
     {
         static uFrameKernel instance;
@@ -186,7 +187,6 @@ namespace uFrame.Kernel
                 }
             }
             instance = null;
-            container = null;
             IsKernelLoaded = false;
             Waiting.Clear();
         }
