@@ -180,6 +180,10 @@ public static class Program
         try
         {
             var v = get();
+            if (v is Material)
+            {
+                return v.ToString();
+            }
             if (v is UnityEngine.Object)
             {
                 return ((UnityEngine.Object)v) ? ((UnityEngine.Object)v).name : "null";

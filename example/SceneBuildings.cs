@@ -14,7 +14,7 @@ public static partial class Scenes
         var w = l.world.transform;
         Obj("root", w);
         MoreFx(l, "fx-build-up", "fx-restore");
-        var path = w.Find("path");
+        var path = w.Find("PathData");
         System.Func<string, float, float, PathPoint, PathPoint> point = (n, x, y, from) =>
         {
             var p = At(n, path, x, y).AddComponent<PathPoint>();

@@ -20,7 +20,7 @@ public static partial class Scenes
     static partial void LevelCreatures(Level l)
     {
         var w = l.world.transform;
-        var path = w.Find("path");
+        var path = w.Find("PathData");
         AddPoints(path, CreaturePoints);
         MoreFx(l, "fx-feathers");
 
@@ -148,7 +148,7 @@ public static partial class Scenes
     // A map creature or target standing `up` above its path point, hard-linked to it, with workers' entry points either side.
     static T Creature<T>(Level l, string name, string point, float up, bool art = true) where T : ResourceMapEntity
     {
-        var p = l.world.transform.Find("path/" + point);
+        var p = l.world.transform.Find("PathData/" + point);
         var go = At(name, l.world.transform, p.position.x, p.position.y + up);
         if (art)
         {

@@ -24,7 +24,7 @@ public static partial class Scenes
 
     public static PathPoint Point(Level l, int i)
     {
-        return l.world.transform.Find("path/p" + i).GetComponent<PathPoint>();
+        return l.world.transform.Find("PathData/p" + i).GetComponent<PathPoint>();
     }
 
     public static GameObject At(string name, Transform parent, float x, float y)
@@ -46,7 +46,7 @@ public static partial class Scenes
 
     static partial void LevelInput(Level l)
     {
-        var path = At("path", l.world.transform, 0, 0);
+        var path = At("PathData", l.world.transform, 0, 0);
         path.AddComponent<PathData>();
         var points = new PathPoint[PathPoints.Length];
         for (int i = 0; i < points.Length; i++)

@@ -22,7 +22,7 @@ public static partial class Scenes
     static partial void LevelObstacles(Level l)
     {
         var w = l.world.transform;
-        var path = w.Find("path");
+        var path = w.Find("PathData");
         AddPoints(path, ObstaclePoints);
         foreach (var name in new[] { "worker_1", "worker_2" })
         {
@@ -54,7 +54,7 @@ public static partial class Scenes
         ladder.downGameObject = At("top", ladder.transform, 0, -7.4f);
         ladder.upGameObject = At("bottom", ladder.transform, 0, -9f);
         OPoint(l, 6).objectWeakLinks = OPoint(l, 7).objectWeakLinks = new[] { ladder.gameObject };
-        Obstacle<SwordResource>(l, "sword_1", "sword", 9, "stuck", "taken");
+        Obstacle<SwordResource>(l, "sword", "sword", 9, "stuck", "taken").gameObject.AddComponent<Highlighter>();
 
         foreach (var n in new[] { 10, 11 })
         {
@@ -95,7 +95,7 @@ public static partial class Scenes
 
     static PathPoint OPoint(Level l, int i)
     {
-        return l.world.transform.Find("path/o" + i).GetComponent<PathPoint>();
+        return l.world.transform.Find("PathData/o" + i).GetComponent<PathPoint>();
     }
 
     // An obstacle 0.7 above its point `point` (hard-linked to it; -1: none) with its state children and a collider.

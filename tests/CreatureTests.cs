@@ -109,6 +109,17 @@ public class CreatureTests
     }
 
     [Fact]
+    public void TheTraderGetsTheFreeWorkerNearerToItByThePathNotTheOneNearerTheOrigin()
+    {
+        Begin();
+        var near = Play.Find<WorkerEntity>("World/worker_2");
+        near.transform.position = Play.Find<Transform>("World/PathData/c5").position;
+        Play.Find<WorkerEntity>("World/worker_1").transform.position = Play.Find<Transform>("World/PathData/p7").position;
+        var events = Events(() => Play.Run("click World/trader_1", "frames 2"));
+        Assert.Equal(near.gameObject, events.OfType<PathAdvancedRequestEvent>().First().from);
+    }
+
+    [Fact]
     public void AnNpcIsDoneAfterItsTaskAndTheEpicHeroFightsTheDraugrThenGoesBackToHisPost()
     {
         Begin();
@@ -118,6 +129,7 @@ public class CreatureTests
         var hero = Play.Find<EpicHeroEntity>("World/smallbrother");
         Play.Run("hover World/draugr_1", "click World/draugr_1");
         Assert.Equal("The small brother needs his sword", Text("Kernel/UICanvas/ui-hint/header"));
+        Assert.True(Play.Find<SpriteRenderer>("World/sword/states/stuck").material.GetFloat("_Flash") > 0);
         // The main building takes on its small brother, the epic hero, when a worker brings his sword from its chest.
         Play.Run("click World/swordchest_1");
         Play.Until(() => uFrameKernel.Container.Resolve<WorkerManager>().GetAllWorkers().Contains(hero));

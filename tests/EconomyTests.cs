@@ -78,7 +78,7 @@ public class EconomyTests
 
     static PathPoint Point(int i)
     {
-        return Play.Find<PathPoint>("World/path/p" + i);
+        return Play.Find<PathPoint>("World/PathData/p" + i);
     }
 
     [Fact]

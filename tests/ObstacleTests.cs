@@ -17,7 +17,7 @@ public class ObstacleTests
 
     static PathPoint Point(int i)
     {
-        return Play.Find<PathPoint>("World/path/o" + i);
+        return Play.Find<PathPoint>("World/PathData/o" + i);
     }
 
     static string State(Component c)
@@ -58,7 +58,7 @@ public class ObstacleTests
         Assert.Equal("Idle/Idle jump(4,-4.8) jump(1.6,-6)", Track(worker, () => worker.InHome && AllFree()));
         Assert.Equal("raised", State(Play.Find<RunePillar>("World/pillar_1")));
         Assert.Null(Point(14).GetObject());
-        worker = Sent("World/sword_1");
+        worker = Sent("World/sword");
         Assert.Equal("Idle/Idle LadderDownFlip/Idle jump(0,-9) Idle/Idle LadderUpFlip/Idle jump(0,-7.4) Idle/Idle", Track(worker, () => worker.InHome && AllFree()));
     }
 
@@ -106,12 +106,12 @@ public class ObstacleTests
         Assert.NotEmpty(brothers);
         brothers.ForEach(w => w.GetComponent<Animator>().SetLayerWeight(1, 0));
         workers.Except(brothers).ToList().ForEach(w => w.SetSkinIndex(1));
-        var worker = Sent("World/sword_1");
+        var worker = Sent("World/sword");
         worker.SetCarrying(new[] { new Resource(Resource.eType.WOOD, 1) });
         Assert.Equal("Idle/Idle Idle/LadderBagDownFlip jump(0,-9) Idle/Idle", Track(worker, () => worker.GetCurrentTask().status == Task.eTaskStatus.RUNNING));
         Assert.True(worker.miscShadow.enabled);
         Assert.Equal("Idle/Idle Idle/LadderBagUpFlip jump(0,-7.4) Idle/Idle", Track(worker, () => worker.InHome && AllFree()));
-        Assert.Equal("taken", State(Play.Find<SwordResource>("World/sword_1")));
+        Assert.Equal("taken", State(Play.Find<SwordResource>("World/sword")));
         Assert.All(brothers, w => Assert.Equal(1, w.GetSkinIndex()));
     }
 

@@ -1,5 +1,7 @@
 // Stand-in for Unity's Renderer, SpriteRenderer, Material, SortingLayer and TextMesh (the engine is not available here).
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -21,6 +23,12 @@ namespace UnityEngine
         {
             float v;
             return floats.TryGetValue(name, out v) ? v : 0f;
+        }
+
+        // The floats set, as the material's inspector shows them (the stand-in player's dump).
+        public override string ToString()
+        {
+            return "{" + string.Join(", ", floats.Select(f => f.Key + "=" + f.Value.ToString(CultureInfo.InvariantCulture)).ToArray()) + "}";
         }
     }
 
