@@ -134,11 +134,12 @@ public class ExtrasTests
     }
 
     [Fact]
-    public void GuideOpensOnTheLevelsEntryPausesSelectsAndClosesOnEsc()
+    public void GuideAfterTheMapOpensOnTheLevelsEntryPausesSelectsEachMapLevelAndClosesOnEsc()
     {
-        Play.Load("guide");
-        Play.Run("frames 2", "click Kernel/UICanvas/guide-button", "frames 2");
+        Play.Load("map");
+        var log = Play.Run("frames 2", "scene guide", "frames 2", "click Kernel/UICanvas/guide-button", "frames 2");
         const string G = "Kernel/UICanvas/Guide/window/";
+        Assert.DoesNotContain("Error:", log);
         Assert.Equal("Build the sawmill first: wood comes faster.", Text(G + "info/text"));
         Assert.Equal("Level 3", Text(G + "levels/level (4)/label"));
         Assert.Equal(0f, Time.timeScale);
@@ -146,6 +147,10 @@ public class ExtrasTests
         Play.Run("click " + G + "levels/level");
         Assert.Equal("Send workers to clear the path and gather wood.", Text(G + "info/text"));
         Assert.Equal("sg.map.level_1", Play.Find<Image>(G + "info/image").sprite.name);
+        Play.Run("click " + G + "levels/level (5)");
+        Assert.Equal("Level 4", Text(G + "levels/level (5)/label"));
+        Assert.Equal("Keep gold for the last bet: Odin plays for all of it.", Text(G + "info/text"));
+        Assert.Equal("sg.map.level_4", Play.Find<Image>(G + "info/image").sprite.name);
         Play.Run("key Escape", "wait 1");
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(uFrameKernel.Container.Resolve<InputService>().GetCurrentFrame());
