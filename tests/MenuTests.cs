@@ -147,6 +147,21 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void SaveFilesReadBackTheirScoresAndAFileHoldingAnotherTypeIsReportedDamaged()
+    {
+        Current.storage[Current.MODE_PREFIX("level_1")] = new[] { new Assets.Game.Services.ScoreData { starsCount = 3 } };
+        Current.storage["volume"] = 0.5f;
+        UserProfileManager.instance.Save();
+        Restart();
+        Assert.Equal(3, Current.GetStorageObject<Assets.Game.Services.ScoreData[]>(Current.MODE_PREFIX("level_1"))[0].starsCount);
+        Assert.Equal(0.5f, Current.GetStorageFloat("volume"));
+        BinarySerializer.Serialize(Current.GetDirectory() + "profile.dat", new System.Collections.Generic.List<string> { "Player" });
+        Restart();
+        Assert.Equal("The profile \"Player\" is damaged and has been reset.", Text("SavePanel"));
+        Assert.Equal("Player", Current.name);
+    }
+
+    [Fact]
     public void ModeTogglesSetTheProfilesGameModeAndSaveIt()
     {
         Play.Run("click Canvas/buttons/Difficulty");

@@ -1,11 +1,32 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using Assets.Game.Services;
+using Game.Classes;
 
 namespace Game.Utils
 {
     public static class BinarySerializer
     {
+        /// <summary>
+        /// Допускает при восстановлении только типы, которые хранят файлы сохранения.
+        /// </summary>
+        sealed class SaveFileBinder : SerializationBinder
+        {
+            static readonly Type[] allowed = { typeof(string[]), typeof(Hashtable), typeof(UserProfile), typeof(ScoreData), typeof(ScoreData[]), typeof(string), typeof(int), typeof(float), typeof(bool) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in allowed)
+                {
+                    if (type.FullName == typeName) return type;
+                }
+                throw new SerializationException("Unexpected type in a save file: " + typeName);
+            }
+        }
+
         /// <summary>
         /// Выполняет проверку восстановления файла сохранения.
         /// </summary>
@@ -60,6 +81,7 @@ namespace Game.Utils
             using (FileStream fs = new FileStream(path, FileMode.Open))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SaveFileBinder();
                 object result = bf.Deserialize(fs);
                 return result;
             }
