@@ -197,6 +197,27 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void SoundTurnedOffAndOnAgainComesBackAtItsVolumesAndAChosenResolutionIsApplied()
+    {
+        OptionsManager.LoadOptions();
+        var options = OptionsManager.GetPossibleOptions();
+        var sound = Array.Find(options, o => o.info.Name == "SoundEnabled");
+        var mixer = SoundManager.GetInstance().musicMixer.audioMixer;
+        float music, sfx;
+        sound.SetValue("_OPTION_OFF");
+        mixer.GetFloat("MusicVolume", out music);
+        Assert.Equal(-80f, music);
+        sound.SetValue("_OPTION_ON");
+        mixer.GetFloat("MusicVolume", out music);
+        mixer.GetFloat("SFXVolume", out sfx);
+        Assert.Equal(-17f, music, 3);
+        Assert.Equal(-17f, sfx, 3);
+        Player.SetScreen(1920, 1080);
+        Array.Find(options, o => o.info.Name == "Resolution").SetValue("1600x900");
+        Assert.Equal(new[] { 1600, 900 }, new[] { Screen.width, Screen.height });
+    }
+
+    [Fact]
     public void WindowedModeIsRefusedOnAScreenSmallerThanTheConfiguredWindow()
     {
         Play.Run("click Canvas/buttons/Options", "click Canvas/Options/window/fullscreen");

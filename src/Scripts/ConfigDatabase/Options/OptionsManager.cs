@@ -57,6 +57,11 @@ namespace Game.Classes
                     SoundManager.GetInstance().musicMixer.audioMixer.SetFloat("MusicVolume", -80);
                     SoundManager.GetInstance().sfxMixer.audioMixer.SetFloat("SFXVolume", -80);
                 }
+                else
+                {
+                    MusicVolume = MusicVolume;
+                    SFXVolume = SFXVolume;
+                }
             }
         }
 
@@ -145,6 +150,7 @@ namespace Game.Classes
                 string[] values = value.Split('x');
                 int x = int.Parse(values[0]);
                 int y = int.Parse(values[1]);
+                Screen.SetResolution(x, y, Fullscreen);
                 UserProfileManager.storage["Resolution"] = value;
             }
         }
