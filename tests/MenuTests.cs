@@ -230,6 +230,18 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void FullscreenCanBeTurnedBackOnAfterTheScreenShrankBelowTheConfiguredWindow()
+    {
+        Player.SetScreen(1920, 1080);
+        Play.Run("click Canvas/buttons/Options", "click Canvas/Options/window/fullscreen", "click Canvas/Options/window/apply", "wait 0.5");
+        Assert.False(OptionsManager.Fullscreen);
+        Player.SetScreen(1024, 768);
+        Play.Run("click Canvas/buttons/Options", "click Canvas/Options/window/fullscreen", "frames 20");
+        Assert.True(Play.Find<Toggle>(C + "Options/window/fullscreen").isOn);
+        Assert.True(OptionsManager.Fullscreen && Screen.fullScreen);
+    }
+
+    [Fact]
     public void ChapterSelectHintsAtTheLockedBonusChapterUntilItIsActive()
     {
         Play.Run("click Canvas/buttons/SelectCredits");

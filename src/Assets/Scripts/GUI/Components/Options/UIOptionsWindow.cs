@@ -250,7 +250,7 @@ namespace Game.Components
 		public void OnFullscreenToggleChanged(bool val)
 		{
 			Resolution currentResolution = Screen.currentResolution;
-			if (currentResolution.width >= this.configResolution.width && currentResolution.height >= this.configResolution.height)
+			if ((currentResolution.width >= this.configResolution.width && currentResolution.height >= this.configResolution.height) || val)
 			{
 				OptionsManager.Fullscreen = val;
 			}
