@@ -56,11 +56,13 @@ namespace Game.Components
 				if (this.BonusIsLooked())
 				{
 					bonusChapter.onClick.RemoveListener(defaultAction);
+					bonusChapter.onClick.RemoveListener(ShowLookedWindow);
 					bonusChapter.onClick.AddListener(ShowLookedWindow);
 				}
 				else
 				{
 					bonusChapter.onClick.RemoveListener(ShowLookedWindow);
+					bonusChapter.onClick.RemoveListener(defaultAction);
 					bonusChapter.onClick.AddListener(defaultAction);
 				}
 			}

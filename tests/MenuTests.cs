@@ -242,6 +242,16 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void TheBonusChapterLoadsOnceAfterTheChapterWindowWasOpenedSeveralTimes()
+    {
+        Current.storage[Current.MODE_PREFIX("bonuslevelactive")] = true;
+        Play.Run("click Canvas/buttons/SelectCredits", "click Canvas/ModeSelect/window/ok", "click Canvas/Message/window/ok", "click Canvas/SelectChapter/window/close", "wait 0.5");
+        Play.Run("click Canvas/buttons/SelectCredits", "click Canvas/SelectChapter/window/close", "wait 0.5", "click Canvas/buttons/SelectCredits");
+        var output = Play.Run("click Canvas/SelectChapter/window/bonus");
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "audio play assign"));
+    }
+
+    [Fact]
     public void ChapterSelectHintsAtTheLockedBonusChapterUntilItIsActive()
     {
         Play.Run("click Canvas/buttons/SelectCredits");
