@@ -78,8 +78,8 @@ namespace Game.Components
 
 		private void ShowLookedWindow()
 		{
-			var window = UiSavePanelWindow.instance != null ? UiSavePanelWindow.instance : new UiSavePanelWindow();
-			window.Show(TR._("ui.mainmenu.hint0-unlockbonuschapter"), true);
+			if (UiSavePanelWindow.instance != null)
+				UiSavePanelWindow.instance.Show(TR._("ui.mainmenu.hint0-unlockbonuschapter"), true);
 		}
 
 		public override void Hide()

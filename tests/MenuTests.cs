@@ -242,6 +242,15 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void TheLockedBonusChapterCanBeClickedInAMenuWithoutASavePanel()
+    {
+        UnityEngine.Object.Destroy(Player.Find(C + "SavePanel"));
+        Play.Run("click Canvas/buttons/SelectCredits", "click Canvas/ModeSelect/window/ok", "click Canvas/Message/window/ok");
+        Assert.DoesNotContain("Error:", Play.Run("click Canvas/SelectChapter/window/bonus", "frames 2"));
+        Assert.True(Shown("SelectChapter"));
+    }
+
+    [Fact]
     public void TheBonusChapterLoadsOnceAfterTheChapterWindowWasOpenedSeveralTimes()
     {
         Current.storage[Current.MODE_PREFIX("bonuslevelactive")] = true;

@@ -463,8 +463,8 @@ namespace Game.Components
                 Toggle button = buttons[GetCurrentPosition(UIExtrasType.Music)];
                 if(OptionsManager.MusicVolume <= 0)
                 {
-                    UiSavePanelWindow window = UiSavePanelWindow.instance != null ? UiSavePanelWindow.instance : new UiSavePanelWindow();
-                    window.Show(TR._("ui.extras.music.volume_off"), true);
+                    if (UiSavePanelWindow.instance != null)
+                        UiSavePanelWindow.instance.Show(TR._("ui.extras.music.volume_off"), true);
                     GetAudio(buttons, val, true);
                 }
                 else

@@ -110,9 +110,10 @@ namespace Game.Classes
 				string message = ProfilesError[ProfilesError.Count -1];
 				ProfilesError.Remove(message);
 
-				var w = Components.UiSavePanelWindow.instance != null ? Components.UiSavePanelWindow.instance : new Components.UiSavePanelWindow(); 
+				var w = Components.UiSavePanelWindow.instance;
 
-				w.Show(ShowErrorWindow, message, true);
+				if (w != null)
+					w.Show(ShowErrorWindow, message, true);
 			}
 		}
 
