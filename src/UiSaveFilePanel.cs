@@ -76,7 +76,10 @@ namespace Game.Components
                         if (size.x > 0 && size.y > 0)
                         {
                             Image img = Image.FromFile(SavedFilePath);
-                            ResizeImg(img, (int)size.x, (int)size.y).Save(SavedFilePath);
+                            using (Image resized = ResizeImg(img, (int)size.x, (int)size.y))
+                            {
+                                resized.Save(SavedFilePath);
+                            }
                         }
 
                         return true;
@@ -133,7 +136,7 @@ namespace Game.Components
         }
 
 
-        public static bool SaveMusic(AudioClip clip, string fileExtension = "ogg", string fileName = "", string windowTitle = "Сохранить")
+        public static bool SaveMusic(AudioClip clip, string fileExtension = "wav", string fileName = "", string windowTitle = "Сохранить")
         {
             try
             {

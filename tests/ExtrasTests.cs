@@ -96,6 +96,8 @@ public class ExtrasTests
         Assert.Equal(8000, BitConverter.ToInt32(wav, 24));
         Assert.Equal(800 * 2, BitConverter.ToInt32(wav, 40));
         Assert.Contains(wav.Skip(44), b => b != 0);
+        Assert.True(Game.Components.UiSaveFilePanel.SaveMusic(AudioClip.Create("clip", 800, 1, 8000, false), fileName: "clip"));
+        Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(dir, "clip.wav")), 0, 4));
     }
 
     [Fact]
