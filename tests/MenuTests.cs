@@ -218,6 +218,12 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void TheLanguageOptionOffersTheTranslationsLanguages()
+    {
+        Assert.Equal(new[] { "en" }, new LanguageOption("_OPTIONS_C_GAME", "_OPTION_LANGUAGE").GetPossibleValues());
+    }
+
+    [Fact]
     public void WindowedModeIsRefusedOnAScreenSmallerThanTheConfiguredWindow()
     {
         Play.Run("click Canvas/buttons/Options", "click Canvas/Options/window/fullscreen");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 
@@ -14,9 +15,9 @@ namespace Game.Classes
         public override string[] GetPossibleValues()
         {
             List<string> result = new List<string>();
-            for (int i = 0; i < Display.displays.Length; ++i)
+            foreach (string dir in Directory.GetDirectories(PathUtils.GetPath("data/translations")))
             {
-                result.Add(i.ToString());
+                result.Add(System.IO.Path.GetFileName(dir));
             }
             return result.ToArray();
         }
@@ -24,19 +25,19 @@ namespace Game.Classes
         public override void SetStringValue(PropertyInfo info, object obj, string value)
         {
             base.SetStringValue(info, obj, value);
-            info.SetValue(obj, int.Parse(value), null);
+            info.SetValue(obj, value, null);
 
         }
 
         public override string GetCurrentValue(PropertyInfo info, object obj)
         {
-            string value = ((int)info.GetValue(obj, null)).ToString();
+            string value = (string)info.GetValue(obj, null);
             return value;
         }
 
         public override void PostApply(PropertyInfo info, object obj)
         {
-            info.SetValue(obj, int.Parse(GetCurrentValue(info, obj)), null);
+            info.SetValue(obj, GetCurrentValue(info, obj), null);
         }
     }
 }
