@@ -72,12 +72,13 @@ namespace Game.Services {
             var dialogue = uFrameKernel.Container.Resolve<DialogueService>();
             var tutorial = uFrameKernel.Container.Resolve<TutorialService>();
             var inPause = (pause != null && pause.IsGamePaused()) || (dialogue != null && dialogue.InPause) || (tutorial != null && tutorial.InPause);
+            var resume = !inPause && soundPaused;
             for (int i = 0; i < this.waitingClips.Count; i++) {
                 var clip = this.waitingClips[i];
                 var baseClip = this.clips[clip.index];
                 var audioSource = clip.currentPlaying != null && SoundManager.GetInstance().playingSounds.Contains(clip.currentPlaying) ? clip.currentPlaying.GetSource() : null;
                 var soundVolume = Mathf.Clamp01(baseClip.volume);
-                if (!inPause && soundPaused) {
+                if (resume) {
                     if (audioSource != null) {
                         audioSource.UnPause();
                     }
