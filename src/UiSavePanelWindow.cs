@@ -26,6 +26,7 @@ namespace Game.Components
 
         public void Show(string folder, bool foolmessage = false)
         {
+            this.OkClick = null;
             base.Show();
             text.text = foolmessage == false ? string.Format(message, folder) : folder;
         }

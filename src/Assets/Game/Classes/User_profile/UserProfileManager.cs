@@ -217,16 +217,16 @@ namespace Game.Classes
         public void Reload()
         {
             string profilesPath = GetSaveDirectory() + profilesFile;
-            if (File.Exists(profilesPath))
+            if (File.Exists(profilesPath) && Utils.BinarySerializer.CheckDeserialize(profilesPath))
             {
-                string[] UserNames = Utils.BinarySerializer.Deserialize(profilesPath) as string[];
+                string[] UserNames = Utils.BinarySerializer.Deserialize(profilesPath) as string[] ?? new string[0];
                
                 profiles = new UserProfile[UserNames.Length];
                 
                 for (int i = 0; i < UserNames.Length; i++)
                 {
                     string path = GetProfileDirectory(UserNames[i]);
-                    profiles[i] = Utils.BinarySerializer.Deserialize(path) as UserProfile;
+                    profiles[i] = Utils.BinarySerializer.CheckDeserialize(path) ? Utils.BinarySerializer.Deserialize(path) as UserProfile : new UserProfile(UserNames[i]);
                 }
             }
         }

@@ -24,7 +24,10 @@ namespace Game.Components
         {
             UserProfileManager pm = UserProfileManager.GetInstance();
             UserProfile profile = pm.GetCurrentProfile();
-            profileName.text = profileName != null && profile != null ? profile.name : string.Empty;
+            if (profileName != null)
+            {
+                profileName.text = profile != null ? profile.name : string.Empty;
+            }
             CanvasGroup cg = GetComponent<CanvasGroup>();
             if (profile == null)
             {
