@@ -91,7 +91,7 @@ namespace Game.Services
         public void SetupRandomHint()
         {
             var kRange = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("misc.hints_number", 20);
-            transform.FindChild("preloader-panel/preloader-hint").GetComponent<Text>().text = TR.@_("ui.preloader.hint." + UnityEngine.Random.Range(0, (kRange - 1)));
+            transform.FindChild("preloader-panel/preloader-hint").GetComponent<Text>().text = TR.@_("ui.preloader.hint." + UnityEngine.Random.Range(0, kRange));
         }
 
         private IEnumerator FadeIn()

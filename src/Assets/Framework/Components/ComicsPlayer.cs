@@ -24,6 +24,7 @@ namespace Game.Components
             if(container != null && sprites != null && sprites.Length > 0)
             {
                 container.sprite = sprites[0];
+                text.text = TR._(texts[0]);
             }
             timeout = 0;
         }

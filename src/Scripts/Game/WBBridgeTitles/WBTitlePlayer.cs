@@ -22,7 +22,7 @@ namespace WBTitles {
 			foreach (var itemRaw in data) {
 				var item = itemRaw.Trim();
 				if (string.IsNullOrEmpty(item)) continue;
-				var split = item.Split(':');
+				var split = item.Split(new[] { ':' }, 2);
 				if (split.Length == 1) split = new string[] { split[0], string.Empty };
 				split[0] = split[0].Trim();
 				split[1] = split[1].Trim();

@@ -297,6 +297,7 @@ public class SoundManager : MonoBehaviour
                 {
                     source.Stop();
                     playingSounds.Remove(key);
+                    j--;
                     //Пул перегенерации звука.
                     poolManager.Remove(key);
                 }
