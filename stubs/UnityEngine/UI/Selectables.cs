@@ -24,6 +24,10 @@ namespace UnityEngine.UI
             set { targetImage = value; }
         }
 
+        protected virtual void Awake()
+        {
+        }
+
         internal bool IsInteractable()
         {
             if (!interactable)

@@ -10,8 +10,9 @@ namespace Game.Classes
     {
         public LocalizationButtonData[] Datas;
         // Use this for initialization
-        public new void Awake ()
+        protected override void Awake ()
         {
+            base.Awake();
             var localizationButtonData = Datas.FirstOrDefault(d => d != null && d.Language == TranslationsDataBase.GetSystemLang());
 
             spriteState = new SpriteState
