@@ -79,6 +79,25 @@ public class TutorialTests
     }
 
     [Fact]
+    public void ADialogueAskedForWhileOneShowsWaitsItsTurnAndTimeRunsAgainAfterBoth()
+    {
+        Start(true);
+        uFrameKernel.Instance.Publish(new ShowDialogueCmd { name = "level_1.intro" });
+        uFrameKernel.Instance.Publish(new ShowDialogueCmd { name = "level_20.odin_defeated" });
+        Play.Run("frames 1");
+        Assert.Equal("Brothers, the road to the village is blocked.", Play.Find<Text>(UI + "dialogues-panel/window-0/back/Text").text);
+        Play.Run("click " + UI + "dialogues-panel/window-0/back");
+        Assert.Equal("Then we clear it, Odin. Let's go!", Play.Find<Text>(UI + "dialogues-panel/window-1/back/Text").text);
+        Play.Run("click " + UI + "dialogues-panel/window-1/back");
+        Assert.Equal("You have beaten me at my own game.", Play.Find<Text>(UI + "dialogues-panel/window-0/back/Text").text);
+        Assert.Equal(0f, Time.timeScale);
+        Play.Run("click " + UI + "dialogues-panel/window-0/back", "click " + UI + "dialogues-panel/window-1/back");
+        Assert.False(Player.Find(UI + "dialogues-panel").activeSelf);
+        Assert.Null(uFrameKernel.Container.Resolve<InputService>().GetCurrentFrame());
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
     public void AfterTheStepTheFsmEnablesDisablesWalksActsLevelsUpAndPlaysTheCutscene()
     {
         Start(true);

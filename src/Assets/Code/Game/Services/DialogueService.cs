@@ -66,7 +66,7 @@ namespace Game.Services
             panelTransform.gameObject.SetActive(false);
             this.OnEvent<ShowDialogueCmd>().Subscribe(x =>
             {
-                if (dialogsToShow.Count == 0)
+                if (!IsDialogShow())
                 {
                     ShowDialogue(x.name, x.addInputLayer, x.onlyRMB);
                 }
@@ -197,7 +197,8 @@ namespace Game.Services
                 if (dialogsToShow.Count > 0)
                 {
                     ShowDialogueCmd key = dialogsToShow.Dequeue();
-                    ShowDialogue(key.name, key.addInputLayer);
+                    Time.timeScale = prevTimeScale;
+                    ShowDialogue(key.name, key.addInputLayer, key.onlyRMB);
                 }else
                 {
                     Time.timeScale = prevTimeScale;
