@@ -8,13 +8,13 @@ namespace Game.Classes
         {
 
             base.OnLevelInitialize();
-            Publish(new AddMaxResourcesCmd() { maxResources = config.GetInt("restoretime", 0) });
+            Publish(new AddMaxResourcesCmd() { maxResources = config.GetInt("maxresources", 0) });
         }
 
         public override void LevelUp()
         {
             base.LevelUp();
-            Publish(new AddMaxResourcesCmd() { maxResources = config.GetInt("restoretime", 0) });
+            Publish(new AddMaxResourcesCmd() { maxResources = config.GetInt("maxresources", 0) });
         }
 
         public override void OnTaskFinished()
