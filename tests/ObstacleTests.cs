@@ -62,6 +62,17 @@ public class ObstacleTests
         Assert.Equal("Idle/Idle LadderDownFlip/Idle jump(0,-9) Idle/Idle LadderUpFlip/Idle jump(0,-7.4) Idle/Idle", Track(worker, () => worker.InHome && AllFree()));
     }
 
+    [Fact]
+    public void APortalPairsWithItsTwinThoughALaterLinkOfItsPointHasAnotherSingleObject()
+    {
+        Begin();
+        Point(10).CreateLink(Point(20));
+        Play.Run("click World/portal_a", "wait 9");
+        Play.Until(AllFree);
+        var worker = Sent("World/rune_1");
+        Assert.Equal("Idle/Idle jump(4,-4.8) jump(1.6,-6)", Track(worker, () => worker.InHome && AllFree()));
+    }
+
     static WorkerEntity Sent(string path)
     {
         Play.Run("click " + path, "frames 1");

@@ -36,7 +36,7 @@ namespace Game.Classes
 
         public void OnPathCompleted(Hashtable data)
         {
-            if (data != null && this.SecondPortal != null)
+            if (data != null && this.SecondPortal != null && data["mover"] is Mover)
             {
                 this.teleportQueue.Enqueue(data);
                 
@@ -132,7 +132,7 @@ namespace Game.Classes
             {                
                 foreach (var pathPoint in pathPoints[0].links)
                 {
-                    if (pathPoint.objectWeakLinks.Length == 1)
+                    if (pathPoint.objectWeakLinks.Length == 1 && pathPoint.objectWeakLinks[0].GetComponent<Portal>() != null)
                     {
                         this.SecondPortal = pathPoint.objectWeakLinks[0].GetComponent<Portal>();
                         if (SecondPortal && SecondPortal.IsHaveNextState())
