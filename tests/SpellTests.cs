@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Game;
 using Game.Classes;
 using Game.Components;
@@ -46,6 +47,18 @@ public class SpellTests
         Assert.InRange(Slot(1).active.fillAmount, 0.4f, 0.6f);
         Assert.Contains("OnSpellStoppedEvent { spellType=RUN_FAST }", Play.Run("trace on", "wait 5.5", "trace off"));
         Assert.Equal(UISpellSlot.eState.AVAILABLE, Slot(1).state);
+    }
+
+    [Fact]
+    public void ASecondGameSceneLoadedSetsUpItsSpellsInPlaceOfTheFirstOnes()
+    {
+        Start();
+        uFrameKernel.Instance.Publish(new SceneLoaderEvent { State = SceneState.Loaded, SceneRoot = Object.FindObjectOfType<GameScene>() });
+        var output = Play.Run("wait 1", "click Kernel/UICanvas/ui-briefing-panel/window/close", "wait 0.5", "click World", "wait 10");
+        Assert.Single(Regex.Matches(output, "AVAILABLE_GET_RESOURCES_SMALL"));
+        Play.Run("click " + Bar + "slot-0", "wait 1.5");
+        Assert.Equal(UISpellSlot.eState.UNAVAILABLE, Slot(0).state);
+        Assert.DoesNotContain("AVAILABLE_GET_RESOURCES_SMALL", Play.Run("wait 8"));
     }
 
     [Fact]

@@ -119,6 +119,7 @@ namespace Game.Services
         //Инициализация спеллов на уровне
         private void InitLevelBaffs ()
         {
+            currentSpells.Clear();
             //Ложит в переменную string строку level config(вводили в Unity)
             string bafs = settingsService.levelConfig.GetString("baffs", string.Empty);
             //Ложиться массив строк по разделителю ","
