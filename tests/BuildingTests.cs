@@ -125,6 +125,23 @@ public class BuildingTests
     }
 
     [Fact]
+    public void AnUnloadedSceneTakesItsSleepSignsAlongAndLaterSleepsStillGetTheirSign()
+    {
+        Begin();
+        var mill = Play.Find<ProducingBuilding>("World/mill");
+        var service = Play.Find<Transform>("Kernel/BuildingSleepService");
+        uFrameKernel.Instance.Publish(new SleepBuildingEvent { target = mill });
+        var sign = service.GetChild(1).gameObject;
+        uFrameKernel.Instance.Publish(new SceneLoaderEvent { State = SceneState.Unloaded, SceneRoot = UnityEngine.Object.FindObjectOfType<GameScene>() });
+        Play.Run("frames 1");
+        Assert.True(sign == null);
+        uFrameKernel.Instance.Publish(new SleepBuildingEvent { target = mill });
+        Play.Run("frames 1");
+        Assert.Equal(2, service.childCount);
+        Assert.True(service.GetChild(1).gameObject.activeSelf);
+    }
+
+    [Fact]
     public void SourcesRegrowOverTheirTimeTheAltarAtOnceAndAMineGivesItsGoldOverItsTrips()
     {
         Begin();

@@ -34,7 +34,6 @@ namespace Game.Services
 
 	        if (this.template != null) {
 	            this.template.SetActive(false);
-                createdGameObjects.Add(template);
 	        }
 
             this.OnEvent<SleepBuildingEvent>().Subscribe(OnSleepBuilding);
@@ -61,6 +60,7 @@ namespace Game.Services
 	    {
 	        if (this.template != null) {
 	            var go = this.PopulateFunction(this.template);
+                createdGameObjects.Add(go);
                 if (cmd != null && cmd.target != null && cmd.target.transform != null) {
                     var position = cmd.target.transform.position - new Vector3(0, 1);
                     position.z = 0;
