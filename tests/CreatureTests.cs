@@ -40,6 +40,22 @@ public class CreatureTests
     }
 
     [Fact]
+    public void TheRavenStealsFromTheSourceItFoundFreeNotFromAnEarlierOneAWorkerIsOn()
+    {
+        Begin();
+        var raven = Play.Find<RavenBird>("World/raven");
+        var apple = Play.Find<ResourceRestoreable>("World/appletree");
+        var altar = Play.Find<ManaAltar>("World/altar");
+        apple.isStealable = altar.isStealable = true;
+        Play.Until(() => raven.brain.GetCurrentTask() == null);
+        Play.Run("click World/appletree", "frames 1");
+        Assert.NotEmpty(Get<WorkerManager>().GetWorkersForTaskTarget(apple));
+        raven.OnSceneLoaded();
+        Play.Until(() => raven.currentTarget != null, 3);
+        Assert.Same(altar, raven.currentTarget);
+    }
+
+    [Fact]
     public void AnAnimalWalksInItsAreaAndAtOnceWhenClickedABirdCrossesTheScreen()
     {
         Begin();

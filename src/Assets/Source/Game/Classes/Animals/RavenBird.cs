@@ -96,6 +96,7 @@ namespace Game.Classes.Animals {
                         }
                     }
                     if (isBusy) continue;
+                    currentTarget = avalibleTargetObjects[i];
                     return true;
                 }
             }
@@ -104,8 +105,6 @@ namespace Game.Classes.Animals {
 
         void StartStealing()
         {
-            currentTarget = avalibleTargetObjects.First(x => x.IsWorkAvailable());
-            
             currentTarget.SetStealing(true);
             timeout = UnityEngine.Random.Range(min_wait_time, max_wait_time);
             brain.PushTask(new RavenBirdFlyTask(Vector3.zero, currentTarget.GetRavenPosition()));
