@@ -26,6 +26,7 @@ public class TraderFlagComponent : MonoBehaviour
         {
             case 1:
                 {
+                    bigFlag.SetActive(false);
                     smallFlag.SetActive(true);
                     var requareSprite = smallFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
                     var producetSprite = smallFlag.transform.FindChild("produce_0").GetComponent<SpriteRenderer>();
@@ -36,6 +37,7 @@ public class TraderFlagComponent : MonoBehaviour
                 break;
             case 2:
                 {
+                    smallFlag.SetActive(false);
                     bigFlag.SetActive(true);
                     var requareSprite = bigFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
                     var requareSprite_2 = bigFlag.transform.FindChild("requare_1").GetComponent<SpriteRenderer>();

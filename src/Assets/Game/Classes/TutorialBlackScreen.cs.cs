@@ -38,9 +38,9 @@ namespace Assets.Game.Classes
 			if (uFrame.Kernel.uFrameKernel.IsKernelLoaded && mColor.a != TargetAlpha)
 			{
 				if (mColor.a > TargetAlpha)
-                    mColor.a -= Time.unscaledDeltaTime * show_speed_c;
+                    mColor.a = Mathf.Max(mColor.a - Time.unscaledDeltaTime * show_speed_c, TargetAlpha);
                 else
-                    mColor.a += Time.unscaledDeltaTime * show_speed_c;
+                    mColor.a = Mathf.Min(mColor.a + Time.unscaledDeltaTime * show_speed_c, TargetAlpha);
                 mColor.a = Mathf.Clamp01(mColor.a);
 
                 spriteRenderer.color = mColor;

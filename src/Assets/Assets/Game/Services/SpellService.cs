@@ -434,7 +434,7 @@ namespace Game.Services
             {
                 for (int i = 0; i < currentSpells.Count; i++)
                 {
-                    if (currentSpells[i].isReady)
+                    if (currentSpells[i].isReady && Points >= currentSpells[i].points)
                     {
                         StartSpell(currentSpells[i].spellType);
                     }

@@ -200,6 +200,7 @@ namespace Assets.Game.Services
         private IEnumerator SendEvent()
         {
             yield return new WaitForSeconds(2);
+            if (!snowStormRunning) yield break;
 
             GetComponent<PlayMakerFSM>().SendEvent("STORM_STARTED");
 

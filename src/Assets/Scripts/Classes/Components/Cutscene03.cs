@@ -141,6 +141,7 @@ namespace Game.Classes
             {
                 yield return null;
             }
+            leftWorker.workerStatus = rightWorker.workerStatus = WorkerEntity.eWorkerStatus.FREE;
 
 
             GoalEventCmd ev = new GoalEventCmd();
