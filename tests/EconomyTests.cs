@@ -29,7 +29,7 @@ public class EconomyTests
     }
 
     [Fact]
-    public void TheLevelStartsWithItsResourcesCapsThemAndShowsThemOnTheBar()
+    public void TheLevelStartsWithItsResourcesCapsThemShowsThemOnTheBarAndClearsThem()
     {
         Play.Load("level_1");
         Play.Run("frames 3");
@@ -47,6 +47,12 @@ public class EconomyTests
         events = Events(() => Publish(new PushResourcesCmd { resources = new[] { new Resource(Resource.eType.SPECIAL, 1, "sword") }, isPlayerAchievement = true }));
         Assert.Equal("sword", events.OfType<SpecialResourceDelivered>().Single().id);
         Assert.Equal(1, Resources.GetSpecialCount("sword"));
+
+        // Clearing empties the stock and tells the bar.
+        Resources.Clear();
+        Assert.Equal("0", Text("Kernel/UICanvas/resources/food/Text"));
+        Assert.Equal(0, Resources.GetCount(Resource.eType.FOOD));
+        Assert.Equal(0, Resources.GetSpecialCount("sword"));
     }
 
     [Fact]

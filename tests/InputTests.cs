@@ -103,6 +103,11 @@ public class InputTests
         uFrameKernel.Instance.Publish(toTree);
         Assert.Equal(new Vector2(2.1f, -2.6f), (Vector2)toTree.result.walkPoints.Last());
         Assert.False(toTree.result.IsBlocked());
+        // A target needing one worker (slot -1) with a single entry point: the path ends at that point.
+        var toMain = new PathAdvancedRequestEvent { from = tree, to = main, slot = -1 };
+        uFrameKernel.Instance.Publish(toMain);
+        Assert.Equal(-4.3f, toMain.result.walkPoints.Last().x, 3);
+        Assert.Equal(-2.6f, toMain.result.walkPoints.Last().y, 3);
         var announced = new RequestAnnouncedPointsCmd { target = GameObject.Find("mud") };
         uFrameKernel.Instance.Publish(announced);
         Assert.Equal("p2", announced.result.Single().name);
@@ -194,6 +199,13 @@ public class InputTests
         Assert.Equal("bigbrother", Play.Find<Image>("Kernel/UICanvas/ui-hint/container/require/slot_0/icon").sprite.name);
         Assert.Equal(Color.red, need.color);
         Assert.False(Play.Find<Transform>("Kernel/UICanvas/ui-hint/container/require/slot_1").gameObject.activeSelf);
+
+        // Asked to show no header, the hint hides it; a missing resource leaves its slot out and the next one is shown.
+        uFrameKernel.Instance.Publish(new ShowHintCmd { target = gold, showHeader = false, overrideProduce = new Resource[] { null, new Resource(Resource.eType.FOOD, 4) } });
+        Assert.False(Player.Find("Kernel/UICanvas/ui-hint/header").activeSelf);
+        Assert.False(Player.Find("Kernel/UICanvas/ui-hint/container/produce/slot_0").activeSelf);
+        Assert.Equal("4", Text("Kernel/UICanvas/ui-hint/container/produce/slot_1/count"));
+        Assert.Equal("food", Play.Find<Image>("Kernel/UICanvas/ui-hint/container/produce/slot_1/icon").sprite.name);
 
         gold.transform.position += Vector3.right * 0.3f;
         Play.Run("frames 1");

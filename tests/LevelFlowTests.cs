@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.Game.Services;
 using Game;
 using Game.Components;
@@ -73,6 +74,20 @@ public class LevelFlowTests : IDisposable
     }
 
     [Fact]
+    public void ABriefingShownAgainWithMoreGoalsShowsEachOfThem()
+    {
+        Profile();
+        Play.Load("level_1");
+        Play.Run("wait 1");
+        var briefing = Play.Find<UIBriefingPanel>(UI + "ui-briefing-panel");
+        briefing.ShowWithCallback(null, "header", "description", new[] { "first" });
+        Assert.False(Player.Find(UI + "ui-briefing-panel/window/main_container/container/goals/goal2").activeSelf);
+        briefing.ShowWithCallback(null, "header", "description", new[] { "first", "second", "third" });
+        Assert.True(Player.Find(UI + "ui-briefing-panel/window/main_container/container/goals/goal2").activeSelf);
+        Assert.Equal("third", Play.Find<Text>(UI + "ui-briefing-panel/window/main_container/container/goals/goal2/text").text);
+    }
+
+    [Fact]
     public void ClockCountsDaysDropsMedalsAndStopsForPauseTime()
     {
         Profile();
@@ -131,7 +146,7 @@ public class LevelFlowTests : IDisposable
     }
 
     [Fact]
-    public void WinWaitsForADialogueAndALoseKeepsTheBestStars()
+    public void WinWaitsForADialogueAndALoseKeepsTheBestStarsAndScoresNoTime()
     {
         Profile();
         Start();
@@ -144,7 +159,8 @@ public class LevelFlowTests : IDisposable
         Assert.True(Active("ui-win-panel"));
         Assert.DoesNotContain("Error:", Play.Run("click " + UI + "ui-win-panel/window/restart", "wait 6"));
         CloseBriefing();
-        Play.Run("click World", "console lose", "wait 15");
+        var score = InputTests.Events(() => Play.Run("click World", "console lose", "wait 15")).OfType<ScoreData>().Single();
+        Assert.Equal(uFrameKernel.Container.Resolve<LevelTimeService>().GetResourcesPoints(), score.pointsCount);
         Assert.False(Active("ui-win-panel/window/star1"));
         Assert.Equal(3, uFrameKernel.Container.Resolve<ScoreService>().bestStarsResult);
     }

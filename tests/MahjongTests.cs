@@ -77,6 +77,11 @@ public class MahjongTests
     [Fact]
     public void ClearingTheBoardWinsAndStoresTheScoresUnderTheMahjongKeys()
     {
+        // Three stars were won here before (level 1 has none): no second gold achievement.
+        Play.Boot();
+        var profile = UserProfileManager.GetInstance().GetCurrentProfile(true);
+        profile.storage[profile.MODE_PREFIX(ScoreService.GetKeyBestStarsRecord(1, "mahjong_"))] = 3;
+        profile.storage[profile.MODE_PREFIX("level_1_best_stars")] = 0;
         var output = Start();
         Assert.Equal("The Runestones", Play.Find<UnityEngine.UI.Text>("Kernel/UICanvas/ui-briefing/window/header_image/header_container/header_text").text);
         output += Play.Run("trace on", "click " + L1 + "Q1", "click " + L1 + "Q2", "wait 1", "click " + L0 + "P1", "click " + L0 + "P6", "wait 1");
@@ -89,7 +94,7 @@ public class MahjongTests
         Assert.Contains("event LevelGameWin", output);
         Assert.Equal(1, output.Split(new[] { "chips_shuffle" }, 0).Length - 1);
         Assert.True(Player.Find("Kernel/UICanvas/ui-win-panel").activeSelf && Player.Find("Kernel/UICanvas/ui-win-panel/star_3").activeSelf);
-        var profile = UserProfileManager.GetInstance().GetCurrentProfile(true);
+        Assert.DoesNotContain("LEVEL_GOLD_COMPLETE", output);
         Assert.Equal(3, profile.GetStorageInt(profile.MODE_PREFIX(ScoreService.GetKeyBestStarsRecord(1, "mahjong_"))));
     }
 

@@ -11,8 +11,8 @@ public class MapTests
 {
     const string Content = "Kernel/map/scroll/content/";
 
-    // A profile where level 1 was played last, with the given stars, and level 2 open or not.
-    static void Map(int stars, bool level2)
+    // A profile where level 1 (or the given level; 0: none yet) was played last, with the given stars, and level 2 open or not.
+    static void Map(int stars, bool level2, int latest = 1)
     {
         Play.Boot();
         var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
@@ -21,7 +21,7 @@ public class MapTests
         p.storage[p.MODE_PREFIX("level_2_avalible")] = level2;
         p.storage[p.MODE_PREFIX("mahjong__1_avalible")] = false;
         p.storage[p.MODE_PREFIX("openmap")] = false;
-        p.storage[p.MODE_PREFIX("latest_level")] = 1;
+        p.storage[p.MODE_PREFIX("latest_level")] = latest;
         p.storage[p.MODE_PREFIX("islastbonuslevel")] = false;
         Play.Load("map");
         Play.Run("frames 2");
@@ -81,6 +81,15 @@ public class MapTests
         Play.Load("map");
         Play.Run("frames 2");
         Assert.True(p.GetStorageBool(p.MODE_PREFIX("bonuslevelactive")));
+    }
+
+    [Fact]
+    public void WithNoButtonForTheLatestLevelTheMapStillScrolls()
+    {
+        Map(0, false, 0);
+        Play.Run("wait 4");
+        Assert.False(Player.Find(Content + "road").activeSelf);
+        Assert.True(Play.Find<ScrollRect>("Kernel/map/scroll").enabled);
     }
 
     [Fact]

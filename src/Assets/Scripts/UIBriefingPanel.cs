@@ -64,7 +64,10 @@ namespace Game.Components
                 for (var i = 0; i < goals_container.childCount; i++)
                 {
                     if(i<goals.Length)
+                    {
+                        goals_container.GetChild(i).gameObject.SetActive(true);
                         goals_container.GetChild(i).GetComponentInChildren<Text>().text = goals[i];
+                    }
                     else
                         goals_container.GetChild(i).gameObject.SetActive(false);
                 }

@@ -99,6 +99,7 @@ namespace Game.Components
             if (buttonData != null)
             {
                 if ((from != null && from.levelIdx == buttonData.maxLevelIdx)
+                    || buttonData.button == null
                     || buttonData.nextButton == null
                     || !buttonData.nextButton.isAvalible)
                 {

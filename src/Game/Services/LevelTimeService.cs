@@ -231,7 +231,7 @@ namespace Game.Services
                 points += res.Value * multiplier2;
             }
 
-            points += Mathf.Clamp(GetLevelTime(), 0, int.MaxValue) * multiplier;
+            points += Mathf.Clamp((int)timeoutCurrent, 0, int.MaxValue) * multiplier;
             return points;
         }
 

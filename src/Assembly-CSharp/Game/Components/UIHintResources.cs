@@ -75,7 +75,7 @@ namespace Game.Components
             }
             for (int i = 0; i < (this.slots.Length - num); i++)
             {
-                if (i < resources.Length)
+                if ((i < resources.Length) && (resources[i] != null))
                 {
                     Resource resource = resources[i];
                     int count = (resource == null) ? 0 : resource.Count;

@@ -81,6 +81,7 @@ public class PathData : MonoBehaviour
                         if (to.HaveEntryPoint(i))
                         {
                             entryCount++;
+                            entryIndex = i;
                         }
                     }
 

@@ -125,7 +125,7 @@ namespace Game.Services
 
             if(headerTransform != null)
             {
-                if (string.IsNullOrEmpty(header) && !cmd.showHeader)
+                if (string.IsNullOrEmpty(header) || !cmd.showHeader)
                 {
                     headerTransform.gameObject.SetActive(false);
                 }

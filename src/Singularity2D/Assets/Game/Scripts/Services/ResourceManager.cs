@@ -204,7 +204,7 @@ namespace Game
 
         public void Clear()
         {
-            foreach (var res in resources)
+            foreach (var res in resources.ToList())
                 SetCount(res.Key, 0);
             resources.Clear();
             SpecialResources.Clear();

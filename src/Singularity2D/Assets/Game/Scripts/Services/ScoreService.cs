@@ -85,7 +85,7 @@ namespace Assets.Game.Services
             bestTimeResult = scores.OrderByDescending(x => x.time).ToArray()[0].time;
             bestPointsResult = scores.OrderByDescending(x => x.pointsCount).ToArray()[0].pointsCount;
 
-            UpdateAchievements(bestStarsResult);
+            UpdateAchievements(bestStarsResult, levelNameBegin);
 
             var p = UserProfileManager.GetInstance().GetCurrentProfile(true);
             if (p != null)
@@ -99,7 +99,7 @@ namespace Assets.Game.Services
             UserProfileManager.GetInstance().Save();
         }
 
-        public void UpdateAchievements(int starsCount)
+        public void UpdateAchievements(int starsCount, string levelNameBegin)
         {
             var profileManager = UserProfileManager.GetInstance();
             var profile = profileManager != null ? profileManager.GetCurrentProfile(true) : null;
@@ -108,7 +108,7 @@ namespace Assets.Game.Services
             var levelNum = levelService != null ? levelService.currentLevel : -1;
             if (profile != null && levelNum > -1)
             {
-                savedStarCount = profile.GetStorageInt(profile.MODE_PREFIX(string.Format("level_{0}_best_stars", levelNum)));
+                savedStarCount = profile.GetStorageInt(profile.MODE_PREFIX(GetKeyBestStarsRecord(levelNum, levelNameBegin)));
             }
 
             if (starsCount == 1 )
