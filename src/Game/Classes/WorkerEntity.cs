@@ -667,6 +667,7 @@ public class WorkerEntity : CharacterEntity
 	{
 		if (animator == null)
 			animator = this.GetComponent<Animator>();
+		animator.SetLayerWeight(GetSkinIndex(), 0);
 		animator.SetLayerWeight(idx, 1);
 	}
 

@@ -9,6 +9,7 @@ namespace Game.Components
 		private InputService inputService;
 		private bool isShowing = false;
 		private float showTime = 0;
+		private bool preStarted = false;
 
 
 		public override void Awake()
@@ -28,6 +29,7 @@ namespace Game.Components
 		public override void Show()
 		{
 			this.isShowing = false;
+			this.preStarted = false;
 			this.gameObject.SetActive(true);
 			this.group.alpha = 0;
 			iTween.ValueTo(this.gameObject, iTween.Hash("from", 0, "to", 1, "onupdate", "OnAlphaUpdate", "time", 0.2f, "oncomplete", "OnShowComplete"));
@@ -65,7 +67,11 @@ namespace Game.Components
 
 			if (this.group.interactable)
 			{
-				this.Publish(new LevelGamePreStart());
+				if (!this.preStarted)
+				{
+					this.preStarted = true;
+					this.Publish(new LevelGamePreStart());
+				}
 
 				if (this.inputService.GetInputDown("ui-start-panel"))
 				{

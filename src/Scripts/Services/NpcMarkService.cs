@@ -63,6 +63,7 @@ namespace Game.Services
             if (marks.TryGetValue(cmd.target.guid, out target) && target != null)
             {
                 poolService.Release(target);
+                marks.Remove(cmd.target.guid);
                 currentNPC.Remove(cmd.target);
             }
         }

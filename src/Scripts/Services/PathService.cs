@@ -111,8 +111,11 @@ namespace Game
 
             this.OnEvent<PathRemoveObjectLinkCmd>().Subscribe((e) =>
             {
-                pathData.RemoveObjectLink(e.target);
-                Publish(new EventPathChanged());
+                if (pathData != null)
+                {
+                    pathData.RemoveObjectLink(e.target);
+                    Publish(new EventPathChanged());
+                }
             });
         }
     }

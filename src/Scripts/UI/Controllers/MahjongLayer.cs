@@ -76,9 +76,9 @@ public class MahjongLayer : MonoBehaviour
             Vector3 childDeltaPos = child.position - basePosition;
             int countShiftX = Mathf.RoundToInt(childDeltaPos.x / size.x);
             int countShiftY = Mathf.RoundToInt(childDeltaPos.y / size.y);
-            child.localPosition = new Vector3(basePosition.x + (countShiftX * size.x),
+            child.position = new Vector3(basePosition.x + (countShiftX * size.x),
                                                 basePosition.y + (countShiftY * size.y),
-                                                0);
+                                                this.transform.position.z);
         }
     }
 

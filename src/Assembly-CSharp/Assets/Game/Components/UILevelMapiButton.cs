@@ -122,7 +122,7 @@ namespace Assets.Game.Components
             float module = component.anchoredPosition.y;
             module = this.GetModule(module);
             float num2 = this.GetModule(currentPoint.localPosition.y) + newPoint.rect.height + koef;
-            koef = (koef * base.transform.localPosition.y) / this.GetModule(base.transform.localPosition.y);
+            koef = koef * Mathf.Sign(base.transform.localPosition.y);
             if (!(module > num2))
             {
                 return -1f * koef;

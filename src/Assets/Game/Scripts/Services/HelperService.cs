@@ -89,7 +89,7 @@ namespace Game.Services
             yield return new WaitForSeconds(1f);
 
             var alpha = 1f;
-            while (alpha > 0f)
+            while (alpha > 0f && arrows.Contains(arrow))
             {
                 alpha -= Time.unscaledDeltaTime*2f;
                 if (alpha < 0f)
@@ -100,10 +100,9 @@ namespace Game.Services
                 yield return null;
             }
 
-            poolService.Release(arrow);
-
             if (arrows.Contains(arrow))
             {
+                poolService.Release(arrow);
                 arrows.Remove(arrow);
             }
         }
@@ -198,7 +197,7 @@ namespace Game.Services
                     if (i % 2 == 0)
                     {
                         Vector3 scale = entity.transform.localScale;
-                        scale.x = scale.x * -1;
+                        scale.x = -Mathf.Abs(scale.x);
                         entity.transform.localScale = scale;
                     }
                     else

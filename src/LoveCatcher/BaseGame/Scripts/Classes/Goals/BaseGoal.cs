@@ -228,12 +228,9 @@ namespace Game.Classes.Goals
             var result = new List<GameObject>();
             for (int i = 0; i < obj.Length; i++)
             {
-                for (int j = 0; j < dGuids.Count; j++)
+                if (dGuids.Contains(obj[i].guid) || Array.IndexOf(attention, obj[i].guid) > -1)
                 {
-                    if (obj[i].guid == dGuids[j] || Array.IndexOf(attention, obj[i].guid) > -1)
-                    {
-                        result.Add(obj[i].gameObject);
-                    }
+                    result.Add(obj[i].gameObject);
                 }
 
             }
