@@ -163,8 +163,8 @@ namespace Game.Services
                 yield return null;
             }
 
-            var sceneInstanse = GameObject.FindObjectOfType<uFrame.Kernel.Scene>();
-            if (sceneInstanse != null)
+            var sceneInstance = GameObject.FindObjectOfType<uFrame.Kernel.Scene>();
+            if (sceneInstance != null)
             {
                 while (!uFrameKernel.IsKernelLoaded)  
                 {
