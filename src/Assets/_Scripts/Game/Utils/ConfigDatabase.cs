@@ -102,9 +102,9 @@ public class ConfigDatabase
     {
         IniDataAcessor tableAcc = GetTable(table);
         if (tableAcc == null) return false;
-        foreach (var _temp in tableAcc.GetSectionNames())
+        foreach (var _sectionName in tableAcc.GetSectionNames())
         {
-            if (_temp == section) return true;
+            if (_sectionName == section) return true;
         }
         return false;
     }
