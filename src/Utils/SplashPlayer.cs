@@ -77,8 +77,7 @@ public class SplashPlayer : MonoBehaviour {
 		{
 			return null;
 		}
-		var splashSprite = Sprite.Create(splashTexture, new Rect(0, 0, splashTexture.width, splashTexture.height), Vector2.zero);
-		return splashSprite;
+		return Sprite.Create(splashTexture, new Rect(0, 0, splashTexture.width, splashTexture.height), Vector2.zero);
 
 	}
 
