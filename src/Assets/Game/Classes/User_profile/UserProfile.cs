@@ -46,9 +46,7 @@ namespace Game.Classes
             if (i < 1)
                 return true;
 
-            bool ret = storage.ContainsKey(MODE_PREFIX("world_unlocked_" + i));
-
-            return ret;
+            return storage.ContainsKey(MODE_PREFIX("world_unlocked_" + i));
         }      
 
         public void UnlockWorld(int i)
