@@ -233,7 +233,7 @@ namespace Game.Classes
 
 		public bool ExistsCheck(string name)
 		{
-			char[] symAffilation = {'а', 'с', 'о', 'р', 'х', 'е', 'т', 'у', 'к'};
+			char[] symsCyrillic = {'а', 'с', 'о', 'р', 'х', 'е', 'т', 'у', 'к'};
 			char[] symsLatin = 	   {'a', 'c', 'o', 'p', 'x', 'e', 't', 'y', 'k'};
 
 
@@ -242,10 +242,10 @@ namespace Game.Classes
 				string current   = profiles[i].name.ToLower();
 				string newPlayer = name.ToLower();
 				
-				for (int j = 0; j < symAffilation.Length; j++)
+				for (int j = 0; j < symsCyrillic.Length; j++)
                 {
-					current = current.Replace(symAffilation[j], symsLatin[j]);
-					newPlayer = newPlayer.Replace(symAffilation[j], symsLatin[j]);
+					current = current.Replace(symsCyrillic[j], symsLatin[j]);
+					newPlayer = newPlayer.Replace(symsCyrillic[j], symsLatin[j]);
 				}
 				
 				if (current == newPlayer)
