@@ -28,8 +28,8 @@ namespace Game.Classes
 
         public override string GetCurrentValue(PropertyInfo info, object obj)
         {
-            bool volume = (bool) info.GetValue(obj, null);
-            return !volume ? possibleValues[1] : possibleValues[0];
+            bool value = (bool) info.GetValue(obj, null);
+            return !value ? possibleValues[1] : possibleValues[0];
         }
     }
 }
