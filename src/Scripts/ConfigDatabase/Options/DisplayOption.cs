@@ -30,8 +30,7 @@ namespace Game.Classes
 
         public override string GetCurrentValue(PropertyInfo info, object obj)
         {
-            string value = ((int)info.GetValue(obj, null)).ToString();
-            return value;
+            return ((int)info.GetValue(obj, null)).ToString();
         }
 
         public override void PostApply(PropertyInfo info, object obj)

@@ -31,8 +31,7 @@ namespace Game.Classes
 
         public override string GetCurrentValue(PropertyInfo info, object obj)
         {
-            string value = (string)info.GetValue(obj, null);
-            return value;
+            return (string)info.GetValue(obj, null);
         }
 
         public override void PostApply(PropertyInfo info, object obj)
