@@ -274,8 +274,8 @@ namespace Game.Components
 		private System.Collections.IEnumerator SetScenePosition(Resolution resolution)
 		{
 			yield return new WaitForSeconds(0.5f);
-			Scene rect = base.GetComponent<Scene>();
-			rect.transform.position = new Vector3(resolution.width / 2, resolution.height / 2, 0f);
+			Scene scene = base.GetComponent<Scene>();
+			scene.transform.position = new Vector3(resolution.width / 2, resolution.height / 2, 0f);
 			yield return null;
 		}
 
