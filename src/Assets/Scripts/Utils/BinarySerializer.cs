@@ -82,8 +82,7 @@ namespace Game.Utils
             {
                 BinaryFormatter bf = new BinaryFormatter();
                 bf.Binder = new SaveFileBinder();
-                object result = bf.Deserialize(fs);
-                return result;
+                return bf.Deserialize(fs);
             }
         }
     }
