@@ -106,8 +106,7 @@ namespace Game.Classes
         {
             get
             {
-                bool result = UserProfileManager.GetStorageBool("Fullscreen", true);
-                return result;
+                return UserProfileManager.GetStorageBool("Fullscreen", true);
             }
             set
             {
