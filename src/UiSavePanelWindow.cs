@@ -24,19 +24,19 @@ namespace Game.Components
             }
         }
 
-        public void Show(string folder, bool foolmessage = false)
+        public void Show(string folder, bool fullMessage = false)
         {
             this.OkClick = null;
             base.Show();
-            text.text = foolmessage == false ? string.Format(message, folder) : folder;
+            text.text = fullMessage == false ? string.Format(message, folder) : folder;
         }
 
         UnityEngine.Events.UnityAction OkClick = null;
-        public void Show(UnityEngine.Events.UnityAction OkClick, string folder, bool foolmessage = false)
+        public void Show(UnityEngine.Events.UnityAction OkClick, string folder, bool fullMessage = false)
         {
             this.OkClick = OkClick;
             base.Show();
-            text.text = foolmessage == false ? string.Format(message, folder) : folder;
+            text.text = fullMessage == false ? string.Format(message, folder) : folder;
         }
 
         public void Ok()
