@@ -33,7 +33,7 @@ namespace Game.Components
 			inputField = GetComponentInChildren<InputField>();
 			gameObject.SetActive(false);
 
-			bonusState = BonusIsLooked();
+			bonusState = BonusIsLocked();
 
 			MainMenuController menu = FindObjectOfType<MainMenuController>();
 			if (menu != null)
@@ -47,21 +47,21 @@ namespace Game.Components
 		public override void Show()
 		{
 			base.Show();
-			this.bonusState = this.BonusIsLooked();
+			this.bonusState = this.BonusIsLocked();
 
 			LockedPanel[] panels = GetComponentsInChildren<LockedPanel>();
 
 			if (bonusChapter != null)
 			{
-				if (this.BonusIsLooked())
+				if (this.BonusIsLocked())
 				{
 					bonusChapter.onClick.RemoveListener(defaultAction);
-					bonusChapter.onClick.RemoveListener(ShowLookedWindow);
-					bonusChapter.onClick.AddListener(ShowLookedWindow);
+					bonusChapter.onClick.RemoveListener(ShowLockedWindow);
+					bonusChapter.onClick.AddListener(ShowLockedWindow);
 				}
 				else
 				{
-					bonusChapter.onClick.RemoveListener(ShowLookedWindow);
+					bonusChapter.onClick.RemoveListener(ShowLockedWindow);
 					bonusChapter.onClick.RemoveListener(defaultAction);
 					bonusChapter.onClick.AddListener(defaultAction);
 				}
@@ -76,7 +76,7 @@ namespace Game.Components
 			}
 		}
 
-		private void ShowLookedWindow()
+		private void ShowLockedWindow()
 		{
 			if (UiSavePanelWindow.instance != null)
 				UiSavePanelWindow.instance.Show(TR._("ui.mainmenu.hint0-unlockbonuschapter"), true);
@@ -89,7 +89,7 @@ namespace Game.Components
 			base.Hide();
 		}
 
-		private bool BonusIsLooked()
+		private bool BonusIsLocked()
 		{
 			var profileManager = UserProfileManager.GetInstance();
 			var profile = profileManager == null ? null : profileManager.GetCurrentProfile(true);
