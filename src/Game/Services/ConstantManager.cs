@@ -19,7 +19,7 @@ namespace Game.Services {
         public const string LANGUAGE_EN = "; LANGUAGE_EN";
 
         public const int DefaultWindowWidth = 1280;
-        public const int DefaultWindowWHeight = 720;
+        public const int DefaultWindowHeight = 720;
 
         public const int BalanceMaxResInPile = 10;
 
