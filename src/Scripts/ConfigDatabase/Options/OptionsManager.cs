@@ -54,8 +54,8 @@ namespace Game.Classes
             {UserProfileManager.storage["sound_enabled"] = value;
                 if (!value)
                 {
-                    SoundManager.GetInstance().musicMixer.audioMixer.SetFloat("MusicVolume", -80);
-                    SoundManager.GetInstance().sfxMixer.audioMixer.SetFloat("SFXVolume", -80);
+                    SoundManager.GetInstance().musicMixer.audioMixer.SetFloat("MusicVolume", ConstantManager.MinVolume);
+                    SoundManager.GetInstance().sfxMixer.audioMixer.SetFloat("SFXVolume", ConstantManager.MinVolume);
                 }
                 else
                 {
@@ -113,8 +113,8 @@ namespace Game.Classes
                 var resolution = Screen.currentResolution;
 
                 var section = ConfigDatabase.instance.GetSection("globalsettings", "global");
-                var minWidth = section == null ? 1280 : section.GetInt("window.width", 1280);
-                var minHeight = section == null ? 720 : section.GetInt("window.height", 720);
+                var minWidth = section == null ? ConstantManager.DefaultWindowWidth : section.GetInt("window.width", ConstantManager.DefaultWindowWidth);
+                var minHeight = section == null ? ConstantManager.DefaultWindowHeight : section.GetInt("window.height", ConstantManager.DefaultWindowHeight);
 
                 var width =  !value && resolution.width >= minWidth ? minWidth : resolution.width;
                 var height = !value && resolution.height >= minHeight ? minHeight : resolution.height;
@@ -309,7 +309,7 @@ namespace Game.Classes
         public static float PreprocessVolume(float volume)
         {
             var diff = 90;
-            return -80f + volume * diff;
+            return ConstantManager.MinVolume + volume * diff;
         }
     }
 }
