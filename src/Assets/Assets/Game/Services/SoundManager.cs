@@ -36,21 +36,21 @@ public class SoundManager : MonoBehaviour
         public Dictionary<AudioPoolable, float> timeouts = new Dictionary<AudioPoolable, float>();
         #endregion
 
-        public void PlayTestSound(float volume, string mixerParametr = "")
+        public void PlayTestSound(float volume, string mixerParameter = "")
         {
             AudioPoolable abstractAudioChild = poolManager.Fetch(original.name);
             AudioSource source = abstractAudioChild != null ? abstractAudioChild.GetSource() : null;
 
             if (source != null)
             {
-                if (mixerParametr == "TestSoundVolume")
+                if (mixerParameter == "TestSoundVolume")
                 {
-                    testSoundMixer.audioMixer.SetFloat(mixerParametr, mixerVolume(sfxMixer));
+                    testSoundMixer.audioMixer.SetFloat(mixerParameter, mixerVolume(sfxMixer));
                     source.outputAudioMixerGroup = sfxMixer;
                 }
-                else if (mixerParametr == "TestMusicVolume")
+                else if (mixerParameter == "TestMusicVolume")
                 {
-                    testMixer.audioMixer.SetFloat(mixerParametr, mixerVolume(musicMixer));
+                    testMixer.audioMixer.SetFloat(mixerParameter, mixerVolume(musicMixer));
                     source.outputAudioMixerGroup = musicMixer;
                 }
 
@@ -225,17 +225,17 @@ public class SoundManager : MonoBehaviour
         {
             for (int i = 0; i < playingSounds.Count; i++)
             {
-                AudioPoolable all = playingSounds[i];
-                AudioSource source =  all.GetSource ();
+                AudioPoolable sound = playingSounds[i];
+                AudioSource source =  sound.GetSource ();
                 if(source != null && source.clip != null && source.clip.name == name)
                 {
                     source.Stop();
-                    if (playingSounds.Contains(all))
+                    if (playingSounds.Contains(sound))
                     {
-                        playingSounds.Remove(all);
+                        playingSounds.Remove(sound);
                         i--;
                     }
-                    poolManager.Remove(all);
+                    poolManager.Remove(sound);
                 }
             }
         }
