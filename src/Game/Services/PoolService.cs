@@ -42,7 +42,7 @@ namespace Game.Services
 
         private Entity PopulateFunction(Entity original)
         {
-            var go = ((GameObject)Instantiate(original.gameObject));
+            var go = Instantiate(original.gameObject);
             go.name = original.name;
             go.transform.SetParent((original.transform.parent != null)
                                        ? original.transform.parent

@@ -316,7 +316,7 @@ public class SoundManager : MonoBehaviour
 
         private AudioPoolable PopulateFunction(AudioPoolable original)
         {
-            GameObject entityGameObject = Instantiate(original.gameObject) as GameObject;
+            GameObject entityGameObject = Instantiate(original.gameObject);
             entityGameObject.SetActive(true);
             entityGameObject.name = original.name;
             entityGameObject.transform.SetParent(original.transform.parent == null ? transform.Find(entityGameObject.name) : original.transform.parent);
