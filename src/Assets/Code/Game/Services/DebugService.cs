@@ -34,11 +34,11 @@ namespace Game.Services
         {
             if (args.Length > 1)
             {
-                string sSpeed = args[1] as string;
-                bool nSpeed = false;
-                if (bool.TryParse(sSpeed, out nSpeed))
+                string sFlag = args[1] as string;
+                bool bFlag = false;
+                if (bool.TryParse(sFlag, out bFlag))
                 {
-                    uFrameKernel.Container.Resolve<BotService>().Toggle(nSpeed);
+                    uFrameKernel.Container.Resolve<BotService>().Toggle(bFlag);
                 }
                 else
                     WBConsole.LogError("Error to parse [flag]: " + args[1]);
@@ -79,8 +79,8 @@ namespace Game.Services
             UserProfile profile = UserProfileManager.GetInstance().GetCurrentProfile(true);
             if (profile != null)
             {
-                bool bonusLevelActive = profile.GetStorageObject<bool>(profile.MODE_PREFIX("openmap"));
-                profile.storage[profile.MODE_PREFIX("openmap")] = !bonusLevelActive;
+                bool openMap = profile.GetStorageObject<bool>(profile.MODE_PREFIX("openmap"));
+                profile.storage[profile.MODE_PREFIX("openmap")] = !openMap;
                 UserProfileManager.GetInstance().Save();
             }
         }
