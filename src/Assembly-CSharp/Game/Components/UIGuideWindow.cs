@@ -105,47 +105,47 @@ namespace Game.Components
 
         private void SetContent()
         {
-            int num = 0;
-            Hashtable hashtable = new Hashtable();
+            int buttonOffset = 0;
+            Hashtable sceneLevelCounts = new Hashtable();
             if ((this.content != null) && (ConfigDatabase.instance != null))
             {
                 for (int i = 0; i < this.maps.Length; i++)
                 {
-                    string str = this.maps[i];
+                    string map = this.maps[i];
                     for (int j = 0; j < this.sceneNames.Length; j++)
                     {
-                        if (!hashtable.ContainsKey(this.sceneNames[j]))
+                        if (!sceneLevelCounts.ContainsKey(this.sceneNames[j]))
                         {
-                            hashtable.Add(this.sceneNames[j], 0);
+                            sceneLevelCounts.Add(this.sceneNames[j], 0);
                         }
-                        string key = string.Format("{0}.{1}", str, this.sceneNames[j]);
+                        string key = string.Format("{0}.{1}", map, this.sceneNames[j]);
                         IniSectionAccessor section = ConfigDatabase.instance.GetSection("globalsettings", "global");
-                        int num4 = (section == null) ? 0 : section.GetInt(key, 0);
-                        string str3 = string.Format("sg.{0}.header", key);
-                        string str4 = TR._(str3);
-                        if (!str3.Equals(str4))
+                        int levelCount = (section == null) ? 0 : section.GetInt(key, 0);
+                        string headerKey = string.Format("sg.{0}.header", key);
+                        string headerText = TR._(headerKey);
+                        if (!headerKey.Equals(headerText))
                         {
                             if ((((i == 0) && (j == 0)) && (this.content.header != null)))
                             {
-                                this.content.header.text = str4;
+                                this.content.header.text = headerText;
                             }
                             else
                             {
-                                this.content.CloneHeader(str4);
+                                this.content.CloneHeader(headerText);
                             }
                         }
-                        int num5 = ((i == 0) && (j == 0)) ? 1 : 0;
-                        for (int k = num5; k < num4; k++)
+                        int firstLevel = ((i == 0) && (j == 0)) ? 1 : 0;
+                        for (int k = firstLevel; k < levelCount; k++)
                         {
-                            this.buttons[k + num] = this.SetButtonData(this.content.CloneDefaultButton(string.Format(TR._(string.Format("sg.{0}.button", key)), k + 1)), k, key);
-                            if (this.buttons[k + num] != null)
+                            this.buttons[k + buttonOffset] = this.SetButtonData(this.content.CloneDefaultButton(string.Format(TR._(string.Format("sg.{0}.button", key)), k + 1)), k, key);
+                            if (this.buttons[k + buttonOffset] != null)
                             {
-                                int num7 = ((int) hashtable[this.sceneNames[j]]) + k;
-                                this.buttons[k + num].LevelName = this.sceneNames[j] + num7;
+                                int levelNumber = ((int) sceneLevelCounts[this.sceneNames[j]]) + k;
+                                this.buttons[k + buttonOffset].LevelName = this.sceneNames[j] + levelNumber;
                             }
                         }
-                        hashtable[this.sceneNames[j]] = ((int) hashtable[this.sceneNames[j]]) + num4;
-                        num += num4;
+                        sceneLevelCounts[this.sceneNames[j]] = ((int) sceneLevelCounts[this.sceneNames[j]]) + levelCount;
+                        buttonOffset += levelCount;
                     }
                 }
             }
