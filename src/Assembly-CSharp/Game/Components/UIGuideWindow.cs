@@ -43,7 +43,7 @@ namespace Game.Components
                     RectTransform component = this.TextInfoPanel.GetComponent<RectTransform>();
                     if (component != null)
                     {
-                        component.sizeDelta = new Vector2(component.sizeDelta.x, (float) (this.TextInfoPanel.preferredHeight + this.TextInfoPanel.fontSize));
+                        component.sizeDelta = new Vector2(component.sizeDelta.x, this.TextInfoPanel.preferredHeight + this.TextInfoPanel.fontSize);
                     }
                 }
                 if (this.ImageInfoPanel != null)
