@@ -140,7 +140,7 @@ namespace Game.Components
             }
         }
 
-        private Button UpdatehighlightedSprite(Button button,  Sprite highlightedSprite)
+        private Button UpdateHighlightedSprite(Button button,  Sprite highlightedSprite)
         {
             button.spriteState = new SpriteState() { highlightedSprite = highlightedSprite, pressedSprite = button.spriteState.pressedSprite, disabledSprite = button.spriteState.disabledSprite };            
             return button;
@@ -158,7 +158,7 @@ namespace Game.Components
                     if (state.disabledSprite != null)
                     {
                         button.image.sprite = button.spriteState.disabledSprite;
-                        button = UpdatehighlightedSprite(button, defaultHighlightedSprite);
+                        button = UpdateHighlightedSprite(button, defaultHighlightedSprite);
                     }
                 }
             }
@@ -388,7 +388,7 @@ namespace Game.Components
                 button.image.sprite = button.spriteState.pressedSprite;
             }
 
-            button = UpdatehighlightedSprite(button, button.spriteState.pressedSprite);
+            button = UpdateHighlightedSprite(button, button.spriteState.pressedSprite);
         }
 
         public void GetMaxExtension()

@@ -25,23 +25,23 @@ namespace Game.Components
         {
             image.sprite = spriteState.pressedSprite;
             selected = true;
-            UpdatehighlightedSprite(spriteState.pressedSprite);
+            UpdateHighlightedSprite(spriteState.pressedSprite);
         }
 
         public void DeSelect()
         {
             image.sprite = spriteState.disabledSprite;
             selected = false;
-            UpdatehighlightedSprite(defaultHighlightedSprite);
+            UpdateHighlightedSprite(defaultHighlightedSprite);
         }
 
         public override void OnPointerEnter(PointerEventData eventData)
         {
             base.OnPointerEnter(eventData);
-            UpdatehighlightedSprite(selected == false ? defaultHighlightedSprite : spriteState.pressedSprite);
+            UpdateHighlightedSprite(selected == false ? defaultHighlightedSprite : spriteState.pressedSprite);
         }
 
-        private void UpdatehighlightedSprite(Sprite highlightedSprite)
+        private void UpdateHighlightedSprite(Sprite highlightedSprite)
         {
             spriteState = new SpriteState()
             {
