@@ -31,18 +31,18 @@ namespace Game.Components
         public Text CloneHeader(string headerText = "")
         {
             if (header == null) return null;
-            var button = GameObject.Instantiate<Text>(header);
-            GameObject curGo = button.gameObject;
+            var clone = GameObject.Instantiate<Text>(header);
+            GameObject curGo = clone.gameObject;
             curGo.name = string.Format("{0} ({1})", header.name, header.transform.parent.childCount);
             curGo.transform.SetParent(header.transform.parent);
             curGo.transform.localScale = new Vector3(1, 1, 1);
             curGo.transform.localPosition = new Vector3(curGo.transform.localPosition.x, curGo.transform.localPosition.y, header.transform.localPosition.z);
             var text = curGo.GetComponentInChildren<Text>();
-            if (button != null)
+            if (clone != null)
             {
-                button.text = TR._(headerText);
+                clone.text = TR._(headerText);
             }
-            return button;
+            return clone;
         }
     }
 }
