@@ -194,7 +194,7 @@ namespace Game.Components
             return value;
         }
 
-        private void UpdateCountentPanel(Sprite sprite = null, string text = "")
+        private void UpdateContentPanel(Sprite sprite = null, string text = "")
         {
             if (content != null && content.counterPanel != null && content.imagePanel != null)
             {
@@ -332,7 +332,7 @@ namespace Game.Components
                 ShowMusic();
             }
             else
-                this.UpdateCountentPanel(this.sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+                this.UpdateContentPanel(this.sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             base.Show();
             SelectDefaultButton();
@@ -360,7 +360,7 @@ namespace Game.Components
 
             sprites = GetFiles<Sprite>();
             int position = GetCurrentPosition(type);            
-            UpdateCountentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+            UpdateContentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             WindowToggle(this.wallpapers);
             HideMoveButton();
@@ -373,7 +373,7 @@ namespace Game.Components
 
             sprites = GetFiles<Sprite>();
             int position = GetCurrentPosition(type);
-            UpdateCountentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+            UpdateContentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             WindowToggle(this.art);
             HideMoveButton();
@@ -425,7 +425,7 @@ namespace Game.Components
                 content.moveNext.SetActive(false);
 
             position = position >= sprites.Length - 1 ? position : position + 1;            
-            this.UpdateCountentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
+            this.UpdateContentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
         }
 
         public void MoveBack()
@@ -440,7 +440,7 @@ namespace Game.Components
                 content.moveBack.SetActive(false);
             
             position = position <= 0 ? position : position - 1;            
-            this.UpdateCountentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
+            this.UpdateContentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
         }
 
         public void SaveMusic()
