@@ -342,7 +342,7 @@ namespace Game.Components
         public override void Hide()
         {
             soundManager.PlaySound("assign", false);
-            StartCoroutine(HideWhait());
+            StartCoroutine(HideWait());
         }
 
         public void ShowMusic()
@@ -478,7 +478,7 @@ namespace Game.Components
             soundManager.UnPauseMusic();
         }
 
-        private IEnumerator HideWhait()
+        private IEnumerator HideWait()
         {
             if (lastAudio != null)
             {
