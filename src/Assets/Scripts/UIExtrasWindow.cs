@@ -395,22 +395,22 @@ namespace Game.Components
         {
             soundManager.PlaySound("assign", false);
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");			
+            string description = TR._("ui.extras.save.message.documents");			
             Texture2D image = sprites[GetCurrentPosition(type)].texture;
             bool saving = UiSaveFilePanel.SaveImage(Texture2D.Instantiate(image), "jpg", image != null ? TR._(image.name) : string.Empty, title, default(Vector2));
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void GetMinExtension()
         {
             soundManager.PlaySound("assign", false);
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");
+            string description = TR._("ui.extras.save.message.documents");
             Texture2D image = sprites[GetCurrentPosition(type)].texture;
             bool saving = UiSaveFilePanel.SaveImage(Texture2D.Instantiate(image), "jpg", image != null ? TR._(image.name) : string.Empty, title, new Vector2 { x = 1280, y = 1024 });
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void MoveNext()
@@ -448,11 +448,11 @@ namespace Game.Components
             soundManager.PlaySound("assign", false);
 
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");
+            string description = TR._("ui.extras.save.message.documents");
             AudioClip clip = clips[GetCurrentPosition(type)];
             bool saving = UiSaveFilePanel.SaveMusic(clip, "wav", clip != null ? TR._(clip.name) : string.Empty, title);
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void PlayMusic(bool val)
