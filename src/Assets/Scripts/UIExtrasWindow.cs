@@ -126,8 +126,8 @@ namespace Game.Components
                     Button.ButtonClickedEvent onClick = button.onClick;
                     if (onClick != null)
                     {
-                        int num = onClick.GetPersistentEventCount();
-                        for (int i = 0; i < num; i++)
+                        int eventCount = onClick.GetPersistentEventCount();
+                        for (int i = 0; i < eventCount; i++)
                         {
                             if (methodName == onClick.GetPersistentMethodName(i))
                             {
