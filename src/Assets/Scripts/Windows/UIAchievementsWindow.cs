@@ -53,11 +53,11 @@ namespace Game.Components
 
             if (achievement != null && achievementData != null)
             {
-                bool isComplite = achievementData.currentCount >= achievementData.maxCount;
+                bool isComplete = achievementData.currentCount >= achievementData.maxCount;
                 Image img2 = achievement.GetComponent<Image>();
                 if (img2 != null)
                 {
-                    img2.color = !isComplite ? Color.gray : Color.white;
+                    img2.color = !isComplete ? Color.gray : Color.white;
                 }
                 for (int i = 0; i < achievement.transform.childCount; i++)
                 {
@@ -66,7 +66,7 @@ namespace Game.Components
                     if (img != null)
                     {
                         img.sprite = Resources.Load(string.Format("Icons/Achievements/{0}", achievementData.icon), typeof(Sprite)) as Sprite;
-                        img.color = !isComplite ? Color.gray : Color.white;
+                        img.color = !isComplete ? Color.gray : Color.white;
                     }
                     Text label = child.GetComponent<Text>();
                     if (label != null)
@@ -127,11 +127,11 @@ namespace Game.Components
                 Transform childRect = contentTransform.GetChild(c);
                 if (childRect != null)
                 {
-                    bool isComplite = achievements[c] != null && achievements[c].currentCount >= achievements[c].maxCount;
+                    bool isComplete = achievements[c] != null && achievements[c].currentCount >= achievements[c].maxCount;
                     Image img2 = childRect.GetComponent<Image>();
                     if (img2 != null)
                     {
-                        img2.color = !isComplite ? Color.gray : Color.white;
+                        img2.color = !isComplete ? Color.gray : Color.white;
                     }
                     for (int i = 0; i < childRect.childCount; i++)
                     {
@@ -139,7 +139,7 @@ namespace Game.Components
                         Image img = child != null ? child.GetComponent<Image>() : null;
                         if (img != null)
                         {
-                            img.color = !isComplite ? Color.gray : Color.white;
+                            img.color = !isComplete ? Color.gray : Color.white;
                         }
                     }
                 }
