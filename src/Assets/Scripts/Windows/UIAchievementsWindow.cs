@@ -54,10 +54,10 @@ namespace Game.Components
             if (achievement != null && achievementData != null)
             {
                 bool isComplete = achievementData.currentCount >= achievementData.maxCount;
-                Image img2 = achievement.GetComponent<Image>();
-                if (img2 != null)
+                Image achievementImage = achievement.GetComponent<Image>();
+                if (achievementImage != null)
                 {
-                    img2.color = !isComplete ? Color.gray : Color.white;
+                    achievementImage.color = !isComplete ? Color.gray : Color.white;
                 }
                 for (int i = 0; i < achievement.transform.childCount; i++)
                 {
@@ -128,10 +128,10 @@ namespace Game.Components
                 if (childRect != null)
                 {
                     bool isComplete = achievements[c] != null && achievements[c].currentCount >= achievements[c].maxCount;
-                    Image img2 = childRect.GetComponent<Image>();
-                    if (img2 != null)
+                    Image achievementImage = childRect.GetComponent<Image>();
+                    if (achievementImage != null)
                     {
-                        img2.color = !isComplete ? Color.gray : Color.white;
+                        achievementImage.color = !isComplete ? Color.gray : Color.white;
                     }
                     for (int i = 0; i < childRect.childCount; i++)
                     {
