@@ -8,16 +8,16 @@ namespace Game.Services
         int[] m_TypeCodes;
         object[] m_Values;
         bool[] m_Invert;
-        string[] m_ComparsionTypes;
+        string[] m_ComparisonTypes;
 
         public string name;
 
-        public Rule(int[] typeCodes, object[] values, bool[] invert, string[] comparsionTypes, string name)
+        public Rule(int[] typeCodes, object[] values, bool[] invert, string[] comparisonTypes, string name)
         {
             m_TypeCodes = typeCodes;
             m_Values = values;
             m_Invert = invert;
-            m_ComparsionTypes = comparsionTypes;
+            m_ComparisonTypes = comparisonTypes;
             this.name = name;
         }
 
@@ -26,25 +26,25 @@ namespace Game.Services
         {
             for (int i = 0; i < m_TypeCodes.Length; i++)
             {
-                if (Check(data[m_TypeCodes[i]], m_Values[i], m_ComparsionTypes[i]) == m_Invert[i])
+                if (Check(data[m_TypeCodes[i]], m_Values[i], m_ComparisonTypes[i]) == m_Invert[i])
                     return false;
             }
             return true;
         }
 
-        static bool Check(object actual, object value, string comparsionType)
+        static bool Check(object actual, object value, string comparisonType)
         {
             var array = actual as Array;
             if (array != null)
             {
                 foreach (var item in array)
                 {
-                    if (Check(item, value, comparsionType)) return true;
+                    if (Check(item, value, comparisonType)) return true;
                 }
                 return false;
             }
             int result = Comparer.Default.Compare(actual, value);
-            switch (comparsionType)
+            switch (comparisonType)
             {
                 case "less": return result < 0;
                 case "greater": return result > 0;

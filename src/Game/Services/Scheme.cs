@@ -117,14 +117,14 @@ namespace Game.Services
             int[] typeCodes = new int[eventNodes.Count];
             object[] values = new object[eventNodes.Count];
             bool[] invert = new bool[eventNodes.Count]; ;
-            string[] comparsionTypes = new string[eventNodes.Count];
+            string[] comparisonTypes = new string[eventNodes.Count];
 
             for (int i = 0; i < eventNodes.Count; i++)
             {
                 string eventKey = eventNodes[i].GetStringAttribute("key", string.Empty);
                 string eventValue = eventNodes[i].GetStringAttribute("value", string.Empty);
                 bool eventInverted = eventNodes[i].GetBoolAttribute("invert", false);
-                string comparsionType = eventNodes[i].GetStringAttribute("comparsionType", string.Empty);
+                string comparisonType = eventNodes[i].GetStringAttribute("comparsionType", string.Empty);
 
                 int typeIndex = Array.IndexOf(m_Names, eventKey);
 
@@ -136,10 +136,10 @@ namespace Game.Services
                 typeCodes[i] = typeIndex;
                 values[i] = value;
                 invert[i] = eventInverted;
-                comparsionTypes[i] = comparsionType;
+                comparisonTypes[i] = comparisonType;
             }
 
-            return new Rule(typeCodes, values, invert, comparsionTypes, ruleName);
+            return new Rule(typeCodes, values, invert, comparisonTypes, ruleName);
         }
 
 
