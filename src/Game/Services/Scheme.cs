@@ -22,10 +22,10 @@ namespace Game.Services
 
         public static double FullClockTimeSeconds()
         {
-            return FullClockTimeMiliseconds() / 1000d;
+            return FullClockTimeMilliseconds() / 1000d;
         }
 
-        public static long FullClockTimeMiliseconds()
+        public static long FullClockTimeMilliseconds()
         {
             return (long)(DateTime.Now - new DateTime(2000, 1, 1)).TotalMilliseconds;
         }
@@ -34,7 +34,7 @@ namespace Game.Services
         {
             if (m_Timestamps.Count > 0)
             {
-                long curTime = FullClockTimeMiliseconds();
+                long curTime = FullClockTimeMilliseconds();
                 if (curTime > (m_Timestamps[0] + m_Timeout))
                 {
                     m_Timestamps.RemoveAt(0);
@@ -54,7 +54,7 @@ namespace Game.Services
 
         public bool Push()
         {
-            m_Timestamps.Add(FullClockTimeMiliseconds());
+            m_Timestamps.Add(FullClockTimeMilliseconds());
 
             if (m_Timestamps.Count >= m_Count)
             {
