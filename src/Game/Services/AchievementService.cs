@@ -13,7 +13,7 @@ namespace Game.Services {
         float m_TimersUpdate = 1f;
         float m_TimersUpdateMax = 1f;
 
-        Dictionary<string, List<string>> m_Reseters = new Dictionary<string, List<string>>();
+        Dictionary<string, List<string>> m_Resetters = new Dictionary<string, List<string>>();
 
         List<RuleTimer> m_AllTimers = new List<RuleTimer>();
         Dictionary<string, List<RuleTimer>> m_Timers = new Dictionary<string, List<RuleTimer>>();
@@ -34,7 +34,7 @@ namespace Game.Services {
             LoadSchemes();
             LoadRules();
             LoadTimers();
-            LoadReseters();
+            LoadResetters();
         }
 
         public void Update() {
@@ -48,7 +48,7 @@ namespace Game.Services {
             }
         }
 
-        public void LoadReseters() {
+        public void LoadResetters() {
             XmlNodeList list = m_Document.DocumentElement.SelectNodes("resets/reset");
 
             for (int i = 0; i < list.Count; i++) {
@@ -62,7 +62,7 @@ namespace Game.Services {
                     resets.Add(counters[j].GetStringAttribute("name", string.Empty));
                 }
 
-                m_Reseters.Add(eventName, resets);
+                m_Resetters.Add(eventName, resets);
             }
         }
 
@@ -139,9 +139,9 @@ namespace Game.Services {
                             }
                         }
 
-                        if (m_Reseters.ContainsKey(rules[j].name)) {
-                            for (int i = 0; i < m_Reseters[rules[j].name].Count; i++) {
-                                m_Counters[m_Reseters[rules[j].name][i]] = 0;
+                        if (m_Resetters.ContainsKey(rules[j].name)) {
+                            for (int i = 0; i < m_Resetters[rules[j].name].Count; i++) {
+                                m_Counters[m_Resetters[rules[j].name][i]] = 0;
                             }
                         }
 
