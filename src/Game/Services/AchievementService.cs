@@ -52,7 +52,7 @@ namespace Game.Services {
             XmlNodeList list = m_Document.DocumentElement.SelectNodes("resets/reset");
 
             for (int i = 0; i < list.Count; i++) {
-                string eventName = list[i].GetStringAttribute("rule", string.Empty);
+                string ruleName = list[i].GetStringAttribute("rule", string.Empty);
 
                 List<string> resets = new List<string>();
 
@@ -62,7 +62,7 @@ namespace Game.Services {
                     resets.Add(counters[j].GetStringAttribute("name", string.Empty));
                 }
 
-                m_Resetters.Add(eventName, resets);
+                m_Resetters.Add(ruleName, resets);
             }
         }
 
