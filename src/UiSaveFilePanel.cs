@@ -182,7 +182,7 @@ namespace Game.Components
                 finally
                 {
                     if (fileStream != null)
-                        ((IDisposable)fileStream).Dispose();
+                        fileStream.Dispose();
                 }
                 return true;
             }
