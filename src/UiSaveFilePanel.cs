@@ -27,16 +27,13 @@ namespace Game.Components
 
 
             string ImagesPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "/";
-            string SavedFilePath = string.Empty;
 
             if (!Directory.Exists(ImagesPath))
             {
                 Directory.CreateDirectory(ImagesPath);
             }
 
-            SavedFilePath = ImagesPath + fileName + "." + fileExtension;
-
-            return SavedFilePath;
+            return ImagesPath + fileName + "." + fileExtension;
 
         }
         public static Image ResizeImg(Image img, int newWidth, int newHeight)
