@@ -9,7 +9,7 @@ public class FadeSceneSwitcher : MonoBehaviour
 	public Animator observableAnimator;
 
 	private Animator fadeAnimator;
-    private float currentTime = 1;
+    private float savedTimeScale = 1;
 
     public void Awake()
     {
@@ -26,12 +26,12 @@ public class FadeSceneSwitcher : MonoBehaviour
     {
         if(hasFocus == false)
         {
-            currentTime = Time.timeScale;
+            savedTimeScale = Time.timeScale;
             Time.timeScale = 0;
         }
         else
         {
-            Time.timeScale = currentTime;
+            Time.timeScale = savedTimeScale;
         }
     }
 	IEnumerator WaitForFade()
