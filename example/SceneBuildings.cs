@@ -1,4 +1,4 @@
-// Level part of area H: a road north from p1 (points h0-h3) with one building on each leaf: a watchtower (BaseBuilding),
+// Level part, the buildings: a road north from p1 (points h0-h3) with one building on each leaf: a watchtower (BaseBuilding),
 // a house (LivingBuilding), a storage, a mill (ProducingBuilding) with its food pile, an apple tree (ResourceRestoreable),
 // a mana altar and a gold mine; the big brother and Heimdall for the main building and the altar; the mill's sleep sign.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Level scene, creatures (area J), on path points of their own, north-east of p7 (c0, c1): a trader (c2), a troll (c3)
+// Level scene, creatures, on path points of their own, north-east of p7 (c0, c1): a trader (c2), a troll (c3)
 // guarding the berry bush (c4) the raven steals from, an NPC (c5); east (c6) the raiders' camp (c7), whose raiders
 // patrol across the way to it; the epic hero's stand point (c8) by the portal and, north (c9, c10), a draugr only
 // he may fight; south-east (c11) the chest with his sword; a goat, a bird and the raven.

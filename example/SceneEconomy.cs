@@ -1,4 +1,4 @@
-// Level scene, the core loop (area F): the main building at p0 with two workers to live in it, the resource
+// Level scene, the core loop: the main building at p0 with two workers to live in it, the resource
 // objects on the path's leaves, the HUD resource bar and the pool templates of the overlay services.
 using System.Linq;
 using Game;

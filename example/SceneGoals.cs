@@ -1,4 +1,4 @@
-// Level part of area G: the goals panel with its row template, and the FSM the goal service tells of victory.
+// Level part, the goals: the goals panel with its row template, and the FSM the goal service tells of victory.
 using Game.Components;
 using Game.Services;
 using UnityEngine;

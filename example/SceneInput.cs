@@ -1,4 +1,4 @@
-// Level scene, map input and paths (area E): the main path under World, a sticky mud patch, the hover hint panel
+// Level scene, map input and paths: the main path under World, a sticky mud patch, the hover hint panel
 // `ui-hint` and the helper service's arrow and footstep templates.
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Level part of area I: a lower terrace south of p3 (points o0-o23). A barricade repaired in stages bars the logs (a step
+// Level part, the obstacles: a lower terrace south of p3 (points o0-o23). A barricade repaired in stages bars the logs (a step
 // object) under a roof; a well and the fire behind it; a ladder down to the sword; a portal pair to the rune button and
 // its pillar; a ferry to the timer stone; a snowdrift that melts after its delay; a teleporter to the rainbow and the
 // crystal beyond it; a pine. A worker stands on the point before the object's own point (no entry points).

@@ -1,4 +1,4 @@
-// Level part of area K: the spell panel, the FSMs of the spell and storm services, and a golden fish on the map.
+// Level part, the spells: the spell panel, the FSMs of the spell and storm services, and a golden fish on the map.
 using System;
 using System.Linq;
 using Assets.Game.Classes;
