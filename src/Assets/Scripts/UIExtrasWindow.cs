@@ -126,8 +126,8 @@ namespace Game.Components
                     Button.ButtonClickedEvent onClick = button.onClick;
                     if (onClick != null)
                     {
-                        int num = onClick.GetPersistentEventCount();
-                        for (int i = 0; i < num; i++)
+                        int eventCount = onClick.GetPersistentEventCount();
+                        for (int i = 0; i < eventCount; i++)
                         {
                             if (methodName == onClick.GetPersistentMethodName(i))
                             {
@@ -140,7 +140,7 @@ namespace Game.Components
             }
         }
 
-        private Button UpdatehighlightedSprite(Button button,  Sprite highlightedSprite)
+        private Button UpdateHighlightedSprite(Button button,  Sprite highlightedSprite)
         {
             button.spriteState = new SpriteState() { highlightedSprite = highlightedSprite, pressedSprite = button.spriteState.pressedSprite, disabledSprite = button.spriteState.disabledSprite };            
             return button;
@@ -158,7 +158,7 @@ namespace Game.Components
                     if (state.disabledSprite != null)
                     {
                         button.image.sprite = button.spriteState.disabledSprite;
-                        button = UpdatehighlightedSprite(button, defaultHighlightedSprite);
+                        button = UpdateHighlightedSprite(button, defaultHighlightedSprite);
                     }
                 }
             }
@@ -194,7 +194,7 @@ namespace Game.Components
             return value;
         }
 
-        private void UpdateCountentPanel(Sprite sprite = null, string text = "")
+        private void UpdateContentPanel(Sprite sprite = null, string text = "")
         {
             if (content != null && content.counterPanel != null && content.imagePanel != null)
             {
@@ -332,7 +332,7 @@ namespace Game.Components
                 ShowMusic();
             }
             else
-                this.UpdateCountentPanel(this.sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+                this.UpdateContentPanel(this.sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             base.Show();
             SelectDefaultButton();
@@ -342,7 +342,7 @@ namespace Game.Components
         public override void Hide()
         {
             soundManager.PlaySound("assign", false);
-            StartCoroutine(HideWhait());
+            StartCoroutine(HideWait());
         }
 
         public void ShowMusic()
@@ -360,7 +360,7 @@ namespace Game.Components
 
             sprites = GetFiles<Sprite>();
             int position = GetCurrentPosition(type);            
-            UpdateCountentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+            UpdateContentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             WindowToggle(this.wallpapers);
             HideMoveButton();
@@ -373,7 +373,7 @@ namespace Game.Components
 
             sprites = GetFiles<Sprite>();
             int position = GetCurrentPosition(type);
-            UpdateCountentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
+            UpdateContentPanel(sprites[position], string.Format("{0} / {1}", position + 1, sprites.Length));
 
             WindowToggle(this.art);
             HideMoveButton();
@@ -388,29 +388,29 @@ namespace Game.Components
                 button.image.sprite = button.spriteState.pressedSprite;
             }
 
-            button = UpdatehighlightedSprite(button, button.spriteState.pressedSprite);
+            button = UpdateHighlightedSprite(button, button.spriteState.pressedSprite);
         }
 
         public void GetMaxExtension()
         {
             soundManager.PlaySound("assign", false);
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");			
+            string description = TR._("ui.extras.save.message.documents");			
             Texture2D image = sprites[GetCurrentPosition(type)].texture;
             bool saving = UiSaveFilePanel.SaveImage(Texture2D.Instantiate(image), "jpg", image != null ? TR._(image.name) : string.Empty, title, default(Vector2));
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void GetMinExtension()
         {
             soundManager.PlaySound("assign", false);
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");
+            string description = TR._("ui.extras.save.message.documents");
             Texture2D image = sprites[GetCurrentPosition(type)].texture;
             bool saving = UiSaveFilePanel.SaveImage(Texture2D.Instantiate(image), "jpg", image != null ? TR._(image.name) : string.Empty, title, new Vector2 { x = 1280, y = 1024 });
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void MoveNext()
@@ -425,7 +425,7 @@ namespace Game.Components
                 content.moveNext.SetActive(false);
 
             position = position >= sprites.Length - 1 ? position : position + 1;            
-            this.UpdateCountentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
+            this.UpdateContentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
         }
 
         public void MoveBack()
@@ -440,7 +440,7 @@ namespace Game.Components
                 content.moveBack.SetActive(false);
             
             position = position <= 0 ? position : position - 1;            
-            this.UpdateCountentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
+            this.UpdateContentPanel(this.sprites[SetCurrentPosition(type, position)], string.Format("{0} / {1}", position + 1, sprites.Length));
         }
 
         public void SaveMusic()
@@ -448,11 +448,11 @@ namespace Game.Components
             soundManager.PlaySound("assign", false);
 
             string title = TR._("ui.extras.save");
-            string descriprion = TR._("ui.extras.save.message.documents");
+            string description = TR._("ui.extras.save.message.documents");
             AudioClip clip = clips[GetCurrentPosition(type)];
             bool saving = UiSaveFilePanel.SaveMusic(clip, "wav", clip != null ? TR._(clip.name) : string.Empty, title);
             if (saving && UiSavePanelWindow.instance != null)
-                UiSavePanelWindow.instance.Show(descriprion, false);
+                UiSavePanelWindow.instance.Show(description, false);
         }
 
         public void PlayMusic(bool val)
@@ -478,7 +478,7 @@ namespace Game.Components
             soundManager.UnPauseMusic();
         }
 
-        private IEnumerator HideWhait()
+        private IEnumerator HideWait()
         {
             if (lastAudio != null)
             {
