@@ -52,7 +52,7 @@ namespace HutongGames.PlayMaker.Actions
                 guid = this.guid.Value,
                 enabled = this.isEnabled.Value
             });
-            uFrame.Kernel.uFrameKernel.Instance.Publish(new SetArrorEvent()
+            uFrame.Kernel.uFrameKernel.Instance.Publish(new SetArrowEvent()
             {
                 guid = this.guid.Value,
                 enabled = this.isEnabled.Value

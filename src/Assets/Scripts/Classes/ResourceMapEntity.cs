@@ -114,7 +114,7 @@ namespace Game.Classes
             }
             );
 
-            this.OnEvent<SetArrorEvent>().Subscribe(x =>
+            this.OnEvent<SetArrowEvent>().Subscribe(x =>
             {
                 if (guid == x.guid)
                 {

@@ -191,7 +191,7 @@ namespace Game.Services
 
             if (!string.IsNullOrEmpty(currentGuid))
             {
-                SetArrorEvent _arrow = new SetArrorEvent();
+                SetArrowEvent _arrow = new SetArrowEvent();
                 _arrow.guid = currentGuid;
                 _arrow.enabled = true;
                 Publish(_arrow);

@@ -14,7 +14,7 @@ namespace Game.Classes
         public string guid;
     }
 
-    public class SetArrorEvent
+    public class SetArrowEvent
     {
         public bool enabled;
         public string guid;
