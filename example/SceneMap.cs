@@ -45,7 +45,7 @@ public static partial class Scenes
                 m.levelNum = int.Parse(levels[i].Substring(levels[i].LastIndexOf('_') + 1));
                 m.isLastLevelInGroup = m.sceneName != "level";
                 m.levelGroup = i < 2 ? "1" : "2";
-                m.overideIsAvalible = i == 0;
+                m.overrideIsAvailable = i == 0;
                 m.enableSprite = on;
                 m.disableSprite = off;
                 m.levelHint = hint;

@@ -76,7 +76,7 @@ public class ConsoleTests
             Play.Run("console bonuslevelactive", "console openmap");
             Assert.True(profile.GetStorageObject<bool>(profile.MODE_PREFIX("bonuslevelactive")));
             Play.Load("map");
-            Assert.True(Play.Find<Assets.Game.Components.UILevelMapButton>("Kernel/map/scroll/content/level_3").isAvalible);
+            Assert.True(Play.Find<Assets.Game.Components.UILevelMapButton>("Kernel/map/scroll/content/level_3").isAvailable);
         }
         finally
         {

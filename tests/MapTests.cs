@@ -37,9 +37,9 @@ public class MapTests
     {
         Map(2, true);
         Assert.Equal(2, Button("level_1").starImages.Count(i => i.enabled));
-        Assert.True(Button("level_2").isAvalible);
+        Assert.True(Button("level_2").isAvailable);
         Assert.Equal("level-on", Play.Find<Image>(Content + "level_2").sprite.name);
-        Assert.True(Button("mahjong_1").isAvalible);
+        Assert.True(Button("mahjong_1").isAvailable);
         Assert.True(Player.Find(Content + "road").activeSelf);
         Play.Run("wait 4");
         Assert.False(Player.Find(Content + "road").activeSelf);
@@ -53,8 +53,8 @@ public class MapTests
     {
         Map(0, false);
         var level2 = Button("level_2");
-        Assert.False(level2.isAvalible);
-        Assert.False(Button("mahjong_1").isAvalible);
+        Assert.False(level2.isAvailable);
+        Assert.False(Button("mahjong_1").isAvailable);
         Assert.True(Button("level_1").isSelected);
         Play.Run("hover " + Content + "level_2");
         Assert.Equal("Finish level 1 to open this level.", Play.Find<Text>("Kernel/map/level-hint/text").text);

@@ -101,7 +101,7 @@ namespace Game.Components
                 if ((from != null && from.levelIdx == buttonData.maxLevelIdx)
                     || buttonData.button == null
                     || buttonData.nextButton == null
-                    || !buttonData.nextButton.isAvalible)
+                    || !buttonData.nextButton.isAvailable)
                 {
                     NextLevelRoad.gameObject.SetActive(false);
                     animationRunning = false;
@@ -238,7 +238,7 @@ namespace Game.Components
                     {
 						if (i < buttons.Length-1)
 						{
-                            var otherAvalibleButton = buttons.FirstOrDefault(b => b.isAvalible && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
+                            var otherAvalibleButton = buttons.FirstOrDefault(b => b.isAvailable && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
                             if (otherAvalibleButton!=null)
 							{
                                 Select(otherAvalibleButton);								
@@ -301,7 +301,7 @@ namespace Game.Components
                 }
             }
 
-            if (buttonData.button != null && buttonData.button.isAvalible == false)
+            if (buttonData.button != null && buttonData.button.isAvailable == false)
             {
                 levelData.levelIdx = levelData.levelIdx - 1;
             }

@@ -20,12 +20,12 @@ namespace Assets.Game.Components
         public Sprite enableSprite;
         public Sprite disableSprite;
         public int levelNum;
-        public bool overideIsAvalible;
+        public bool overrideIsAvailable;
         public string levelGroup;
         public bool isLastLevelInGroup;
         private Image buttonImage;
         private UnityEngine.UI.Button button;
-        public bool isAvalible;
+        public bool isAvailable;
         private int stars;
         private float lastClickTime;
         private Color currentColor;
@@ -37,7 +37,7 @@ namespace Assets.Game.Components
         public void Select()
         {
             this.isSelected = true;
-            if (this.isAvalible)
+            if (this.isAvailable)
             {
                 this.buttonImage.color = new Color(1f, 1f, 1f, 1f);
             }
@@ -45,7 +45,7 @@ namespace Assets.Game.Components
 
         public void Deselect()
         {
-            if (this.isAvalible)
+            if (this.isAvailable)
             {
                 this.buttonImage.color = new Color(0.78039217f, 0.78039217f, 0.78039217f, 1f);
             }
@@ -67,9 +67,9 @@ namespace Assets.Game.Components
             UserProfile currentProfile = UserProfileManager.GetInstance().GetCurrentProfile(true);
             this.stars = currentProfile.GetStorageObject<int>(currentProfile.MODE_PREFIX(ScoreService.GetKeyBestStarsRecord(this.levelNum, this.sceneName)));
             string key = currentProfile.MODE_PREFIX(string.Format("{0}_{1}_avalible", this.sceneName, this.levelNum));
-            this.isAvalible = (currentProfile.GetStorageObject<bool>(key) || currentProfile.GetStorageObject<bool>(currentProfile.MODE_PREFIX("openmap"))) || this.overideIsAvalible;
-            this.buttonImage.sprite = !this.isAvalible ? this.disableSprite : this.enableSprite;
-            this.textComponent.color = !this.isAvalible ? Color.grey : this.currentColor;
+            this.isAvailable = (currentProfile.GetStorageObject<bool>(key) || currentProfile.GetStorageObject<bool>(currentProfile.MODE_PREFIX("openmap"))) || this.overrideIsAvailable;
+            this.buttonImage.sprite = !this.isAvailable ? this.disableSprite : this.enableSprite;
+            this.textComponent.color = !this.isAvailable ? Color.grey : this.currentColor;
             this.textComponent.text = !string.IsNullOrEmpty(this.text) ? this.text : !string.IsNullOrEmpty(this.textComponent.text) ? this.textComponent.text : (this.levelNum + 1).ToString();
             foreach (Image image in this.starImages)
             {
@@ -80,7 +80,7 @@ namespace Assets.Game.Components
                 this.starImages[i].enabled = true;
             }
             this.button.onClick.AddListener(delegate {
-                if (this.isAvalible)
+                if (this.isAvailable)
                 {
                     if ((Time.realtimeSinceStartup - this.lastClickTime) < 0.5f)
                     {
@@ -97,7 +97,7 @@ namespace Assets.Game.Components
 
         public void OnPointerEnter(PointerEventData eventData)
         {
-            if ((this.levelHint != null) && !this.isAvalible)
+            if ((this.levelHint != null) && !this.isAvailable)
             {
                 RectTransform component = base.GetComponent<RectTransform>();
                 Vector3 localPosition = base.transform.localPosition;
@@ -141,7 +141,7 @@ namespace Assets.Game.Components
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            if ((this.levelHint != null) && !this.isAvalible)
+            if ((this.levelHint != null) && !this.isAvailable)
             {
                 this.levelHint.transform.localPosition = this.levelHintDefaultPosition;
                 this.levelHint.SetActive(false);
@@ -150,9 +150,9 @@ namespace Assets.Game.Components
 
         public void SetActive(bool value)
         {
-            this.isAvalible = value;
-            this.buttonImage.sprite = !this.isAvalible ? this.disableSprite : this.enableSprite;
-            this.textComponent.color = !this.isAvalible ? Color.grey : this.currentColor;
+            this.isAvailable = value;
+            this.buttonImage.sprite = !this.isAvailable ? this.disableSprite : this.enableSprite;
+            this.textComponent.color = !this.isAvailable ? Color.grey : this.currentColor;
         }
 
         public void Update()
