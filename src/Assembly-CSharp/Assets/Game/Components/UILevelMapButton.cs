@@ -103,7 +103,7 @@ namespace Assets.Game.Components
                 Vector3 localPosition = base.transform.localPosition;
                 if (component != null)
                 {
-                    localPosition.y += this.UpOrBottomKoef(component, this.levelHint.GetComponent<RectTransform>(), component.rect.height + 20f, true);
+                    localPosition.y += this.UpOrBottomOffset(component, this.levelHint.GetComponent<RectTransform>(), component.rect.height + 20f, true);
                     localPosition.z = this.levelHint.transform.localPosition.z;
                 }
                 this.levelHint.transform.localPosition = localPosition;
@@ -116,22 +116,22 @@ namespace Assets.Game.Components
             }
         }
 
-        private float UpOrBottomKoef(RectTransform currentPoint, RectTransform newPoint, float koef, bool? allreadyUp = new bool?())
+        private float UpOrBottomOffset(RectTransform currentPoint, RectTransform newPoint, float offset, bool? alreadyUp = new bool?())
         {
             RectTransform component = currentPoint.parent.GetComponent<RectTransform>();
             float module = component.anchoredPosition.y;
             module = this.GetModule(module);
-            float num2 = this.GetModule(currentPoint.localPosition.y) + newPoint.rect.height + koef;
-            koef = koef * Mathf.Sign(base.transform.localPosition.y);
-            if (!(module > num2))
+            float requiredSpace = this.GetModule(currentPoint.localPosition.y) + newPoint.rect.height + offset;
+            offset = offset * Mathf.Sign(base.transform.localPosition.y);
+            if (!(module > requiredSpace))
             {
-                return -1f * koef;
+                return -1f * offset;
             }
-            if (!allreadyUp.HasValue)
+            if (!alreadyUp.HasValue)
             {
-                return koef;
+                return offset;
             }
-            return allreadyUp.Value ? this.GetModule(koef) : (this.GetModule(koef) * -1f);
+            return alreadyUp.Value ? this.GetModule(offset) : (this.GetModule(offset) * -1f);
         }
 
         private float GetModule(float value)
