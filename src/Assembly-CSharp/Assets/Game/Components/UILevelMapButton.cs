@@ -136,7 +136,7 @@ namespace Assets.Game.Components
 
         private float GetModule(float value)
         {
-            return (float) Math.Sqrt(Math.Pow((double) value, 2.0));
+            return (float) Math.Sqrt(Math.Pow(value, 2.0));
         }
 
         public void OnPointerExit(PointerEventData eventData)
