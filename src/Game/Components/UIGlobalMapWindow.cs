@@ -214,12 +214,12 @@ namespace Game.Components
             {
                 if (minigameButton != null)
                 {
-                    string avalibleMinigameSettings = profile.MODE_PREFIX(string.Format("{0}_{1}_avalible", minigameButton.sceneName, minigameButton.levelNum));
-                    bool minigameAvalible = profile.GetStorageObject<bool>(avalibleMinigameSettings);
+                    string availableMinigameSettings = profile.MODE_PREFIX(string.Format("{0}_{1}_avalible", minigameButton.sceneName, minigameButton.levelNum));
+                    bool minigameAvailable = profile.GetStorageObject<bool>(availableMinigameSettings);
 
-                    if (minigameAvalible == false)
+                    if (minigameAvailable == false)
                     {
-                        profile.storage[avalibleMinigameSettings] = true;
+                        profile.storage[availableMinigameSettings] = true;
                         minigameButton.SetActive(true);
                     }
                 }
@@ -238,10 +238,10 @@ namespace Game.Components
                     {
 						if (i < buttons.Length-1)
 						{
-                            var otherAvalibleButton = buttons.FirstOrDefault(b => b.isAvailable && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
-                            if (otherAvalibleButton!=null)
+                            var otherAvailableButton = buttons.FirstOrDefault(b => b.isAvailable && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
+                            if (otherAvailableButton!=null)
 							{
-                                Select(otherAvalibleButton);								
+                                Select(otherAvailableButton);								
 							}
 							else
 							{
