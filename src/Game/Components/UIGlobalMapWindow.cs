@@ -328,7 +328,7 @@ namespace Game.Components
 
         public void Play(UILevelMapButton button)
         {
-            UnlokPubAchivements(button);
+            UnlockPubAchievements(button);
 
             var profile = Game.Classes.UserProfileManager.GetInstance().GetCurrentProfile(true);
             if (profile != null)
@@ -351,7 +351,7 @@ namespace Game.Components
             }
         }
 
-        public void UnlokPubAchivements(UILevelMapButton button)
+        public void UnlockPubAchievements(UILevelMapButton button)
         {
             var group = buttons.GroupBy(b => b.levelGroup).ToList();
             int groupCount = 0;
