@@ -387,9 +387,9 @@ namespace Game.Components
                 scrollRect.enabled = true;
             }
 
-            var ss = Camera.main.ScreenToViewportPoint(Input.mousePosition);
-            float left = Mathf.Clamp(border_c - ss.x, 0.0f, border_c) * (1 / border_c);
-            float right = Mathf.Clamp(ss.x - (1.0f - border_c), 0.0f, border_c) * (1 / border_c);
+            var mouseViewportPos = Camera.main.ScreenToViewportPoint(Input.mousePosition);
+            float left = Mathf.Clamp(border_c - mouseViewportPos.x, 0.0f, border_c) * (1 / border_c);
+            float right = Mathf.Clamp(mouseViewportPos.x - (1.0f - border_c), 0.0f, border_c) * (1 / border_c);
             left = Mathf.Lerp(oldLeftValue, left, Time.deltaTime * (left < oldLeftValue ? 100 : 2));
             right = Mathf.Lerp(oldRightValue, right, Time.deltaTime * (right < oldRightValue ? 100 : 2));
             if (Input.GetMouseButton(0))
