@@ -101,20 +101,20 @@ namespace Game.Services
         [WBCommand("hide_gui", "Hide gui")]
         public static void HideGui(object[] args)
         {
-            GUIHider[] huiHiders = GameObject.FindObjectsOfType<GUIHider>();
-            foreach (var hui in huiHiders)
+            GUIHider[] guiHiders = GameObject.FindObjectsOfType<GUIHider>();
+            foreach (var guiHider in guiHiders)
             {
-                hui.SetAlpha(0f);
+                guiHider.SetAlpha(0f);
             }
         }
 
         [WBCommand("show_gui", "Show gui")]
         public static void ShowGui(object[] args)
         {
-            GUIHider[] huiHiders = GameObject.FindObjectsOfType<GUIHider>();
-            foreach (var hui in huiHiders)
+            GUIHider[] guiHiders = GameObject.FindObjectsOfType<GUIHider>();
+            foreach (var guiHider in guiHiders)
             {
-                hui.SetAlpha(1);
+                guiHider.SetAlpha(1);
             }
         }
 
