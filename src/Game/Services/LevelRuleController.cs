@@ -93,7 +93,7 @@ namespace Game.Services
         }
 
         [WBCommand("lose", "Lose level")]
-        public static void Loos(object[] args)
+        public static void Lose(object[] args)
         {
             uFrameKernel.Instance.Publish(new LevelGameWin() { lose = true });
         }
