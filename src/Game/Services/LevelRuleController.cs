@@ -149,8 +149,8 @@ namespace Game.Services
             var current = UserProfileManager.GetInstance();
             var profile = current == null ? null : current.GetCurrentProfile();
             var previousStarsCount = 3;
-            var originalLevelName = uFrameKernel.Container.Resolve<LevelSettingsService>();
-            var levelIndex = originalLevelName != null ? originalLevelName.currentLevel : -1;
+            var levelSettings = uFrameKernel.Container.Resolve<LevelSettingsService>();
+            var levelIndex = levelSettings != null ? levelSettings.currentLevel : -1;
             if (profile != null && levelIndex > -1)
             {
                 previousStarsCount = profile.GetStorageInt(profile.MODE_PREFIX(string.Format("level_{0}_best_stars", levelIndex)));
