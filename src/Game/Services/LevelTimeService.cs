@@ -221,14 +221,14 @@ namespace Game.Services
         public int GetAllPoints()
         {
             int multiplier = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("points.time.multiplier", 5);
-            int multiplier2 = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("points.resource.multiplier", 5);
+            int resourceMultiplier = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("points.resource.multiplier", 5);
 
             int points = 0;
 
             var rm = uFrameKernel.Container.Resolve<ResourceManager>();
             foreach (var res in rm.GetResources())
             {
-                points += res.Value * multiplier2;
+                points += res.Value * resourceMultiplier;
             }
 
             points += Mathf.Clamp((int)timeoutCurrent, 0, int.MaxValue) * multiplier;
@@ -245,14 +245,14 @@ namespace Game.Services
             }
             else
             {
-                int multiplier2 = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("points.resource.multiplier", 5);
+                int resourceMultiplier = ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("points.resource.multiplier", 5);
 
                 int points = 0;
 
                 var rm = uFrameKernel.Container.Resolve<ResourceManager>();
                 foreach (var res in rm.GetResources())
                 {
-                    points += res.Value * multiplier2;
+                    points += res.Value * resourceMultiplier;
                 }
 
                 return points;
