@@ -285,17 +285,17 @@ namespace Game.Services
         {
             if (timeoutCurrent > 0)
             {
-                float pastime = timeoutCurrent;
+                float pastTime = timeoutCurrent;
                 timeoutCurrent -= Time.deltaTime;
-                if (pastime >= timeoutGold && timeoutCurrent < timeoutGold)
+                if (pastTime >= timeoutGold && timeoutCurrent < timeoutGold)
                 {
                     goldMedal.GetChild(1).GetComponent<Image>().enabled = false;
                 }
-                if (pastime >= timeoutSilver && timeoutCurrent < timeoutSilver)
+                if (pastTime >= timeoutSilver && timeoutCurrent < timeoutSilver)
                 {
                     silverMedal.GetChild(1).GetComponent<Image>().enabled = false;
                 }
-                if (pastime >= timeoutBronze && timeoutCurrent < timeoutBronze)
+                if (pastTime >= timeoutBronze && timeoutCurrent < timeoutBronze)
                 {
                     bronzeMedal.GetChild(1).GetComponent<Image>().enabled = false;
                 }
@@ -304,7 +304,7 @@ namespace Game.Services
                     progress.fillAmount = Mathf.Clamp01(timeoutCurrent / timeoutMax);
 
                 // Time over, level lose
-                if (pastime > 0 && timeoutCurrent <= 0)
+                if (pastTime > 0 && timeoutCurrent <= 0)
                 {
                     Publish(new LevelGameLose());
                 }
