@@ -118,7 +118,7 @@ namespace Game.Services
             }
         }
 
-        private void UnloockGame()
+        private void UnlockGame()
         {
             CanShow = false;
             var tutorialService = (TutorialService)uFrameKernel.Container.Resolve<TutorialService>();
@@ -128,7 +128,7 @@ namespace Game.Services
             }
         }
 
-        private void CanLoockGame()
+        private void CanLockGame()
         {
             CanShow = true;
             SavedTimeScale = Mathf.Max(SavedTimeScale, Time.timeScale);
@@ -153,7 +153,7 @@ namespace Game.Services
 
         public void OnButtonRestart()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.surerestart"),
@@ -163,12 +163,12 @@ namespace Game.Services
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene(UnityEngine.SceneManagement.SceneManager
                         .GetActiveScene().name, true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
 
         public void OnButtonMap()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.sureexitmap"),
@@ -177,12 +177,12 @@ namespace Game.Services
                 Time.timeScale = 1.0f;
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene(UiSelectChapter.instance.mapName, true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
 
         public void OnButtonMenu()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.sureexitmenu"),
@@ -191,7 +191,7 @@ namespace Game.Services
                 Time.timeScale = 1.0f;
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene("mainmenu", true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
     }
 }
