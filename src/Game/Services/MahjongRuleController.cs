@@ -128,7 +128,7 @@ namespace Game.Services
 
         public IEnumerator WinCoroutine()
         {
-            var timeService = (LevelTimeService)uFrameKernel.Container.Resolve<LevelTimeService>();
+            var timeService = uFrameKernel.Container.Resolve<LevelTimeService>();
             var starsCount = timeService.GetStarsCount();
             var time = timeService.GetLevelTime();
             var points = timeService.GetAllPoints();
@@ -184,7 +184,7 @@ namespace Game.Services
 
         public void ShowBriefing(System.Action closeCallback, int level)
         {
-            var goalService = (GoalService)uFrameKernel.Container.Resolve<GoalService>();
+            var goalService = uFrameKernel.Container.Resolve<GoalService>();
             var goals = goalService ? goalService.GetStringGoals() : new string[1];
             uiBriefingPanel.ShowWithCallback(closeCallback, TR._("mahjong_" + level.ToString() + ".header"),
                 TR._("mahjong_" + level.ToString() + ".description"), goals);

@@ -42,7 +42,7 @@ namespace Game.Services
             inputService.Pop();
             panelTransform.gameObject.SetActive(false);
 
-            var dialogueService = (DialogueService)uFrameKernel.Container.Resolve<DialogueService>();
+            var dialogueService = uFrameKernel.Container.Resolve<DialogueService>();
 
             if (dialogueService == null || (dialogueService != null && !dialogueService.InPause))
             {
@@ -121,7 +121,7 @@ namespace Game.Services
         private void UnlockGame()
         {
             CanShow = false;
-            var tutorialService = (TutorialService)uFrameKernel.Container.Resolve<TutorialService>();
+            var tutorialService = uFrameKernel.Container.Resolve<TutorialService>();
             if (tutorialService != null)
             {
                 tutorialService.CancelTutorial();
