@@ -82,12 +82,12 @@ namespace Game.Components
 
             int levelIdx = uFrame.Kernel.uFrameKernel.Container.Resolve<LevelSettingsService>().currentLevel;
 
-            ScoreData ssd = new ScoreData();
-            ssd.starsCount = starCount;
-            ssd.time = time;
-            ssd.pointsCount = points;
+            ScoreData scoreData = new ScoreData();
+            scoreData.starsCount = starCount;
+            scoreData.time = time;
+            scoreData.pointsCount = points;
 
-            this.Publish(ssd);
+            this.Publish(scoreData);
 
             SetNextLevelActive(UILevelMapButton.GetLevelKey(levelIdx + 1));
 
@@ -106,13 +106,13 @@ namespace Game.Components
         public void ShowMahjongAdvance(int starCount, int time, int points, int level)
         {
 
-            ScoreData ssd = new ScoreData();
-            ssd.starsCount = starCount;
-            ssd.time = time;
-            ssd.pointsCount = points;
-            ssd.levelNameBegin = "mahjong_";
+            ScoreData scoreData = new ScoreData();
+            scoreData.starsCount = starCount;
+            scoreData.time = time;
+            scoreData.pointsCount = points;
+            scoreData.levelNameBegin = "mahjong_";
 
-            this.Publish(ssd);
+            this.Publish(scoreData);
 
             string timeFormated = FormatTime(time);
 
