@@ -93,9 +93,9 @@ namespace Game.Components
 
             this.Publish(new LevelActiveEvent() { NextLevelIdx = levelIdx + 1 });
 
-            string timeFormated = FormatTime(time);
+            string timeFormatted = FormatTime(time);
 
-            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormated } });
+            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormatted } });
 
             Show();
 
@@ -114,9 +114,9 @@ namespace Game.Components
 
             this.Publish(scoreData);
 
-            string timeFormated = FormatTime(time);
+            string timeFormatted = FormatTime(time);
 
-            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormated } });
+            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormatted } });
 
             Show();
 
