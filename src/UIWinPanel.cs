@@ -62,8 +62,7 @@ namespace Game.Components
                 sec = "0" + sec;
             }
 
-            string nameFileSave = string.Format("{0}:{1}", min, sec);
-            return nameFileSave;
+            return string.Format("{0}:{1}", min, sec);
         }
 
         void SetNextLevelActive(string levelKey)
