@@ -94,11 +94,11 @@ public class PathData : MonoBehaviour
                         {
                             if (to.HaveEntryPoint(i))
                             {
-                                var resultLenght = Vector2.Distance(to.GetEntryPoint(i), searchResult.walkPoints[searchResult.walkPoints.Length - 1]);
-                                if (resultLenght < minDistance)
+                                var resultLength = Vector2.Distance(to.GetEntryPoint(i), searchResult.walkPoints[searchResult.walkPoints.Length - 1]);
+                                if (resultLength < minDistance)
                                 {
                                     entryIndex = i;
-                                    minDistance = resultLenght;
+                                    minDistance = resultLength;
                                 }
                             }
                         }
