@@ -274,15 +274,15 @@ public class PathData : MonoBehaviour
 
         {
             var u = to;
-            int iu = end;
-            while (iu != -1)
+            int index = end;
+            while (index != -1)
             {
-                u = innerPoints[iu];
+                u = innerPoints[index];
                 if (path != null)
                 {
                     path.Add(u);
                 }
-                iu = previous[iu];
+                index = previous[index];
             }
         }
     }
