@@ -260,7 +260,7 @@ public class PathData : MonoBehaviour
                     if (link != null)
                     {
                         var dist = (float) link.searchWeight;
-                        var alt = (float) innerPoints[minindex].searchWeight + Weight(innerPoints[minindex], link);
+                        var alt = innerPoints[minindex].searchWeight + Weight(innerPoints[minindex], link);
                         if (alt < dist)
                         {
                             dist = alt;
