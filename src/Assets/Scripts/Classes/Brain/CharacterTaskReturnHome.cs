@@ -8,12 +8,12 @@ namespace Game.Classes.CharacterActions
 
         public override bool Update()
         {
-            bool isHaveTarget = !character.mover.IsHaveTarget();
-            if (isHaveTarget)
+            bool arrived = !character.mover.IsHaveTarget();
+            if (arrived)
             {
                 (character as WorkerEntity).EnterHome();
             }
-            return isHaveTarget;
+            return arrived;
         }
 
         public override void Start()
