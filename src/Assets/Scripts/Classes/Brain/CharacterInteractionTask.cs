@@ -67,7 +67,7 @@ namespace Game.Classes.CharacterActions
             {
                 Vector3 position = task.target.GetGameObject().transform.TransformPoint(-0.765f, -0.154f, 0f) ;
                 character.transform.position = position;
-                character.sortingLayer = (MapEntity.eVirtualSortingLayer) ((task.target as MapEntity).sortingLayer - 1);
+                character.sortingLayer = (task.target as MapEntity).sortingLayer - 1;
             }
         }
 
