@@ -96,7 +96,7 @@ namespace Game.Classes.CharacterActions
                 {
                     for (int i = 0; i < carry.Length; i++)
                     {
-                        carry[i].Count += ConfigDatabase.@instance.GetSection("globalsettings", "global").GetInt("spell.bag_bonus.count", 1);
+                        carry[i].Count += ConfigDatabase.instance.GetSection("globalsettings", "global").GetInt("spell.bag_bonus.count", 1);
                     }
                 }
 
