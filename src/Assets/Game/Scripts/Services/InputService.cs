@@ -66,10 +66,10 @@ namespace Game
                     var obj = GetObjectUnderMouse();
                     if (obj != null)
                     {
-                        var gameObj = new InputHitObjectEvent();
-                        gameObj.gameObject = obj;
-                        gameObj.inputType = eInputType.NORMAL;
-                        Publish(gameObj);
+                        var hitEvent = new InputHitObjectEvent();
+                        hitEvent.gameObject = obj;
+                        hitEvent.inputType = eInputType.NORMAL;
+                        Publish(hitEvent);
                         obj.SendMessage("OnInputDown", SendMessageOptions.DontRequireReceiver);
                     }
                     noInputTimeout = 0f;
@@ -80,10 +80,10 @@ namespace Game
                     var obj = GetObjectUnderMouse();
                     if (obj != null)
                     {
-                        var gameObj = new InputHitObjectEvent();
-                        gameObj.gameObject = obj;
-                        gameObj.inputType = eInputType.ALTERNATE;
-                        Publish(gameObj);
+                        var hitEvent = new InputHitObjectEvent();
+                        hitEvent.gameObject = obj;
+                        hitEvent.inputType = eInputType.ALTERNATE;
+                        Publish(hitEvent);
                         obj.SendMessage("OnInputDownAlternate", SendMessageOptions.DontRequireReceiver);
                     }
                     noInputTimeout = 0f;
