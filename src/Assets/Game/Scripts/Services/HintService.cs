@@ -267,14 +267,14 @@ namespace Game.Services
                     canvasGroup.alpha > 0
                     )
                 {
-                    var time = uFrameKernel.Container.Resolve<LevelTimeService>();
+                    var timeService = uFrameKernel.Container.Resolve<LevelTimeService>();
                     if (producingBarTransform != null)
                     {
                         var bar = producingBarTransform.FindChild("bar");
                         SimplebarEntity simpleBar = bar != null && bar.gameObject != null ? bar.gameObject.GetComponent<SimplebarEntity>() : null;
-                        if (simpleBar != null && time != null)
+                        if (simpleBar != null && timeService != null)
                         {
-                            simpleBar.UpdateProgress(1 - time.GetDayProgress());
+                            simpleBar.UpdateProgress(1 - timeService.GetDayProgress());
                         }
                     }
                 }
