@@ -80,15 +80,15 @@ namespace Game.Components
                     Resource resource = resources[i];
                     int count = (resource == null) ? 0 : resource.Count;
                     Resource.eType type = resource.Type;
-                    bool flag = type == Resource.eType.SPECIAL;
+                    bool isSpecial = type == Resource.eType.SPECIAL;
                     this.slots[i + num].gameObject.SetActive(true);
                     this.slots[i + num].SetTextColor(this.mColor);
-                    int countByType = flag ? this.resourceManager.GetSpecialsCountBeforeHeroesArt() : this.resourceManager.GetCount(type);
+                    int countByType = isSpecial ? this.resourceManager.GetSpecialsCountBeforeHeroesArt() : this.resourceManager.GetCount(type);
                     if ((checkResources && (countByType < count)) || (click && (count > 0)))
                     {
                         this.slots[i + num].SetTextColor(Color.red);
                     }
-                    if (flag)
+                    if (isSpecial)
                     {
                         this.slots[i + num].SetIcon("Icons/SimpleResources/" + resource.id);
                         this.slots[i + num].SetText(count.ToString());
