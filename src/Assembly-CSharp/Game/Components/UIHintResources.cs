@@ -40,10 +40,10 @@ namespace Game.Components
 
         private void MarkBuilding(WorkerEntity.eWorkerType workerType)
         {
-            LivingBuilding[] objArray = FindObjectsOfType<LivingBuilding>();
-            for (int i = 0; i < objArray.Length; i++)
+            LivingBuilding[] livingBuildings = FindObjectsOfType<LivingBuilding>();
+            for (int i = 0; i < livingBuildings.Length; i++)
             {
-                LivingBuilding target = objArray[i];
+                LivingBuilding target = livingBuildings[i];
                 if (workerType == WorkerEntity.eWorkerType.SMALLBROTHER)
                 {
                     if (target.name.Contains("small") && target.name.Contains("brother"))
