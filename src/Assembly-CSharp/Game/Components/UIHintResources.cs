@@ -67,13 +67,13 @@ namespace Game.Components
 
         public void Setup(Resource[] resources, IHintable target = null, bool checkResources = false, WorkerEntity.eWorkerType workerType = WorkerEntity.eWorkerType.WORKER, bool click = false)
         {
-            int num = 0;
+            int slotOffset = 0;
             if (workerType != WorkerEntity.eWorkerType.WORKER)
             {
                 this.BrotherHandler(this.slots[0], workerType, click);
-                num = 1;
+                slotOffset = 1;
             }
-            for (int i = 0; i < (this.slots.Length - num); i++)
+            for (int i = 0; i < (this.slots.Length - slotOffset); i++)
             {
                 if ((i < resources.Length) && (resources[i] != null))
                 {
@@ -81,27 +81,27 @@ namespace Game.Components
                     int count = (resource == null) ? 0 : resource.Count;
                     Resource.eType type = resource.Type;
                     bool isSpecial = type == Resource.eType.SPECIAL;
-                    this.slots[i + num].gameObject.SetActive(true);
-                    this.slots[i + num].SetTextColor(this.mColor);
+                    this.slots[i + slotOffset].gameObject.SetActive(true);
+                    this.slots[i + slotOffset].SetTextColor(this.mColor);
                     int countByType = isSpecial ? this.resourceManager.GetSpecialsCountBeforeHeroesArt() : this.resourceManager.GetCount(type);
                     if ((checkResources && (countByType < count)) || (click && (count > 0)))
                     {
-                        this.slots[i + num].SetTextColor(Color.red);
+                        this.slots[i + slotOffset].SetTextColor(Color.red);
                     }
                     if (isSpecial)
                     {
-                        this.slots[i + num].SetIcon("Icons/SimpleResources/" + resource.id);
-                        this.slots[i + num].SetText(count.ToString());
+                        this.slots[i + slotOffset].SetIcon("Icons/SimpleResources/" + resource.id);
+                        this.slots[i + slotOffset].SetText(count.ToString());
                     }
                     else
                     {
-                        this.slots[i + num].SetText(count.ToString());
-                        this.slots[i + num].SetIcon("Icons/SimpleResources/" + type.ToString().ToLower());
+                        this.slots[i + slotOffset].SetText(count.ToString());
+                        this.slots[i + slotOffset].SetIcon("Icons/SimpleResources/" + type.ToString().ToLower());
                     }
                 }
                 else
                 {
-                    this.slots[i + num].gameObject.SetActive(false);
+                    this.slots[i + slotOffset].gameObject.SetActive(false);
                 }
             }
         }
