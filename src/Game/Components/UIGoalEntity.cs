@@ -48,10 +48,10 @@ namespace Game.Components
 
                 if (!isAlreadyCompleted)
                 {
-                    var openWindowCmd = new PlayFXCmd();
-                    openWindowCmd.fxName = "fx-level-target";
-                    openWindowCmd.position = normal.transform.position;
-                    Publish(openWindowCmd);
+                    var playFxCmd = new PlayFXCmd();
+                    playFxCmd.fxName = "fx-level-target";
+                    playFxCmd.position = normal.transform.position;
+                    Publish(playFxCmd);
                 }
 
                 isAlreadyCompleted = true;
