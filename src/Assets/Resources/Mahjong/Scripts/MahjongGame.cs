@@ -214,17 +214,17 @@ public class MahjongGame : MonoBehaviour{
 				rand1 = rand2;
 				rand2 = 0;
 			}
-			bool finded = false;
+			bool found = false;
 			for (int i = 0; i < permanent.Count; i++) {
 				if(permanent[i].Type == swappable[rand2].Type) {
 					SwapChips(permanent[i], swappable[rand1], true);
 					permanent.Remove(permanent[i]);
 					permanent.Add(swappable[rand1]);
-					finded = true;
+					found = true;
 					break;
 				}
 			}
-			if(!finded){
+			if(!found){
 				SwapChips(swappable[rand1], swappable[rand2], false);
 			}
 			MahjongChip chip = swappable[rand2];
