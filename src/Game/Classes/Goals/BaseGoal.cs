@@ -180,7 +180,7 @@ namespace Game.Classes.Goals
     public class TaskFinishedGoal : BaseGoal
     {
         string[] guids;
-        List<string> dGuids;
+        List<string> remainingGuids;
         int count;
         string ev;
         string[] attention;
@@ -191,7 +191,7 @@ namespace Game.Classes.Goals
             guids = accessor.GetStringArray("param");
             count = guids.Length;
             ev = accessor.GetString("event", string.Empty);
-            dGuids = new List<string>(guids);
+            remainingGuids = new List<string>(guids);
             attention = accessor.GetStringArray("attention");
             if(guids.Length > 1)
             {
@@ -214,10 +214,10 @@ namespace Game.Classes.Goals
             base.OnEvent(ev, data);
             if (this.ev == ev.ToLower())
             {
-                if (data.Length > 0 && data[0] is string && dGuids.Contains(data[0] as string))
+                if (data.Length > 0 && data[0] is string && remainingGuids.Contains(data[0] as string))
                 {
                     count--;
-                    dGuids.Remove(data[0] as string);
+                    remainingGuids.Remove(data[0] as string);
                 }
             }
         }
@@ -228,7 +228,7 @@ namespace Game.Classes.Goals
             var result = new List<GameObject>();
             for (int i = 0; i < obj.Length; i++)
             {
-                if (dGuids.Contains(obj[i].guid) || Array.IndexOf(attention, obj[i].guid) > -1)
+                if (remainingGuids.Contains(obj[i].guid) || Array.IndexOf(attention, obj[i].guid) > -1)
                 {
                     result.Add(obj[i].gameObject);
                 }
