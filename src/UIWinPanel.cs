@@ -62,8 +62,7 @@ namespace Game.Components
                 sec = "0" + sec;
             }
 
-            string nameFileSave = string.Format("{0}:{1}", min, sec);
-            return nameFileSave;
+            return string.Format("{0}:{1}", min, sec);
         }
 
         void SetNextLevelActive(string levelKey)
@@ -82,20 +81,20 @@ namespace Game.Components
 
             int levelIdx = uFrame.Kernel.uFrameKernel.Container.Resolve<LevelSettingsService>().currentLevel;
 
-            ScoreData ssd = new ScoreData();
-            ssd.starsCount = starCount;
-            ssd.time = time;
-            ssd.pointsCount = points;
+            ScoreData scoreData = new ScoreData();
+            scoreData.starsCount = starCount;
+            scoreData.time = time;
+            scoreData.pointsCount = points;
 
-            this.Publish(ssd);
+            this.Publish(scoreData);
 
             SetNextLevelActive(UILevelMapButton.GetLevelKey(levelIdx + 1));
 
             this.Publish(new LevelActiveEvent() { NextLevelIdx = levelIdx + 1 });
 
-            string timeFormated = FormatTime(time);
+            string timeFormatted = FormatTime(time);
 
-            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormated } });
+            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormatted } });
 
             Show();
 
@@ -106,17 +105,17 @@ namespace Game.Components
         public void ShowMahjongAdvance(int starCount, int time, int points, int level)
         {
 
-            ScoreData ssd = new ScoreData();
-            ssd.starsCount = starCount;
-            ssd.time = time;
-            ssd.pointsCount = points;
-            ssd.levelNameBegin = "mahjong_";
+            ScoreData scoreData = new ScoreData();
+            scoreData.starsCount = starCount;
+            scoreData.time = time;
+            scoreData.pointsCount = points;
+            scoreData.levelNameBegin = "mahjong_";
 
-            this.Publish(ssd);
+            this.Publish(scoreData);
 
-            string timeFormated = FormatTime(time);
+            string timeFormatted = FormatTime(time);
 
-            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormated } });
+            currentTimeText.text = Game.Utils.Template._(TR._("ui.winpanel.currenttimetext"), new System.Collections.Generic.Dictionary<string, string>() { { "time", timeFormatted } });
 
             Show();
 

@@ -101,7 +101,7 @@ namespace Game.Components
                 if ((from != null && from.levelIdx == buttonData.maxLevelIdx)
                     || buttonData.button == null
                     || buttonData.nextButton == null
-                    || !buttonData.nextButton.isAvalible)
+                    || !buttonData.nextButton.isAvailable)
                 {
                     NextLevelRoad.gameObject.SetActive(false);
                     animationRunning = false;
@@ -214,12 +214,12 @@ namespace Game.Components
             {
                 if (minigameButton != null)
                 {
-                    string avalibleMinigameSettings = profile.MODE_PREFIX(string.Format("{0}_{1}_avalible", minigameButton.sceneName, minigameButton.levelNum));
-                    bool minigameAvalible = profile.GetStorageObject<bool>(avalibleMinigameSettings);
+                    string availableMinigameSettings = profile.MODE_PREFIX(string.Format("{0}_{1}_avalible", minigameButton.sceneName, minigameButton.levelNum));
+                    bool minigameAvailable = profile.GetStorageObject<bool>(availableMinigameSettings);
 
-                    if (minigameAvalible == false)
+                    if (minigameAvailable == false)
                     {
-                        profile.storage[avalibleMinigameSettings] = true;
+                        profile.storage[availableMinigameSettings] = true;
                         minigameButton.SetActive(true);
                     }
                 }
@@ -238,10 +238,10 @@ namespace Game.Components
                     {
 						if (i < buttons.Length-1)
 						{
-                            var otherAvalibleButton = buttons.FirstOrDefault(b => b.isAvalible && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
-                            if (otherAvalibleButton!=null)
+                            var otherAvailableButton = buttons.FirstOrDefault(b => b.isAvailable && b.levelNum == levelData.levelIdx+1 && !b.isLastLevelInGroup);
+                            if (otherAvailableButton!=null)
 							{
-                                Select(otherAvalibleButton);								
+                                Select(otherAvailableButton);								
 							}
 							else
 							{
@@ -301,7 +301,7 @@ namespace Game.Components
                 }
             }
 
-            if (buttonData.button != null && buttonData.button.isAvalible == false)
+            if (buttonData.button != null && buttonData.button.isAvailable == false)
             {
                 levelData.levelIdx = levelData.levelIdx - 1;
             }
@@ -328,7 +328,7 @@ namespace Game.Components
 
         public void Play(UILevelMapButton button)
         {
-            UnlokPubAchivements(button);
+            UnlockPubAchievements(button);
 
             var profile = Game.Classes.UserProfileManager.GetInstance().GetCurrentProfile(true);
             if (profile != null)
@@ -351,7 +351,7 @@ namespace Game.Components
             }
         }
 
-        public void UnlokPubAchivements(UILevelMapButton button)
+        public void UnlockPubAchievements(UILevelMapButton button)
         {
             var group = buttons.GroupBy(b => b.levelGroup).ToList();
             int groupCount = 0;
@@ -387,9 +387,9 @@ namespace Game.Components
                 scrollRect.enabled = true;
             }
 
-            var ss = Camera.main.ScreenToViewportPoint(Input.mousePosition);
-            float left = Mathf.Clamp(border_c - ss.x, 0.0f, border_c) * (1 / border_c);
-            float right = Mathf.Clamp(ss.x - (1.0f - border_c), 0.0f, border_c) * (1 / border_c);
+            var mouseViewportPos = Camera.main.ScreenToViewportPoint(Input.mousePosition);
+            float left = Mathf.Clamp(border_c - mouseViewportPos.x, 0.0f, border_c) * (1 / border_c);
+            float right = Mathf.Clamp(mouseViewportPos.x - (1.0f - border_c), 0.0f, border_c) * (1 / border_c);
             left = Mathf.Lerp(oldLeftValue, left, Time.deltaTime * (left < oldLeftValue ? 100 : 2));
             right = Mathf.Lerp(oldRightValue, right, Time.deltaTime * (right < oldRightValue ? 100 : 2));
             if (Input.GetMouseButton(0))

@@ -93,7 +93,7 @@ namespace Game.Services
         }
 
         [WBCommand("lose", "Lose level")]
-        public static void Loos(object[] args)
+        public static void Lose(object[] args)
         {
             uFrameKernel.Instance.Publish(new LevelGameWin() { lose = true });
         }
@@ -101,20 +101,20 @@ namespace Game.Services
         [WBCommand("hide_gui", "Hide gui")]
         public static void HideGui(object[] args)
         {
-            GUIHider[] huiHiders = GameObject.FindObjectsOfType<GUIHider>();
-            foreach (var hui in huiHiders)
+            GUIHider[] guiHiders = GameObject.FindObjectsOfType<GUIHider>();
+            foreach (var guiHider in guiHiders)
             {
-                hui.SetAlpha(0f);
+                guiHider.SetAlpha(0f);
             }
         }
 
         [WBCommand("show_gui", "Show gui")]
         public static void ShowGui(object[] args)
         {
-            GUIHider[] huiHiders = GameObject.FindObjectsOfType<GUIHider>();
-            foreach (var hui in huiHiders)
+            GUIHider[] guiHiders = GameObject.FindObjectsOfType<GUIHider>();
+            foreach (var guiHider in guiHiders)
             {
-                hui.SetAlpha(1);
+                guiHider.SetAlpha(1);
             }
         }
 
@@ -149,8 +149,8 @@ namespace Game.Services
             var current = UserProfileManager.GetInstance();
             var profile = current == null ? null : current.GetCurrentProfile();
             var previousStarsCount = 3;
-            var originalLevelName = uFrameKernel.Container.Resolve<LevelSettingsService>();
-            var levelIndex = originalLevelName != null ? originalLevelName.currentLevel : -1;
+            var levelSettings = uFrameKernel.Container.Resolve<LevelSettingsService>();
+            var levelIndex = levelSettings != null ? levelSettings.currentLevel : -1;
             if (profile != null && levelIndex > -1)
             {
                 previousStarsCount = profile.GetStorageInt(profile.MODE_PREFIX(string.Format("level_{0}_best_stars", levelIndex)));

@@ -42,7 +42,7 @@ namespace Game.Services
             inputService.Pop();
             panelTransform.gameObject.SetActive(false);
 
-            var dialogueService = (DialogueService)uFrameKernel.Container.Resolve<DialogueService>();
+            var dialogueService = uFrameKernel.Container.Resolve<DialogueService>();
 
             if (dialogueService == null || (dialogueService != null && !dialogueService.InPause))
             {
@@ -118,17 +118,17 @@ namespace Game.Services
             }
         }
 
-        private void UnloockGame()
+        private void UnlockGame()
         {
             CanShow = false;
-            var tutorialService = (TutorialService)uFrameKernel.Container.Resolve<TutorialService>();
+            var tutorialService = uFrameKernel.Container.Resolve<TutorialService>();
             if (tutorialService != null)
             {
                 tutorialService.CancelTutorial();
             }
         }
 
-        private void CanLoockGame()
+        private void CanLockGame()
         {
             CanShow = true;
             SavedTimeScale = Mathf.Max(SavedTimeScale, Time.timeScale);
@@ -153,7 +153,7 @@ namespace Game.Services
 
         public void OnButtonRestart()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.surerestart"),
@@ -163,12 +163,12 @@ namespace Game.Services
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene(UnityEngine.SceneManagement.SceneManager
                         .GetActiveScene().name, true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
 
         public void OnButtonMap()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.sureexitmap"),
@@ -177,12 +177,12 @@ namespace Game.Services
                 Time.timeScale = 1.0f;
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene(UiSelectChapter.instance.mapName, true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
 
         public void OnButtonMenu()
         {
-            UnloockGame();
+            UnlockGame();
             SoundManager.GetInstance().PlaySound("assign");
 
             UIPromptWindow.instance.ShowPromptInGame(TR._("ui.messages.sureexitmenu"),
@@ -191,7 +191,7 @@ namespace Game.Services
                 Time.timeScale = 1.0f;
                 if (PreloaderService.instance != null)
                     PreloaderService.instance.LoadScene("mainmenu", true);
-            }, () => { CanLoockGame(); });
+            }, () => { CanLockGame(); });
         }
     }
 }

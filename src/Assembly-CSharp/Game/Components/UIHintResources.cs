@@ -40,10 +40,10 @@ namespace Game.Components
 
         private void MarkBuilding(WorkerEntity.eWorkerType workerType)
         {
-            LivingBuilding[] objArray = FindObjectsOfType<LivingBuilding>();
-            for (int i = 0; i < objArray.Length; i++)
+            LivingBuilding[] livingBuildings = FindObjectsOfType<LivingBuilding>();
+            for (int i = 0; i < livingBuildings.Length; i++)
             {
-                LivingBuilding target = objArray[i];
+                LivingBuilding target = livingBuildings[i];
                 if (workerType == WorkerEntity.eWorkerType.SMALLBROTHER)
                 {
                     if (target.name.Contains("small") && target.name.Contains("brother"))
@@ -67,41 +67,41 @@ namespace Game.Components
 
         public void Setup(Resource[] resources, IHintable target = null, bool checkResources = false, WorkerEntity.eWorkerType workerType = WorkerEntity.eWorkerType.WORKER, bool click = false)
         {
-            int num = 0;
+            int slotOffset = 0;
             if (workerType != WorkerEntity.eWorkerType.WORKER)
             {
                 this.BrotherHandler(this.slots[0], workerType, click);
-                num = 1;
+                slotOffset = 1;
             }
-            for (int i = 0; i < (this.slots.Length - num); i++)
+            for (int i = 0; i < (this.slots.Length - slotOffset); i++)
             {
                 if ((i < resources.Length) && (resources[i] != null))
                 {
                     Resource resource = resources[i];
                     int count = (resource == null) ? 0 : resource.Count;
                     Resource.eType type = resource.Type;
-                    bool flag = type == Resource.eType.SPECIAL;
-                    this.slots[i + num].gameObject.SetActive(true);
-                    this.slots[i + num].SetTextColor(this.mColor);
-                    int countByType = flag ? this.resourceManager.GetSpecialsCountBeforeHeroesArt() : this.resourceManager.GetCount(type);
+                    bool isSpecial = type == Resource.eType.SPECIAL;
+                    this.slots[i + slotOffset].gameObject.SetActive(true);
+                    this.slots[i + slotOffset].SetTextColor(this.mColor);
+                    int countByType = isSpecial ? this.resourceManager.GetSpecialsCountBeforeHeroesArt() : this.resourceManager.GetCount(type);
                     if ((checkResources && (countByType < count)) || (click && (count > 0)))
                     {
-                        this.slots[i + num].SetTextColor(Color.red);
+                        this.slots[i + slotOffset].SetTextColor(Color.red);
                     }
-                    if (flag)
+                    if (isSpecial)
                     {
-                        this.slots[i + num].SetIcon("Icons/SimpleResources/" + resource.id);
-                        this.slots[i + num].SetText(count.ToString());
+                        this.slots[i + slotOffset].SetIcon("Icons/SimpleResources/" + resource.id);
+                        this.slots[i + slotOffset].SetText(count.ToString());
                     }
                     else
                     {
-                        this.slots[i + num].SetText(count.ToString());
-                        this.slots[i + num].SetIcon("Icons/SimpleResources/" + type.ToString().ToLower());
+                        this.slots[i + slotOffset].SetText(count.ToString());
+                        this.slots[i + slotOffset].SetIcon("Icons/SimpleResources/" + type.ToString().ToLower());
                     }
                 }
                 else
                 {
-                    this.slots[i + num].gameObject.SetActive(false);
+                    this.slots[i + slotOffset].gameObject.SetActive(false);
                 }
             }
         }

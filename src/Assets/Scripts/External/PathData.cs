@@ -94,11 +94,11 @@ public class PathData : MonoBehaviour
                         {
                             if (to.HaveEntryPoint(i))
                             {
-                                var resultLenght = Vector2.Distance(to.GetEntryPoint(i), searchResult.walkPoints[searchResult.walkPoints.Length - 1]);
-                                if (resultLenght < minDistance)
+                                var resultLength = Vector2.Distance(to.GetEntryPoint(i), searchResult.walkPoints[searchResult.walkPoints.Length - 1]);
+                                if (resultLength < minDistance)
                                 {
                                     entryIndex = i;
-                                    minDistance = resultLenght;
+                                    minDistance = resultLength;
                                 }
                             }
                         }
@@ -260,7 +260,7 @@ public class PathData : MonoBehaviour
                     if (link != null)
                     {
                         var dist = (float) link.searchWeight;
-                        var alt = (float) innerPoints[minindex].searchWeight + Weight(innerPoints[minindex], link);
+                        var alt = innerPoints[minindex].searchWeight + Weight(innerPoints[minindex], link);
                         if (alt < dist)
                         {
                             dist = alt;
@@ -274,15 +274,15 @@ public class PathData : MonoBehaviour
 
         {
             var u = to;
-            int iu = end;
-            while (iu != -1)
+            int index = end;
+            while (index != -1)
             {
-                u = innerPoints[iu];
+                u = innerPoints[index];
                 if (path != null)
                 {
                     path.Add(u);
                 }
-                iu = previous[iu];
+                index = previous[index];
             }
         }
     }
