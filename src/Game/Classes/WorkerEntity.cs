@@ -201,7 +201,7 @@ public class WorkerEntity : CharacterEntity
 		{
 			CancelTaskCmd cancelCommand = new CancelTaskCmd();
 			cancelCommand.taskTarget = currentTask.target;
-			cancelCommand.setdAchievement = false;
+			cancelCommand.sendAchievement = false;
 			Publish(cancelCommand);
 		}
 

@@ -476,7 +476,7 @@ namespace Game
             this.Publish(new CancelTaskCmd()
             {
                 taskTarget = this,
-                setdAchievement = false
+                sendAchievement = false
             });
         }
 

@@ -35,7 +35,7 @@ namespace Game
     public class CancelTaskCmd
     {
         public ITaskTarget taskTarget;
-        public bool setdAchievement = true;
+        public bool sendAchievement = true;
     }
     
     public class InterruptTaskCmd
@@ -71,7 +71,7 @@ namespace Game
 
             OnEvent<CancelTaskCmd>().Subscribe(x =>
                                              {
-                                                 TryCancelTask(x.taskTarget, x.setdAchievement);
+                                                 TryCancelTask(x.taskTarget, x.sendAchievement);
                                              });
             
             OnEvent<RequestTaskCmd>().Subscribe(x =>
@@ -298,14 +298,14 @@ namespace Game
             return true;
         }
 
-        public void TryCancelTask(ITaskTarget taskTarget, bool setdAchievement)
+        public void TryCancelTask(ITaskTarget taskTarget, bool sendAchievement)
         {
             var tasks = GetTasksForTarget(taskTarget);
             foreach (var task in tasks)
             {
                 if (task.status == Task.eTaskStatus.PENDING)
                 {
-                    if (setdAchievement)
+                    if (sendAchievement)
                     {
                         Publish(new AchievementCounterEvent() {ev = "TASK_CANCEL"});
                     }
@@ -314,7 +314,7 @@ namespace Game
                 }
                 else if (task.status == Task.eTaskStatus.PREPARING || task.status == Task.eTaskStatus.WAITING_OTHERS)
                 {
-                    if (setdAchievement)
+                    if (sendAchievement)
                     {
                         Publish(new AchievementCounterEvent() {ev = "TASK_CANCEL"});
                     }
