@@ -236,7 +236,7 @@ namespace Game
 
             if (levelRuleController.GetGameMode() == eGameMode.SUPERHARD)
             {
-                if (!CheckAvalibleWorkers(taskTarget))
+                if (!CheckAvailableWorkers(taskTarget))
                 {
                     return false;
                 }
@@ -367,7 +367,7 @@ namespace Game
                    workerManager.GetWorker(target.GetWorkerType()).GetSkinIndex() == 1;
         }
                            
-        public bool CheckAvalibleWorkers(ITaskTarget target)
+        public bool CheckAvailableWorkers(ITaskTarget target)
         {
             return workerManager.IsHaveFreeWorker(target.GetWorkerType());
         }
