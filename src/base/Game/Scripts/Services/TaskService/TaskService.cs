@@ -205,15 +205,15 @@ namespace Game
                 SoundManager.GetInstance().PlaySound("impossible_task");
 
                 GameObject arrowTarget;
-                bool any = path == null;
+                bool noPath = path == null;
 
-                if(any && amuletEx) {
+                if(noPath && amuletEx) {
                     arrowTarget = GetSpecialResource("special.amulet");
-                } else if (any && swordEx) {
+                } else if (noPath && swordEx) {
                     arrowTarget = GetSpecialResource("special.sword");
-                } else if (any && hammerEx) {
+                } else if (noPath && hammerEx) {
                     arrowTarget = GetSpecialResource("special.hammer");
-                } else if (any) {
+                } else if (noPath) {
                     arrowTarget = GetPathBarrier(taskTarget);
                 } else {
                     arrowTarget = path.GetBlockerObject();
