@@ -484,13 +484,13 @@ namespace Game
         GameObject GetSpecialResource(string id) 
         {
             var resources = FindObjectsOfType<SpecialResourceEntity>();
-            var amulet = resources.FirstOrDefault(p => p.id == id);
-            if (amulet == null)
+            var resource = resources.FirstOrDefault(p => p.id == id);
+            if (resource == null)
             {
                 return null;
             }
             
-            return amulet.gameObject;
+            return resource.gameObject;
         }
         
         public bool IsClickable(ITaskTarget target)
