@@ -281,13 +281,13 @@ public class WorkerEntity : CharacterEntity
 					spellService.StartSpell(eSpellType.RUN_FAST, 1f, false);
 				}
 
-				bool wasFriends = false;
+				bool exitReachable = false;
 				if (cmd.result != null && cmd.result.IsValid() && !cmd.result.IsBlocked())
 				{
-					wasFriends = true;
+					exitReachable = true;
 				}
 
-				if (wasFriends)
+				if (exitReachable)
 				{
 					workerStatus = eWorkerStatus.BUSY;
 					currentTask = new Task(exitObject, 1);
