@@ -564,11 +564,11 @@ public class WorkerEntity : CharacterEntity
 		{
 			if (workerType == eWorkerType.WORKER)
 			{
-				ShowFloatResources disp = new ShowFloatResources();
-				disp.resources = resourceBag;
-				disp.position = home.GetHintPosition();
-				disp.visibleIcon = true;
-				Publish(disp);
+				ShowFloatResources showCmd = new ShowFloatResources();
+				showCmd.resources = resourceBag;
+				showCmd.position = home.GetHintPosition();
+				showCmd.visibleIcon = true;
+				Publish(showCmd);
 			}
 
 
