@@ -124,8 +124,8 @@ namespace Game
         {
             resources.Clear();
 
-            LevelSettingsService lss = uFrame.Kernel.uFrameKernel.Container.Resolve<LevelSettingsService>();
-            Resource[] defaultResources = lss.levelConfig.GetResources("startresources");
+            LevelSettingsService levelSettingsService = uFrame.Kernel.uFrameKernel.Container.Resolve<LevelSettingsService>();
+            Resource[] defaultResources = levelSettingsService.levelConfig.GetResources("startresources");
             for (int i = 0; i < defaultResources.Length; ++i)
                 SetCount(defaultResources[i].Type, GetCount(defaultResources[i].Type) + defaultResources[i].Count);
         }
