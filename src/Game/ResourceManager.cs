@@ -267,7 +267,7 @@ namespace Game
 
         public Resource[] GetNotEnoughResources(Resource[] resources)
         {
-            List<Resource> ne = new List<Resource>();
+            List<Resource> notEnough = new List<Resource>();
 
             for (int i = 0; i < resources.Length; ++i)
             {
@@ -276,10 +276,10 @@ namespace Game
                     count = GetSpecialCount(resources[i].id);
                 int needed = resources[i].Count;
                 if (needed > count)
-                    ne.Add(new Resource(resources[i].Type, needed - count, resources[i].id));
+                    notEnough.Add(new Resource(resources[i].Type, needed - count, resources[i].id));
             }
 
-            return ne.ToArray();
+            return notEnough.ToArray();
         }
 
         private void PushResourceCounters(Resource[] _resources)
