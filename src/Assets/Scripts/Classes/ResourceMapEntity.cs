@@ -90,7 +90,7 @@ namespace Game.Classes
         public override void Awake()
         {
             base.Awake();
-            this.ah_timeout = Random.Range(7.0f, max_ah_timeout_c);
+            this.ah_timeout = Random.Range(min_ah_timeout_c, max_ah_timeout_c);
             fsm = GetComponent<PlayMakerFSM>();
             gameObject.AddComponent<Highlighter>();
 
@@ -187,7 +187,7 @@ namespace Game.Classes
                 {
                     this.AnimateShaderHighlight();
                 }
-                this.ah_timeout = UnityEngine.Random.Range(7f, 15f);
+                this.ah_timeout = UnityEngine.Random.Range(min_ah_timeout_c, max_ah_timeout_c);
             }
         }
 
