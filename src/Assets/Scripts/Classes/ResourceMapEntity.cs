@@ -280,7 +280,6 @@ namespace Game.Classes
             {
                 this.workerType =
                     (WorkerEntity.eWorkerType)
-                        (int)
                             System.Enum.Parse(typeof(WorkerEntity.eWorkerType), this.config.GetString("workertype", "WORKER"), true);
 
 
