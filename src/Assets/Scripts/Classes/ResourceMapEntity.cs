@@ -567,8 +567,8 @@ namespace Game.Classes
             cmd.taskTarget = this;
             Publish(cmd);
 
-            WorkerManager wsrv = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
-            WorkerEntity[] workers = wsrv.GetWorkersForTaskTarget(this);
+            WorkerManager workerManager = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
+            WorkerEntity[] workers = workerManager.GetWorkersForTaskTarget(this);
 
             for (int i = 0; i < workers.Length; i++)
             {
@@ -846,8 +846,8 @@ namespace Game.Classes
 
             int max = GetMaxProduceCount();
 
-            WorkerManager wsrv = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
-            WorkerEntity[] workers = wsrv.GetWorkersForTaskTarget(this);
+            WorkerManager workerManager = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
+            WorkerEntity[] workers = workerManager.GetWorkersForTaskTarget(this);
 
             if (workers.Length > 0)
             {

@@ -51,8 +51,8 @@ namespace Game.Classes
             fxCmd.fxName = "fx-resources-gold";
             Publish(fxCmd);
 
-            WorkerManager wsrv = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
-            WorkerEntity[] workers = wsrv.GetWorkersForTaskTarget(this);
+            WorkerManager workerManager = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
+            WorkerEntity[] workers = workerManager.GetWorkersForTaskTarget(this);
 
             if (workers.Length > 0)
             {
