@@ -122,16 +122,16 @@ namespace Game.Services
             float distance = float.MaxValue;
             for (int i = 0; i < array.Length; i++)
             {
-                var _ev = new PathRequestEvent
+                var request = new PathRequestEvent
                 {
                     from = array[i].GetPosition(),
                     to = position
                 };
-                Publish(_ev);
-                float _distance = _ev.result.GetLength();
-                if (_distance < distance)
+                Publish(request);
+                float pathLength = request.result.GetLength();
+                if (pathLength < distance)
                 {
-                    distance = _distance;
+                    distance = pathLength;
                     nearest = array[i];
                 }               
             }
