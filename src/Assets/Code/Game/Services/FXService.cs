@@ -64,7 +64,7 @@ namespace Game.Services
             });
         }
 
-        public void Play(string fxName, Vector3 position, float timeout=(float) -1.0f, Entity owner=null)
+        public void Play(string fxName, Vector3 position, float timeout=-1.0f, Entity owner=null)
         {
             StartCoroutine(_Play(fxName, position, timeout, owner));
         }
