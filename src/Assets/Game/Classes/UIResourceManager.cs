@@ -23,7 +23,7 @@ namespace Game
 
 			this.OnEvent<EventResourcesChanged>().Subscribe(OnResourceChanged);
 			this.OnEvent<EventMaxResourcesReached>().Subscribe(OnResourcesMaxReached);
-			this.OnEvent<UIResourceManagerShowFXEvent>().Subscribe(mevent => ShowFx());
+			this.OnEvent<UIResourceManagerShowFXEvent>().Subscribe(x => ShowFx());
 		}
 
         public void OnResourcesMaxReached(EventMaxResourcesReached e)
