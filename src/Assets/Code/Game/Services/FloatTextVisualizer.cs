@@ -38,7 +38,7 @@ namespace Game.Services
 
             this.OnEvent<ShowFloatText>().Subscribe(x =>
             {
-                ShowResources(x.text, x.position);
+                ShowText(x.text, x.position);
             });
 
             this.OnEvent<SceneLoaderEvent>().Where(x => x.State == SceneState.Unloaded).Subscribe(x =>
@@ -48,7 +48,7 @@ namespace Game.Services
             });
         }
 
-        public void ShowResources(string text, Vector3 position)
+        public void ShowText(string text, Vector3 position)
         {
 
                 FloatTextEntity entity = poolService.Fetch(original.name) as FloatTextEntity;
