@@ -59,10 +59,10 @@ namespace Game.Services
 
         void OnHideMarker(HideNPCMarker cmd)
         {
-            NpcMarkEntity target;
-            if (marks.TryGetValue(cmd.target.guid, out target) && target != null)
+            NpcMarkEntity mark;
+            if (marks.TryGetValue(cmd.target.guid, out mark) && mark != null)
             {
-                poolService.Release(target);
+                poolService.Release(mark);
                 marks.Remove(cmd.target.guid);
                 currentNPC.Remove(cmd.target);
             }
