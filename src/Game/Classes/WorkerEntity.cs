@@ -201,7 +201,7 @@ public class WorkerEntity : CharacterEntity
 		{
 			CancelTaskCmd cancelCommand = new CancelTaskCmd();
 			cancelCommand.taskTarget = currentTask.target;
-			cancelCommand.setdAchievement = false;
+			cancelCommand.sendAchievement = false;
 			Publish(cancelCommand);
 		}
 
@@ -281,13 +281,13 @@ public class WorkerEntity : CharacterEntity
 					spellService.StartSpell(eSpellType.RUN_FAST, 1f, false);
 				}
 
-				bool wasFriends = false;
+				bool exitReachable = false;
 				if (cmd.result != null && cmd.result.IsValid() && !cmd.result.IsBlocked())
 				{
-					wasFriends = true;
+					exitReachable = true;
 				}
 
-				if (wasFriends)
+				if (exitReachable)
 				{
 					workerStatus = eWorkerStatus.BUSY;
 					currentTask = new Task(exitObject, 1);
@@ -564,11 +564,11 @@ public class WorkerEntity : CharacterEntity
 		{
 			if (workerType == eWorkerType.WORKER)
 			{
-				ShowFloatResources disp = new ShowFloatResources();
-				disp.resources = resourceBag;
-				disp.position = home.GetHintPosition();
-				disp.visibleIcon = true;
-				Publish(disp);
+				ShowFloatResources showCmd = new ShowFloatResources();
+				showCmd.resources = resourceBag;
+				showCmd.position = home.GetHintPosition();
+				showCmd.visibleIcon = true;
+				Publish(showCmd);
 			}
 
 

@@ -90,7 +90,7 @@ namespace Game.Classes
         public override void Awake()
         {
             base.Awake();
-            this.ah_timeout = Random.Range(7.0f, max_ah_timeout_c);
+            this.ah_timeout = Random.Range(min_ah_timeout_c, max_ah_timeout_c);
             fsm = GetComponent<PlayMakerFSM>();
             gameObject.AddComponent<Highlighter>();
 
@@ -187,7 +187,7 @@ namespace Game.Classes
                 {
                     this.AnimateShaderHighlight();
                 }
-                this.ah_timeout = UnityEngine.Random.Range(7f, 15f);
+                this.ah_timeout = UnityEngine.Random.Range(min_ah_timeout_c, max_ah_timeout_c);
             }
         }
 
@@ -280,7 +280,6 @@ namespace Game.Classes
             {
                 this.workerType =
                     (WorkerEntity.eWorkerType)
-                        (int)
                             System.Enum.Parse(typeof(WorkerEntity.eWorkerType), this.config.GetString("workertype", "WORKER"), true);
 
 
@@ -568,8 +567,8 @@ namespace Game.Classes
             cmd.taskTarget = this;
             Publish(cmd);
 
-            WorkerManager wsrv = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
-            WorkerEntity[] workers = wsrv.GetWorkersForTaskTarget(this);
+            WorkerManager workerManager = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
+            WorkerEntity[] workers = workerManager.GetWorkersForTaskTarget(this);
 
             for (int i = 0; i < workers.Length; i++)
             {
@@ -847,8 +846,8 @@ namespace Game.Classes
 
             int max = GetMaxProduceCount();
 
-            WorkerManager wsrv = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
-            WorkerEntity[] workers = wsrv.GetWorkersForTaskTarget(this);
+            WorkerManager workerManager = uFrame.Kernel.uFrameKernel.Container.Resolve<WorkerManager>();
+            WorkerEntity[] workers = workerManager.GetWorkersForTaskTarget(this);
 
             if (workers.Length > 0)
             {

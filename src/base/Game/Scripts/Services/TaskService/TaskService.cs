@@ -35,7 +35,7 @@ namespace Game
     public class CancelTaskCmd
     {
         public ITaskTarget taskTarget;
-        public bool setdAchievement = true;
+        public bool sendAchievement = true;
     }
     
     public class InterruptTaskCmd
@@ -71,7 +71,7 @@ namespace Game
 
             OnEvent<CancelTaskCmd>().Subscribe(x =>
                                              {
-                                                 TryCancelTask(x.taskTarget, x.setdAchievement);
+                                                 TryCancelTask(x.taskTarget, x.sendAchievement);
                                              });
             
             OnEvent<RequestTaskCmd>().Subscribe(x =>
@@ -205,15 +205,15 @@ namespace Game
                 SoundManager.GetInstance().PlaySound("impossible_task");
 
                 GameObject arrowTarget;
-                bool any = path == null;
+                bool noPath = path == null;
 
-                if(any && amuletEx) {
+                if(noPath && amuletEx) {
                     arrowTarget = GetSpecialResource("special.amulet");
-                } else if (any && swordEx) {
+                } else if (noPath && swordEx) {
                     arrowTarget = GetSpecialResource("special.sword");
-                } else if (any && hammerEx) {
+                } else if (noPath && hammerEx) {
                     arrowTarget = GetSpecialResource("special.hammer");
-                } else if (any) {
+                } else if (noPath) {
                     arrowTarget = GetPathBarrier(taskTarget);
                 } else {
                     arrowTarget = path.GetBlockerObject();
@@ -236,7 +236,7 @@ namespace Game
 
             if (levelRuleController.GetGameMode() == eGameMode.SUPERHARD)
             {
-                if (!CheckAvalibleWorkers(taskTarget))
+                if (!CheckAvailableWorkers(taskTarget))
                 {
                     return false;
                 }
@@ -298,14 +298,14 @@ namespace Game
             return true;
         }
 
-        public void TryCancelTask(ITaskTarget taskTarget, bool setdAchievement)
+        public void TryCancelTask(ITaskTarget taskTarget, bool sendAchievement)
         {
             var tasks = GetTasksForTarget(taskTarget);
             foreach (var task in tasks)
             {
                 if (task.status == Task.eTaskStatus.PENDING)
                 {
-                    if (setdAchievement)
+                    if (sendAchievement)
                     {
                         Publish(new AchievementCounterEvent() {ev = "TASK_CANCEL"});
                     }
@@ -314,7 +314,7 @@ namespace Game
                 }
                 else if (task.status == Task.eTaskStatus.PREPARING || task.status == Task.eTaskStatus.WAITING_OTHERS)
                 {
-                    if (setdAchievement)
+                    if (sendAchievement)
                     {
                         Publish(new AchievementCounterEvent() {ev = "TASK_CANCEL"});
                     }
@@ -367,7 +367,7 @@ namespace Game
                    workerManager.GetWorker(target.GetWorkerType()).GetSkinIndex() == 1;
         }
                            
-        public bool CheckAvalibleWorkers(ITaskTarget target)
+        public bool CheckAvailableWorkers(ITaskTarget target)
         {
             return workerManager.IsHaveFreeWorker(target.GetWorkerType());
         }
@@ -484,13 +484,13 @@ namespace Game
         GameObject GetSpecialResource(string id) 
         {
             var resources = FindObjectsOfType<SpecialResourceEntity>();
-            var amulet = resources.FirstOrDefault(p => p.id == id);
-            if (amulet == null)
+            var resource = resources.FirstOrDefault(p => p.id == id);
+            if (resource == null)
             {
                 return null;
             }
             
-            return amulet.gameObject;
+            return resource.gameObject;
         }
         
         public bool IsClickable(ITaskTarget target)
