@@ -131,7 +131,7 @@ namespace Game.Services
                 for (var i = 0; i < 3; i++)
                 {
                     //Создаётся эвент на отключение спеллов
-                    var evnt = new UISpellSloDisableEvent();
+                    var evnt = new UISpellSlotDisableEvent();
                     evnt.index = i;
                     evnt.isActive = false;
                     Publish(evnt);
@@ -153,7 +153,7 @@ namespace Game.Services
                     {
                         //Создаётся эвент на отключение спеллов
 
-                        var mEvent = new UISpellSloDisableEvent();
+                        var mEvent = new UISpellSlotDisableEvent();
                         mEvent.index = i;
                         mEvent.isActive = false;
                         Publish(mEvent);
@@ -177,7 +177,7 @@ namespace Game.Services
                         });
 
                         //создание ивента выставляющий иконки спеллов
-                        var mEvent = new UISpellSloDisableEvent();
+                        var mEvent = new UISpellSlotDisableEvent();
                         mEvent.index = i;
                         mEvent.isActive = true;
                         Publish(mEvent);

@@ -133,7 +133,7 @@ public class UISpellPanel : uFrameComponent
                 }
             });
 
-        this.OnEvent<UISpellSloDisableEvent>()
+        this.OnEvent<UISpellSlotDisableEvent>()
             .Subscribe(mEvent =>
                         {
                             slots[mEvent.index].gameObject.SetActive(mEvent.isActive);
@@ -211,7 +211,7 @@ public class UISpellSlotSetActiveEvent
     public bool isActive;
 }
 
-public class UISpellSloDisableEvent
+public class UISpellSlotDisableEvent
 {
     public int index;
     public bool isActive;
