@@ -30,7 +30,7 @@ public static partial class Scenes
         var stars = Add<SpriteRenderer>(Obj("stars", tower.transform), r => r.sprite = Blank("stars"));
         Add<SpriteRenderer>(Obj("star1", stars.transform));
         Add<SpriteRenderer>(Obj("star2", stars.transform));
-        tower.levelUpdatepriteRenderer = stars;
+        tower.levelUpdateSpriteRenderer = stars;
 
         var house = Building<LivingBuilding>("house", point("hA", -4.2f, 0.6f, h1), 3);
         for (int i = 0; i < 3; i++)

@@ -10,7 +10,7 @@ using UniRx;
 namespace Game.Classes {
     public class BaseBuilding : ResourceMapEntity {
 
-        public SpriteRenderer levelUpdatepriteRenderer;
+        public SpriteRenderer levelUpdateSpriteRenderer;
 
         private Dictionary<string,SpriteRenderer> starsSpriteRenderers = new Dictionary<string, SpriteRenderer>();
         
@@ -43,21 +43,21 @@ namespace Game.Classes {
 
             this.OnEvent<EventResourcesChanged>().Subscribe(x => {
                 CheckIsAvailable();
-                SendAvalibleMessage();
+                SendAvailableMessage();
             });
 
             this.OnEvent<EventPathChanged>().Subscribe(x => {
-                SendAvalibleMessage();
+                SendAvailableMessage();
             });
 
-            if (levelUpdatepriteRenderer != null) {
-                var color = levelUpdatepriteRenderer.color;
+            if (levelUpdateSpriteRenderer != null) {
+                var color = levelUpdateSpriteRenderer.color;
                 color.a = 0f;
-                levelUpdatepriteRenderer.color = color;
+                levelUpdateSpriteRenderer.color = color;
                 
-                levelUpdatepriteRenderer.sortingLayerID = SortingLayer.NameToID("SpriteUI");
-                for (int i = 0; i < levelUpdatepriteRenderer.transform.childCount; i++) {
-                    var child = levelUpdatepriteRenderer.transform.GetChild(i);
+                levelUpdateSpriteRenderer.sortingLayerID = SortingLayer.NameToID("SpriteUI");
+                for (int i = 0; i < levelUpdateSpriteRenderer.transform.childCount; i++) {
+                    var child = levelUpdateSpriteRenderer.transform.GetChild(i);
                     starsSpriteRenderers.Add(child.name, child.GetComponent<SpriteRenderer>());
                     var currentSpRend = child.GetComponent<SpriteRenderer>();
                     currentSpRend.sortingLayerID = SortingLayer.NameToID("SpriteUI");
@@ -74,17 +74,17 @@ namespace Game.Classes {
             base.Update();
         }
 
-        bool isEventSended = false;
+        bool isEventSent = false;
 
         float checkSendDelay;
-        void SendAvalibleMessage() {
-            if (isEventSended) return;
+        void SendAvailableMessage() {
+            if (isEventSent) return;
 
             if (fsm == null || !uFrameKernel.IsKernelLoaded) return;
 
             if (uFrameKernel.Container.Resolve<ResourceManager>().HasResources(require) && CheckPathForTarget()) {
                 fsm.SendEvent("BUILDING_AVAILABLE");
-                isEventSended = true;
+                isEventSent = true;
             }
         }
 
@@ -175,22 +175,22 @@ namespace Game.Classes {
                 fsm.Fsm.Event("LEVEL_UP");
             CheckIsAvailable();
 
-            if (levelUpdatepriteRenderer != null && level!=0) {
-                levelUpdatepriteRenderer.gameObject.SetActive(true);
-                StartCoroutine(LevelUpdradeAnimation());
+            if (levelUpdateSpriteRenderer != null && level!=0) {
+                levelUpdateSpriteRenderer.gameObject.SetActive(true);
+                StartCoroutine(LevelUpgradeAnimation());
             }
         }
 
-        IEnumerator LevelUpdradeAnimation() {
-            Publish(new PlayFXCmd(){position = levelUpdatepriteRenderer.transform.position, fxName = "fx-build-up"});
-            Color color = levelUpdatepriteRenderer.color;
+        IEnumerator LevelUpgradeAnimation() {
+            Publish(new PlayFXCmd(){position = levelUpdateSpriteRenderer.transform.position, fxName = "fx-build-up"});
+            Color color = levelUpdateSpriteRenderer.color;
             float time = 0;
             while (time <= 1)
             {
 
                 time += Time.deltaTime * 2;
                 color.a = Mathf.Clamp01(time);
-                levelUpdatepriteRenderer.color = color;
+                levelUpdateSpriteRenderer.color = color;
                 for (int i = 1; i <= level; i++) {
                     string key = "star" + i;
                     if (starsSpriteRenderers.ContainsKey(key)) {
@@ -207,7 +207,7 @@ namespace Game.Classes {
 
                 time += Time.deltaTime * 2;
                 color.a = Mathf.Clamp01(1 - time);
-                levelUpdatepriteRenderer.color = color;
+                levelUpdateSpriteRenderer.color = color;
                 for (int i = 1; i <= level; i++)
                 {
                     string key = "star" + i;
