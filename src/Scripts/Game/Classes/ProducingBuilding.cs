@@ -15,7 +15,7 @@ namespace Game.Classes
 
         public string specialSound;
 
-        public Vector3 fxSpellPisionon = new Vector3();
+        public Vector3 fxSpellPosition = new Vector3();
 
         [HideInInspector]
         public Vector3 producePoint = new Vector3();
@@ -84,7 +84,7 @@ namespace Game.Classes
                         return;
                     var e = new PlayFXCmd();
                     e.fxName = "fx-resources-fast";
-                    e.position = transform.position + (fxSpellPisionon.sqrMagnitude < 0.01f ? Vector3.up / 2f : fxSpellPisionon);
+                    e.position = transform.position + (fxSpellPosition.sqrMagnitude < 0.01f ? Vector3.up / 2f : fxSpellPosition);
                     e.owner = this;
                     e.timeout = 0f;                    
                     this.Publish(e);
@@ -95,11 +95,11 @@ namespace Game.Classes
                 {
                     if (mEvent.spellType != eSpellType.FAST_RESOURCES_OUTPUT)
                         return;
-                    StopFxByNameCmd stopFxbyname = new StopFxByNameCmd();
-                    stopFxbyname.owner = this;
-                    stopFxbyname.fxName = "fx-resources-fast";
+                    StopFxByNameCmd stopFxByName = new StopFxByNameCmd();
+                    stopFxByName.owner = this;
+                    stopFxByName.fxName = "fx-resources-fast";
 
-                    this.Publish(stopFxbyname);
+                    this.Publish(stopFxByName);
                 });
 
             OnEvent<StartSnowStormEvent>()
@@ -174,7 +174,7 @@ namespace Game.Classes
             }
         }
 
-        GameObject BeginingProducingResources(Vector3 producePointPos, Vector3 transformPosition, Transform producedParent)
+        GameObject BeginningProducingResources(Vector3 producePointPos, Vector3 transformPosition, Transform producedParent)
         {
             if (produced != null && !produced.activeSelf)
                 Destroy(produced);
@@ -194,16 +194,16 @@ namespace Game.Classes
                 produced.transform.parent = producedParent;
                 produced.transform.position = transformPosition;
                 
-                var dropes = produced.GetComponent<ResourceMapEntity>();
-                if (dropes != null)
+                var pile = produced.GetComponent<ResourceMapEntity>();
+                if (pile != null)
                 {
-                    dropes.ProducedBy = this;
+                    pile.ProducedBy = this;
                     for (int i = 0; i < produce.Length; i++)
                     {
-                        dropes.produce[i].Count = produce[i].Count;
+                        pile.produce[i].Count = produce[i].Count;
                     }
                     
-                    dropes.SetMapLayer(4);
+                    pile.SetMapLayer(4);
                 }
                 
                 var middleProducePoint = transformPosition + new Vector3(producePointPos.x * 0.5f, (producePointPos.y * 0.5f) + 1, producePointPos.z * 0.5f);
@@ -269,8 +269,8 @@ namespace Game.Classes
                 {
                     fsm.Fsm.Event("RES_PRODUCED");
                 }
-                ResourceMapEntity dropes = produced == null ? null : produced.GetComponent<ResourceMapEntity>();
-                int oldCount = dropes == null ? 0 : (dropes.produce == null || dropes.produce.Length <= 0 ? 0 : dropes.produce[0].Count);
+                ResourceMapEntity pile = produced == null ? null : produced.GetComponent<ResourceMapEntity>();
+                int oldCount = pile == null ? 0 : (pile.produce == null || pile.produce.Length <= 0 ? 0 : pile.produce[0].Count);
 
                 var root = GameObject.Find("root");
 
@@ -279,11 +279,11 @@ namespace Game.Classes
 
                 
                 producedResource = (produced == null || !produced.activeSelf
-                                    || (dropes != null
-                                        && dropes.isTaskStarted
+                                    || (pile != null
+                                        && pile.isTaskStarted
                                         && oldCount <= 0)
-                                        ? BeginingProducingResources(producePoint, transform.position, root == null ? null : root.transform)
-                                        : ContinuationProducingResources(maxResInPile, dropes));
+                                        ? BeginningProducingResources(producePoint, transform.position, root == null ? null : root.transform)
+                                        : ContinuationProducingResources(maxResInPile, pile));
             }
             Publish(new ShowFloatResources
             {
@@ -318,12 +318,12 @@ namespace Game.Classes
 
         public void FinishRes()
         {
-            ResourceMapEntity dropes = produced == null ? null : produced.GetComponent<ResourceMapEntity>();
+            ResourceMapEntity pile = produced == null ? null : produced.GetComponent<ResourceMapEntity>();
 
-            if (dropes != null)
+            if (pile != null)
             {
-                dropes.SetMapLayer(3);
-                dropes.OnResourcesModifiedExternally(resourceTimeAnimation);
+                pile.SetMapLayer(3);
+                pile.OnResourcesModifiedExternally(resourceTimeAnimation);
             }
         }
 
