@@ -203,7 +203,7 @@ namespace Game.Classes
                         pile.produce[i].Count = produce[i].Count;
                     }
                     
-                    pile.SetMapLayer(4);
+                    pile.SetMapLayer((int)eVirtualSortingLayer.DEFAULT_PLUS_1);
                 }
                 
                 var middleProducePoint = transformPosition + new Vector3(producePointPos.x * 0.5f, (producePointPos.y * 0.5f) + 1, producePointPos.z * 0.5f);
@@ -322,7 +322,7 @@ namespace Game.Classes
 
             if (pile != null)
             {
-                pile.SetMapLayer(3);
+                pile.SetMapLayer((int)eVirtualSortingLayer.DEFAULT);
                 pile.OnResourcesModifiedExternally(resourceTimeAnimation);
             }
         }
