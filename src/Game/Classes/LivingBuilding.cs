@@ -93,11 +93,11 @@ namespace Game.Classes
             var workerEntity = worker == null ? null : worker.GetComponent<WorkerEntity>();
             if (workerEntity != null)
             {
-                var notEquals = workerEntity.Equals(bonusWorker);
+                var isBonusWorker = workerEntity.Equals(bonusWorker);
                 workerEntity.home = this;
                 workerEntity.homeSlot = 0;
                 workerEntity.canWorkerWork = canWork;
-                if (bonusWorker == null || (bonusWorker != null && (!bonusWorker.isActiveAndEnabled || !notEquals)))
+                if (bonusWorker == null || (bonusWorker != null && (!bonusWorker.isActiveAndEnabled || !isBonusWorker)))
                 {
                     Publish(new RegisterWorkerCmd
                     {
