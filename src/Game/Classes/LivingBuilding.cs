@@ -1,5 +1,4 @@
 using Game.Classes;
-using Game.Classes;
 using Game.Components;
 using Game.Services;
 using System;
