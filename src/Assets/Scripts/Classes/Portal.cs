@@ -46,7 +46,7 @@ namespace Game.Classes
             }
         }
 
-        private void SoundEnamle(string sound)
+        private void PlaySound(string sound)
         {
             if (!string.IsNullOrEmpty(sound))
             {
@@ -62,7 +62,7 @@ namespace Game.Classes
         {
             if (mover != null)
             {
-                this.SoundEnamle(this.animationInSound);
+                this.PlaySound(this.animationInSound);
                 mover.TogglePause(true);
 
                 this.StartCoroutine(this.EditAnimatorState("OutActivated", true, null, this.animator, true));
@@ -76,7 +76,7 @@ namespace Game.Classes
 
                 mover.TogglePause(false);
                 mover.SkipPoint();
-                this.SoundEnamle(this.animationOutSound);
+                this.PlaySound(this.animationOutSound);
 
                 yield return new WaitForSeconds(this.animationTime);
 
@@ -85,7 +85,7 @@ namespace Game.Classes
             yield return null;
         }
 
-        private IEnumerator EditAnimatorState(string stateName, bool stateValue, Portal secondPortal, Animator customAnimator = null, bool reverce = false)
+        private IEnumerator EditAnimatorState(string stateName, bool stateValue, Portal secondPortal, Animator customAnimator = null, bool reverse = false)
         {
             var haveSecondPortal = secondPortal != null;
 
@@ -104,7 +104,7 @@ namespace Game.Classes
 
                     yield return null;
 
-                    if (reverce)
+                    if (reverse)
                     {
                         while (animator.GetTime() < currentPortalTime)
                         {
@@ -139,7 +139,7 @@ namespace Game.Classes
                         {
                             SecondPortal.SendMessageSetState(1);
                             SecondPortal.SetPair(this);
-                            this.SoundEnamle(this.portalCreateSound);
+                            this.PlaySound(this.portalCreateSound);
                         }
                     }
                 }
