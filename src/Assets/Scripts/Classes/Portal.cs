@@ -80,7 +80,7 @@ namespace Game.Classes
 
                 yield return new WaitForSeconds(this.animationTime);
 
-                var data = this.teleportQueue.Dequeue();
+                this.teleportQueue.Dequeue();
             }
             yield return null;
         }
