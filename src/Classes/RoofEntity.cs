@@ -14,9 +14,9 @@ namespace Game.Classes
             base.Awake();
             sprite = GetComponent<SpriteRenderer>();
             isNeedAutoalign = enableAutoAlign;
-            var tener = transform.position;
-            tener.z = -1000;
-            transform.position = tener;
+            var position = transform.position;
+            position.z = -1000;
+            transform.position = position;
         }
 
         public void Remove()
