@@ -65,7 +65,7 @@ namespace Game.Classes
             if (worker.mover.animator.HasState(currentLayer, Animator.StringToHash("LadderUp"))
                 && worker.mover.animator.HasState(currentLayer, Animator.StringToHash("LadderDown")))
             {
-                var haveBug = worker.mover.animator.GetFloat("have_bag") > 0.01f;
+                var haveBag = worker.mover.animator.GetFloat("have_bag") > 0.01f;
 
                 var direction = point.transform.position - worker.GetPosition();
                 direction.Normalize();
@@ -75,14 +75,14 @@ namespace Game.Classes
                 {
                     if (dot > 0)
                     {
-                        if (haveBug)
+                        if (haveBag)
                             worker.mover.animator.CrossFade("LadderBagUp", 0f, currentLayer);
                         else
                             worker.mover.animator.CrossFade("LadderUp", 0f, currentLayer);
                     }
                     else
                     {
-                        if (haveBug)
+                        if (haveBag)
                             worker.mover.animator.CrossFade("LadderBagDown", 0f, currentLayer);
                         else
                             worker.mover.animator.CrossFade("LadderDown", 0f, currentLayer);
@@ -92,14 +92,14 @@ namespace Game.Classes
                 {
                     if (dot > 0)
                     {
-                        if (haveBug)
+                        if (haveBag)
                             worker.mover.animator.CrossFade("LadderBagUpFlip", 0f, currentLayer);
                         else
                             worker.mover.animator.CrossFade("LadderUpFlip", 0f, currentLayer);
                     }
                     else
                     {
-                        if (haveBug)
+                        if (haveBag)
                             worker.mover.animator.CrossFade("LadderBagDownFlip", 0f, currentLayer);
                         else
                             worker.mover.animator.CrossFade("LadderDownFlip", 0f, currentLayer);
