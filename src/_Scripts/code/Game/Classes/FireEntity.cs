@@ -16,11 +16,10 @@ namespace Game.Classes
                 }
                 else
                 {
-                    var gameObject = well;
-                    if (gameObject != null)
+                    if (well != null)
                     {
-                        gameObject.SendMessage("PunchHighlight", SendMessageOptions.DontRequireReceiver);
-                        iTween.PunchScale(gameObject, iTween.Hash("amount", Vector3.one * 0.1f));
+                        well.SendMessage("PunchHighlight", SendMessageOptions.DontRequireReceiver);
+                        iTween.PunchScale(well, iTween.Hash("amount", Vector3.one * 0.1f));
                     }
                     this.Publish(new ShowHintCmd()
                     {
