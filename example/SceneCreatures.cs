@@ -99,7 +99,7 @@ public static partial class Scenes
             var state = Obj(n, raven.transform);
             Add<SpriteRenderer>(state, r => r.sprite = Blank("raven_" + n));
             var a = Add<Animator>(state, x => x.AddState(n));
-            Add<RavenAnimationHandler>(state, h => h.parrent = raven);
+            Add<RavenAnimationHandler>(state, h => h.parent = raven);
             if (n != "fly" && n != "steal")
             {
                 a.AddEvent(n, n == "hit" ? 0.3f : 0.5f, "SendAnimEvent", n);

@@ -3,11 +3,11 @@ using UnityEngine;
 namespace Game.Classes.AnimalActions {
     public class RavenAnimationHandler : MonoBehaviour
     {
-        public GameObject parrent;
+        public GameObject parent;
 
         public void SendAnimEvent(string name){
-            if(parrent){
-                parrent.SendMessage("SendAnimationEvent",name, SendMessageOptions.DontRequireReceiver);
+            if(parent){
+                parent.SendMessage("SendAnimationEvent",name, SendMessageOptions.DontRequireReceiver);
             }
         }
     }
