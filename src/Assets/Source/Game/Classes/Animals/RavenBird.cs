@@ -8,13 +8,13 @@ using uFrame.Kernel;
 namespace Game.Classes.Animals {
     public class RavenBird : CharacterEntity
     {
-        public const string kHitingKey = "hit_begin";
+        public const string kHittingKey = "hit_begin";
 
         TaskService taskService;
         WorkerManager workerManager;
         float timeout;
         float idleTimeout;
-        ResourceRestoreable[] avalibleTargetObjects;
+        ResourceRestoreable[] availableTargetObjects;
 
         public ResourceRestoreable currentTarget;
         public Animator flyToMainAnimator;
@@ -42,7 +42,7 @@ namespace Game.Classes.Animals {
             base.OnSceneLoaded();
 
             mover.speed = GetCurrentSpeed();
-            avalibleTargetObjects = UnityEngine.Object.FindObjectsOfType<ResourceRestoreable>().Where(x => x.IsStealable()).ToArray();
+            availableTargetObjects = UnityEngine.Object.FindObjectsOfType<ResourceRestoreable>().Where(x => x.IsStealable()).ToArray();
             workerManager = uFrameKernel.Container.Resolve<WorkerManager>();
             taskService = uFrameKernel.Container.Resolve<TaskService>();
         }
@@ -78,25 +78,25 @@ namespace Game.Classes.Animals {
 
         bool IsHaveStealTarget()
         {
-            if (avalibleTargetObjects == null) return false;
-            for (int i = 0; i < avalibleTargetObjects.Length; i++)
+            if (availableTargetObjects == null) return false;
+            for (int i = 0; i < availableTargetObjects.Length; i++)
             {
-                if (avalibleTargetObjects[i] != null)
+                if (availableTargetObjects[i] != null)
                 {
-                    if (!avalibleTargetObjects[i].IsWorkAvailable()) continue;
-                    if (!taskService.CheckPathForTarget(avalibleTargetObjects[i])) continue;
+                    if (!availableTargetObjects[i].IsWorkAvailable()) continue;
+                    if (!taskService.CheckPathForTarget(availableTargetObjects[i])) continue;
                     var workers = workerManager.GetAllWorkers();
                     var isBusy = false;
                     foreach (var worker in workers)
                     {
-                        if (worker.GetCurrentTask() != null && worker.GetCurrentTask().target.GetGuid() == avalibleTargetObjects[i].GetGuid())
+                        if (worker.GetCurrentTask() != null && worker.GetCurrentTask().target.GetGuid() == availableTargetObjects[i].GetGuid())
                         {
                             isBusy = true;
                             break;
                         }
                     }
                     if (isBusy) continue;
-                    currentTarget = avalibleTargetObjects[i];
+                    currentTarget = availableTargetObjects[i];
                     return true;
                 }
             }
@@ -121,7 +121,7 @@ namespace Game.Classes.Animals {
             base.OnInputDown();
             if (brain.GetCurrentTask() != null && brain.GetCurrentTask() is RavenStealing)
             {
-                brain.SendEvent(kHitingKey);
+                brain.SendEvent(kHittingKey);
                 Publish(new PlayFXCmd()
                 {
                     owner = this,

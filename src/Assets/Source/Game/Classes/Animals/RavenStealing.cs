@@ -101,7 +101,7 @@ namespace Game.Classes.AnimalActions {
             }
         }
 
-        const string kHitingBeginKey = "hit_begin";
+        const string kHittingBeginKey = "hit_begin";
 
         public override void SendEvent(string ev)
         {
@@ -111,7 +111,7 @@ namespace Game.Classes.AnimalActions {
                 case kFlyToMainEventKey:
                     EnableStealing();
                     break;
-                case kHitingBeginKey:
+                case kHittingBeginKey:
                     if (count >= awayCount) break;
                     currentState = eState.HIT;
                     var bird = character as RavenBird;
