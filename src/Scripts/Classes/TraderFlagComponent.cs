@@ -9,29 +9,29 @@ public class TraderFlagComponent : MonoBehaviour
 
     public GameObject bigFlag;
     public GameObject smallFlag;
-    List<Resource.eType> typesRequare = new List<Resource.eType>() { Resource.eType.FOOD, Resource.eType.STONE, Resource.eType.WOOD, Resource.eType.GOLD };
+    List<Resource.eType> resourceTypes = new List<Resource.eType>() { Resource.eType.FOOD, Resource.eType.STONE, Resource.eType.WOOD, Resource.eType.GOLD };
 
     public void Awake()
     {
         bigFlag.SetActive(false);
         smallFlag.SetActive(false);
     }
-    public void SetupFlag(Resource[] requare, Resource[] produce)
+    public void SetupFlag(Resource[] require, Resource[] produce)
     {
-        if (bigFlag == null || smallFlag == null || resourceSprites == null || resourceSprites.Length != 4 || requare == null || produce == null || requare.Length == 0 || produce.Length == 0)
+        if (bigFlag == null || smallFlag == null || resourceSprites == null || resourceSprites.Length != 4 || require == null || produce == null || require.Length == 0 || produce.Length == 0)
         {
             return;
         }
-        switch (requare.Length)
+        switch (require.Length)
         {
             case 1:
                 {
                     bigFlag.SetActive(false);
                     smallFlag.SetActive(true);
-                    var requareSprite = smallFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
-                    var producetSprite = smallFlag.transform.FindChild("produce_0").GetComponent<SpriteRenderer>();
-                    requareSprite.sprite = resourceSprites[typesRequare.IndexOf(requare[0].Type)];
-                    producetSprite.sprite = resourceSprites[typesRequare.IndexOf(produce[0].Type)];
+                    var requireSprite = smallFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
+                    var produceSprite = smallFlag.transform.FindChild("produce_0").GetComponent<SpriteRenderer>();
+                    requireSprite.sprite = resourceSprites[resourceTypes.IndexOf(require[0].Type)];
+                    produceSprite.sprite = resourceSprites[resourceTypes.IndexOf(produce[0].Type)];
 
                 }
                 break;
@@ -39,12 +39,12 @@ public class TraderFlagComponent : MonoBehaviour
                 {
                     smallFlag.SetActive(false);
                     bigFlag.SetActive(true);
-                    var requareSprite = bigFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
-                    var requareSprite_2 = bigFlag.transform.FindChild("requare_1").GetComponent<SpriteRenderer>();
-                    var producetSprite = bigFlag.transform.FindChild("produce_0").GetComponent<SpriteRenderer>();
-                    requareSprite.sprite = resourceSprites[typesRequare.IndexOf(requare[0].Type)];
-                    requareSprite_2.sprite = resourceSprites[typesRequare.IndexOf(requare[1].Type)];
-                    producetSprite.sprite = resourceSprites[typesRequare.IndexOf(produce[0].Type)];
+                    var requireSprite = bigFlag.transform.FindChild("requare_0").GetComponent<SpriteRenderer>();
+                    var requireSprite_2 = bigFlag.transform.FindChild("requare_1").GetComponent<SpriteRenderer>();
+                    var produceSprite = bigFlag.transform.FindChild("produce_0").GetComponent<SpriteRenderer>();
+                    requireSprite.sprite = resourceSprites[resourceTypes.IndexOf(require[0].Type)];
+                    requireSprite_2.sprite = resourceSprites[resourceTypes.IndexOf(require[1].Type)];
+                    produceSprite.sprite = resourceSprites[resourceTypes.IndexOf(produce[0].Type)];
 
                 }
                 break;
