@@ -137,7 +137,7 @@ public static partial class Scenes
             l.kernel.AddComponent<PlayMakerFSM>();
         }
         var script = Obj("FSMEntity", l.world.transform);
-        Add<FSMEntity>(script, e => e.TheleportDuration = 1f);
+        Add<FSMEntity>(script, e => e.TeleportDuration = 1f);
         var fsm = script.AddComponent<PlayMakerFSM>();
         Func<GameObject, FsmOwnerDefault> other = go => new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = { Value = go } };
         var w = l.world.transform;

@@ -12,7 +12,7 @@ namespace Game.Classes
 
     public class FSMEntity : Entity
     {
-        public float TheleportDuration;
+        public float TeleportDuration;
 
         public override void Awake()
         {
@@ -28,7 +28,7 @@ namespace Game.Classes
                     }
                     else
                     {
-                        TheleportDuration = 0;
+                        TeleportDuration = 0;
                     }
 
                     StartCoroutine(HeroesTeleported());
@@ -47,7 +47,7 @@ namespace Game.Classes
 
         private IEnumerator HeroesTeleported()
         {
-            yield return new WaitForSeconds(TheleportDuration);
+            yield return new WaitForSeconds(TeleportDuration);
             this.Publish(new OnHeroesTeleported());
         }
     }
