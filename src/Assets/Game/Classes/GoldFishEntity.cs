@@ -15,9 +15,9 @@ namespace Assets.Game.Classes
         private bool isActive;
         private float inactiveTimeout = float.MaxValue;
         private float timer;
-        private float minHiddentime;
-        private float maxHiddentime;
-        private float visibletime;
+        private float minHiddenTime;
+        private float maxHiddenTime;
+        private float visibleTime;
         private float points;
         public FXEntity trail;
 
@@ -35,9 +35,9 @@ namespace Assets.Game.Classes
         {
             base.LoadConfig();
 
-            minHiddentime = config.GetFloat("minhiddentime");
-            maxHiddentime = config.GetFloat("maxhiddentime");
-            visibletime = config.GetFloat("visibletime");
+            minHiddenTime = config.GetFloat("minhiddentime");
+            maxHiddenTime = config.GetFloat("maxhiddentime");
+            visibleTime = config.GetFloat("visibletime");
             points = config.GetFloat("points");
 
             HideGoldFish();
@@ -129,7 +129,7 @@ namespace Assets.Game.Classes
             timer += Time.deltaTime;
             if (isActive)
             {
-                if (visibletime <= timer)
+                if (visibleTime <= timer)
                 {
                     HideGoldFish();
                 }
@@ -151,7 +151,7 @@ namespace Assets.Game.Classes
         private void HideGoldFish()
         {
             timer = 0f;
-            inactiveTimeout = UnityEngine.Random.Range(minHiddentime, maxHiddentime);
+            inactiveTimeout = UnityEngine.Random.Range(minHiddenTime, maxHiddenTime);
             openState.SetActive(false);
             closeState.SetActive(true);
             isActive = false;
