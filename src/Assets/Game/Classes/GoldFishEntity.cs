@@ -80,9 +80,8 @@ namespace Assets.Game.Classes
             var distance = Vector2.Distance(corners[0], corners[3]);
             var w = Mathf.Lerp(0, distance, image.fillAmount);
 
-            Vector3 mpos = new Vector3(corners[0].x + w, (corners[0].y + corners[1].y)/2, 0);
+            Vector3 position = new Vector3(corners[0].x + w, (corners[0].y + corners[1].y)/2, 0);
 
-            Vector3 position = mpos;
             Vector3 beginPosition = trail.transform.position;
 
             var moving = true;
