@@ -410,7 +410,7 @@ namespace Game.Services
             return -1;
         }
 
-        public bool IsAvalible(eSpellType spellType)
+        public bool IsAvailable(eSpellType spellType)
         {
             if (currentSpells == null || currentSpells.Count == 0 || currentSpells.All(x => x.spellType != spellType))
             {

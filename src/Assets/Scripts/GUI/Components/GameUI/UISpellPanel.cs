@@ -73,7 +73,7 @@ public class UISpellPanel : uFrameComponent
                 {
                     for (int i = 0; i < slots.Length; ++i)
                     {
-                        if (slots[i].spellType == x.spellType && spellService.IsAvalible(x.spellType))
+                        if (slots[i].spellType == x.spellType && spellService.IsAvailable(x.spellType))
                         {
                             slots[i].SetState(UISpellSlot.eState.AVAILABLE);
                             slots[i].active.fillAmount = 1f;
@@ -82,7 +82,7 @@ public class UISpellPanel : uFrameComponent
                                 owner = slots[i]
                             });
                         }
-                        else if (slots[i].spellType == x.spellType && !spellService.IsAvalible(x.spellType))
+                        else if (slots[i].spellType == x.spellType && !spellService.IsAvailable(x.spellType))
                         {
                             slots[i].SetState(UISpellSlot.eState.UNAVAILABLE);
                             slots[i].active.fillAmount = 0f;
