@@ -103,7 +103,7 @@ namespace Game.Services
             
             OnEvent<SceneLoaderEvent>().Where(x => x.State == SceneState.Loaded && x.SceneRoot is GameScene).Subscribe(x =>
             {
-                InitLevelBaffs();
+                InitLevelBuffs();
             });
             
             OnEvent<PushPointsEvent>().Subscribe(mEvent =>
@@ -117,15 +117,15 @@ namespace Game.Services
         }
         
         //Инициализация спеллов на уровне
-        private void InitLevelBaffs ()
+        private void InitLevelBuffs ()
         {
             currentSpells.Clear();
             //Ложит в переменную string строку level config(вводили в Unity)
-            string bafs = settingsService.levelConfig.GetString("baffs", string.Empty);
+            string buffs = settingsService.levelConfig.GetString("baffs", string.Empty);
             //Ложиться массив строк по разделителю ","
-            string[] bafsOnLevel = bafs.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+            string[] buffsOnLevel = buffs.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
 
-            if (string.IsNullOrEmpty(bafs)) //Если нету строк (Пустой уровень), 
+            if (string.IsNullOrEmpty(buffs)) //Если нету строк (Пустой уровень), 
             {
                 //Проходка от 0 до 3
                 for (var i = 0; i < 3; i++)
@@ -138,7 +138,7 @@ namespace Game.Services
                 }
             }
 
-            for (var i = 0; i < bafsOnLevel.Length; i++)
+            for (var i = 0; i < buffsOnLevel.Length; i++)
             {
                 //Проверка на размер массива (не более 3)                
                 if (i < 3)
@@ -148,8 +148,8 @@ namespace Game.Services
 
                     //если строка баффов пустая, то значит баффов нету   
                     //если баффы есть, то происходит сравнение с заблокированными бафами
-                    if (bafsOnLevel[i].Equals("none") || (profile != null && (profile.GetGameMode() == eGameMode.RELAX &&
-                                                                              bafsOnLevel[i].Contains("freeze_time"))))
+                    if (buffsOnLevel[i].Equals("none") || (profile != null && (profile.GetGameMode() == eGameMode.RELAX &&
+                                                                              buffsOnLevel[i].Contains("freeze_time"))))
                     {
                         //Создаётся эвент на отключение спеллов
 
@@ -161,7 +161,7 @@ namespace Game.Services
                     else
                     {
                         //Ложим строки с пометкой сообщения "screentap:15"
-                        var parts = bafsOnLevel[i].Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
+                        var parts = buffsOnLevel[i].Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
                         float value = 0;
                         //Если там число, то парсим его. (15)
                         float.TryParse(parts[1], out value);
