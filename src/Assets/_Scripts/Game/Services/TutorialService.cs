@@ -227,31 +227,31 @@ namespace Game.Services
             Publish(new SkipTutorial());
         }
 
-        public IEnumerator _Show(Image image1)
+        public IEnumerator _Show(Image image)
         {
-            CanvasGroup cg = image1.GetComponent<CanvasGroup>();
-            image1.enabled = true;
-            float _tmo = 0.0f;
+            CanvasGroup cg = image.GetComponent<CanvasGroup>();
+            image.enabled = true;
+            float alpha = 0.0f;
             while (cg.alpha < 1.0f)
             {
-                _tmo = Mathf.Clamp01(_tmo + (Time.deltaTime * 2.0f));
-                cg.alpha = _tmo;
+                alpha = Mathf.Clamp01(alpha + (Time.deltaTime * 2.0f));
+                cg.alpha = alpha;
                 yield return new WaitForEndOfFrame();
             }
             mCoroutine = null;
         }
 
-        public IEnumerator _Hide(Image image1)
+        public IEnumerator _Hide(Image image)
         {
-            CanvasGroup cg = image1.GetComponent<CanvasGroup>();
-            float _tmo = 1.0f;
+            CanvasGroup cg = image.GetComponent<CanvasGroup>();
+            float alpha = 1.0f;
             while (cg.alpha > 0.0f)
             {
-                _tmo = Mathf.Clamp01(_tmo - (Time.deltaTime * 2.0f));
-                cg.alpha = _tmo;
+                alpha = Mathf.Clamp01(alpha - (Time.deltaTime * 2.0f));
+                cg.alpha = alpha;
                 yield return new WaitForEndOfFrame();
             }
-            image1.enabled = false; ;
+            image.enabled = false;
         }
 
         public static void HideBlackScreen()
