@@ -37,13 +37,13 @@ namespace Game.Classes
                     PopResourcesCmd cmd = new PopResourcesCmd();
                     cmd.resources = GetRequire();
                     Publish(cmd);
-                    HideHintCmd cmd1 = new HideHintCmd();
-                    cmd1.target = this;
-                    Publish(cmd1);
+                    HideHintCmd hideHintCmd = new HideHintCmd();
+                    hideHintCmd.target = this;
+                    Publish(hideHintCmd);
 
-                    ShowTaskMarkerCmd showmarkercmd = new ShowTaskMarkerCmd();
-                    showmarkercmd.target = this;
-                    Publish(showmarkercmd);
+                    ShowTaskMarkerCmd showMarkerCmd = new ShowTaskMarkerCmd();
+                    showMarkerCmd.target = this;
+                    Publish(showMarkerCmd);
                     isEnabled = false;
                     StartCoroutine(_RunScene());
                 }
@@ -102,9 +102,9 @@ namespace Game.Classes
             }
 
 
-            HideTaskMarkerCmd hidemarkercmd = new HideTaskMarkerCmd();
-            hidemarkercmd.target = this;
-            Publish(hidemarkercmd);
+            HideTaskMarkerCmd hideMarkerCmd = new HideTaskMarkerCmd();
+            hideMarkerCmd.target = this;
+            Publish(hideMarkerCmd);
 
             leftWorker.GetComponent<Animator>().SetFloat("action_idx", 2);
             leftWorker.GetComponent<Animator>().SetBool("action", true);
