@@ -45,7 +45,7 @@ namespace Game.Services
         {
             public string icon;
             public string text;
-            public int p;
+            public int windowIdx;
         }
 
         private List<sDialogue> showQueue = new List<sDialogue>();
@@ -110,31 +110,31 @@ namespace Game.Services
 
             foreach (var node in nodes)
             {
-                string[] p = node.Split(':');
-                if (p.Length == 3)
+                string[] parts = node.Split(':');
+                if (parts.Length == 3)
                 {
-                    showQueue.Add(new sDialogue {icon = p[0], text = prevIcon + "."+ p[1], p=int.Parse(p[2])});
+                    showQueue.Add(new sDialogue {icon = parts[0], text = prevIcon + "."+ parts[1], windowIdx=int.Parse(parts[2])});
                 }else{
-                    prevIcon = p[0];
+                    prevIcon = parts[0];
                 }
             }
 
             if (showQueue.Count > 0)
             {
-                ShowTooltip(showQueue[0].icon, showQueue[0].text, showQueue[0].p, addInputLayer);
+                ShowTooltip(showQueue[0].icon, showQueue[0].text, showQueue[0].windowIdx, addInputLayer);
                 showQueue.RemoveAt(0);
             }
 
             RightButtonLock = RMB_lock;
         }
 
-        public void ShowTooltip(string icon, string text, int p, bool addInputLayer=true)
+        public void ShowTooltip(string icon, string text, int windowIdx, bool addInputLayer=true)
         {
             panelTransform.gameObject.SetActive(true);
 
             for (int i = 0; i < windows.Length; i++)
             {
-                windows[i].gameObject.SetActive(i == p);
+                windows[i].gameObject.SetActive(i == windowIdx);
                 windows[i].Setup("Icons/Dialogues/"+icon, text);
             }
 
@@ -170,7 +170,7 @@ namespace Game.Services
         {
             HideTooltip();
             //поскольку все диалоги в колонке - мы их просто удаляем
-            showQueue.RemoveAll(x => x.p >= 0);
+            showQueue.RemoveAll(x => x.windowIdx >= 0);
             Time.timeScale = prevTimeScale;
             UpdateSounds(true);
         }
@@ -190,7 +190,7 @@ namespace Game.Services
 
             if (showQueue.Count > 0)
             {
-                ShowTooltip(showQueue[0].icon, showQueue[0].text, showQueue[0].p);
+                ShowTooltip(showQueue[0].icon, showQueue[0].text, showQueue[0].windowIdx);
                 showQueue.RemoveAt(0);
             }else{
 
