@@ -13,11 +13,11 @@ namespace HutongGames.PlayMaker.Actions
         public override void OnEnter()
         {
 
-            ResourceMapEntity rme = gameObject == null || gameObject.Value == null ? null : gameObject.Value.GetComponent<ResourceMapEntity>();
-            if (rme != null)
+            ResourceMapEntity entity = gameObject == null || gameObject.Value == null ? null : gameObject.Value.GetComponent<ResourceMapEntity>();
+            if (entity != null)
             {
-                rme.ToggleEnabled(false);
-                rme.eventOnDisabled = false;
+                entity.ToggleEnabled(false);
+                entity.eventOnDisabled = false;
             }
             Finish();
         }

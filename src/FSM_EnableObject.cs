@@ -12,14 +12,14 @@ namespace HutongGames.PlayMaker.Actions
         public FsmGameObject gameObject = new FsmGameObject();
         public override void OnEnter()
         {
-            ResourceMapEntity rme = gameObject != null && gameObject.Value != null ? gameObject.Value.GetComponent<ResourceMapEntity>() : null;
+            ResourceMapEntity entity = gameObject != null && gameObject.Value != null ? gameObject.Value.GetComponent<ResourceMapEntity>() : null;
 
 
 
-            if (rme != null)
+            if (entity != null)
             {
-                rme.ToggleEnabled(true);
-                rme.eventOnDisabled = false;
+                entity.ToggleEnabled(true);
+                entity.eventOnDisabled = false;
             }
 
 
