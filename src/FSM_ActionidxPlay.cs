@@ -74,8 +74,7 @@ namespace HutongGames.PlayMaker.Actions
         {
             if (gameObject.OwnerOption == OwnerDefaultOption.UseOwner)
             {
-                var go = Fsm.GetOwnerDefaultTarget(gameObject) as GameObject;
-                return go;
+                return Fsm.GetOwnerDefaultTarget(gameObject) as GameObject;
             }
             return gameObject.GameObject.Value;
         }

@@ -50,8 +50,7 @@ namespace HutongGames.PlayMaker.Actions
         {
             if (target.OwnerOption == OwnerDefaultOption.UseOwner)
             {
-                var go = Fsm.GetOwnerDefaultTarget(target) as GameObject;
-                return go;
+                return Fsm.GetOwnerDefaultTarget(target) as GameObject;
             }
             return target.GameObject.Value;
         }
