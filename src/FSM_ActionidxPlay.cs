@@ -74,7 +74,7 @@ namespace HutongGames.PlayMaker.Actions
         {
             if (gameObject.OwnerOption == OwnerDefaultOption.UseOwner)
             {
-                return Fsm.GetOwnerDefaultTarget(gameObject) as GameObject;
+                return Fsm.GetOwnerDefaultTarget(gameObject);
             }
             return gameObject.GameObject.Value;
         }

@@ -50,7 +50,7 @@ namespace HutongGames.PlayMaker.Actions
         {
             if (target.OwnerOption == OwnerDefaultOption.UseOwner)
             {
-                return Fsm.GetOwnerDefaultTarget(target) as GameObject;
+                return Fsm.GetOwnerDefaultTarget(target);
             }
             return target.GameObject.Value;
         }
