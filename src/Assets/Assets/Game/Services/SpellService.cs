@@ -103,7 +103,7 @@ namespace Game.Services
             
             OnEvent<SceneLoaderEvent>().Where(x => x.State == SceneState.Loaded && x.SceneRoot is GameScene).Subscribe(x =>
             {
-                InitLevelBaffs();
+                InitLevelBuffs();
             });
             
             OnEvent<PushPointsEvent>().Subscribe(mEvent =>
@@ -117,28 +117,28 @@ namespace Game.Services
         }
         
         //Инициализация спеллов на уровне
-        private void InitLevelBaffs ()
+        private void InitLevelBuffs ()
         {
             currentSpells.Clear();
             //Ложит в переменную string строку level config(вводили в Unity)
-            string bafs = settingsService.levelConfig.GetString("baffs", string.Empty);
+            string buffs = settingsService.levelConfig.GetString("baffs", string.Empty);
             //Ложиться массив строк по разделителю ","
-            string[] bafsOnLevel = bafs.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+            string[] buffsOnLevel = buffs.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
 
-            if (string.IsNullOrEmpty(bafs)) //Если нету строк (Пустой уровень), 
+            if (string.IsNullOrEmpty(buffs)) //Если нету строк (Пустой уровень), 
             {
                 //Проходка от 0 до 3
                 for (var i = 0; i < 3; i++)
                 {
                     //Создаётся эвент на отключение спеллов
-                    var evnt = new UISpellSloDisableEvent();
+                    var evnt = new UISpellSlotDisableEvent();
                     evnt.index = i;
                     evnt.isActive = false;
                     Publish(evnt);
                 }
             }
 
-            for (var i = 0; i < bafsOnLevel.Length; i++)
+            for (var i = 0; i < buffsOnLevel.Length; i++)
             {
                 //Проверка на размер массива (не более 3)                
                 if (i < 3)
@@ -148,12 +148,12 @@ namespace Game.Services
 
                     //если строка баффов пустая, то значит баффов нету   
                     //если баффы есть, то происходит сравнение с заблокированными бафами
-                    if (bafsOnLevel[i].Equals("none") || (profile != null && (profile.GetGameMode() == eGameMode.RELAX &&
-                                                                              bafsOnLevel[i].Contains("freeze_time"))))
+                    if (buffsOnLevel[i].Equals("none") || (profile != null && (profile.GetGameMode() == eGameMode.RELAX &&
+                                                                              buffsOnLevel[i].Contains("freeze_time"))))
                     {
                         //Создаётся эвент на отключение спеллов
 
-                        var mEvent = new UISpellSloDisableEvent();
+                        var mEvent = new UISpellSlotDisableEvent();
                         mEvent.index = i;
                         mEvent.isActive = false;
                         Publish(mEvent);
@@ -161,7 +161,7 @@ namespace Game.Services
                     else
                     {
                         //Ложим строки с пометкой сообщения "screentap:15"
-                        var parts = bafsOnLevel[i].Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
+                        var parts = buffsOnLevel[i].Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
                         float value = 0;
                         //Если там число, то парсим его. (15)
                         float.TryParse(parts[1], out value);
@@ -177,7 +177,7 @@ namespace Game.Services
                         });
 
                         //создание ивента выставляющий иконки спеллов
-                        var mEvent = new UISpellSloDisableEvent();
+                        var mEvent = new UISpellSlotDisableEvent();
                         mEvent.index = i;
                         mEvent.isActive = true;
                         Publish(mEvent);
@@ -410,7 +410,7 @@ namespace Game.Services
             return -1;
         }
 
-        public bool IsAvalible(eSpellType spellType)
+        public bool IsAvailable(eSpellType spellType)
         {
             if (currentSpells == null || currentSpells.Count == 0 || currentSpells.All(x => x.spellType != spellType))
             {

@@ -1,5 +1,4 @@
 using Game.Classes;
-using Game.Classes;
 using Game.Components;
 using Game.Services;
 using System;
@@ -93,11 +92,11 @@ namespace Game.Classes
             var workerEntity = worker == null ? null : worker.GetComponent<WorkerEntity>();
             if (workerEntity != null)
             {
-                var notEquals = workerEntity.Equals(bonusWorker);
+                var isBonusWorker = workerEntity.Equals(bonusWorker);
                 workerEntity.home = this;
                 workerEntity.homeSlot = 0;
                 workerEntity.canWorkerWork = canWork;
-                if (bonusWorker == null || (bonusWorker != null && (!bonusWorker.isActiveAndEnabled || !notEquals)))
+                if (bonusWorker == null || (bonusWorker != null && (!bonusWorker.isActiveAndEnabled || !isBonusWorker)))
                 {
                     Publish(new RegisterWorkerCmd
                     {
