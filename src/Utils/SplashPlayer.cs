@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 public class SplashPlayer : MonoBehaviour {
 	private string[] files;
-	private float currentTime = 1f;
+	private float savedTimeScale = 1f;
 	public void Awake()
 	{
 		TranslationsDataBase.InitTranslations();
@@ -20,12 +20,12 @@ public class SplashPlayer : MonoBehaviour {
 	{
 		if (!hasFocus)
 		{
-			currentTime = Time.timeScale;
+			savedTimeScale = Time.timeScale;
 			Time.timeScale = 0;
 		}
 		else
 		{
-			Time.timeScale = currentTime;
+			Time.timeScale = savedTimeScale;
 		}
 	}
 
