@@ -51,7 +51,8 @@ public class CreatureTests
         Play.Run("click World/appletree", "frames 1");
         Assert.NotEmpty(Get<WorkerManager>().GetWorkersForTaskTarget(apple));
         raven.OnSceneLoaded();
-        Play.Until(() => raven.currentTarget != null, 3);
+        // Its idle flight (about 3 s across the screen) may start in the click's frames, before it looks again.
+        Play.Until(() => raven.currentTarget != null, 6);
         Assert.Same(altar, raven.currentTarget);
     }
 
